@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+
+namespace Symeza.ViewModel
+    {
+    public class ExplorerHandler
+        {
+        #region Explorer handlers
+
+        /// <summary>
+        /// The folder argument is not used.
+        /// </summary>
+        public static void RestartExplorer(string folder = "")
+            {
+            // Every explorer process visible to this process is killed, then one is started again.
+            Process[] explorer = Process.GetProcessesByName("explorer");
+            foreach (Process Proc in explorer)
+                Proc.Kill();
+
+            switch (Environment.OSVersion.Version.Major)
+                {
+                 default:
+                          Process.Start("explorer.exe");
+                          break;
+
+                }
+            }
+        #endregion
+        }
+}

@@ -1,0 +1,13 @@
+namespace Symeza.Sync
+{
+    /// <summary>
+    /// None is 0, the default when no direction is assigned.
+    /// </summary>
+    public enum SynchronizeDirection
+    {
+        None,
+        Provider1ToProvider2,
+        Provider2ToProvider1,
+        Conflict
+    }
+}

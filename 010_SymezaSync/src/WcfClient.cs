@@ -1,0 +1,74 @@
+using System;
+using System.ServiceModel;
+using System.Reflection;
+
+using Symeza.Sync.DataAccess;
+using Symeza.Sync.DataAccess.Interfaces;
+
+using Symeza.ProSystem.Trace;
+
+
+namespace Symeza.Sync
+{
+  public class WcfClient
+  {
+    static readonly PTracer log = PTrace.getTracer("Symeza.Sync.IO.OverlayIcon", MethodBase.GetCurrentMethod().DeclaringType);
+
+    /// <summary>
+    /// One shared channel per process; ResetChannel clears it so the next call reconnects.
+    /// </summary>
+    static IQueryService _ServiceClientQuery = null;
+
+    public static IQueryService GetServiceClientQuery()
+    {
+      if (_ServiceClientQuery == null)
+      {
+        try
+        {
+          NewWcfClient();
+        }
+        catch (Exception ex)
+        {
+          // Connection errors are logged and swallowed, so callers get null instead of an
+          // exception.
+          log.Warn(string.Format("{0}", ex.ToString()));
+        }
+      }
+
+      return _ServiceClientQuery;
+    }
+
+    private static void NewWcfClient()
+    {
+      _ServiceClientQuery = ConnectToQueryHost();
+      if(_ServiceClientQuery != null)
+      {
+        // Every new connection first passes the database folder to the service before any query.
+        _ServiceClientQuery.SetDataDirectory(((IBaseDataService)new DataAccessFactory().GetProomSyncDataService()).DataBaseFullFolder);
+      }
+    }
+
+    public static IQueryService QueryService
+    {
+      get
+      {
+        return _ServiceClientQuery;
+      }
+    }
+
+    public static void ResetChannel()
+    {
+      _ServiceClientQuery = null;
+    }
+
+    public static IQueryService ConnectToQueryHost()
+    {
+      ChannelFactory<IQueryService> service = new ChannelFactory<IQueryService>(
+          new NetNamedPipeBinding(), new EndpointAddress("net.pipe://localhost/ProomSynchronizerQuery"));
+      IQueryService serviceClient = service.CreateChannel();
+      (serviceClient as IClientChannel).Open();
+      return serviceClient;
+    }
+
+  }
+}

@@ -1,0 +1,7 @@
+namespace Symeza.Sync
+{
+    internal static class Const
+    {
+        internal static readonly string NameSpaceForTrace = "Symeza.Sync";
+    }
+}
