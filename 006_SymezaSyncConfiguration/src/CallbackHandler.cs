@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using Symeza.Sync.Service.Contract;
 
 namespace Symeza.Sync.Configuration
 {

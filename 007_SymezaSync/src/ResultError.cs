@@ -2,7 +2,7 @@ namespace Symeza.Sync
 {
     /// <summary>
     /// Values are implicit, so None is 0 and the default; inserting or reordering members renumbers
-    /// every later one.
+    /// every later one. The names are stored as text in step results ("Failed/FileBusy").
     /// </summary>
     public enum ResultError
     {
@@ -25,6 +25,14 @@ namespace Symeza.Sync
         MoveProjectNotAllowed,
         MoveBetweenProjectRoomsNotAllowed,
         Unknown,
-        Timeout
+        Timeout,
+        FileBusy,
+        PartiallyOK,
+        ServerFileCacheErrorOverflow,
+        NetworkException,
+        FileSystemError,
+        DifferenceSchemeChange,
+        DifferentVersionUID,
+        ProomAccessError
     }
 }

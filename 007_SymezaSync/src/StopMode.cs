@@ -1,10 +1,11 @@
 namespace Symeza.Sync
 {
     /// <summary>
-    /// NotDefined is 0, the default of an unassigned StopMode.
+    /// None is 0, the default of an unassigned StopMode. Active stops without waiting for the
+    /// running synchronisation; the others wait for it.
     /// </summary>
     public enum StopMode
     {
-        NotDefined, ByUser, ForConfiguration, ForCloseProgram
+        None, Normal, Error, All, Active
     }
 }

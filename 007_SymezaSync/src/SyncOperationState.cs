@@ -6,13 +6,17 @@ namespace Symeza.Sync
     public enum SyncOperationState
     {
         /// <summary>
+        /// geen toestand
+        /// </summary>
+        None,
+        /// <summary>
         /// in operatie
         /// </summary>
-        Active,
+        Running,
         /// <summary>
         /// synchronisatie goed verlopen
         /// </summary>
-        SuccessFul,
+        OK,
         /// <summary>
         /// synchronisatie niet goed verlopen
         /// </summary>
@@ -20,6 +24,10 @@ namespace Symeza.Sync
         /// <summary>
         /// wacht op interactie
         /// </summary>
-        Wait
+        Ready,
+        /// <summary>
+        /// opnieuw bezig na een fout
+        /// </summary>
+        Idle
     }
 }

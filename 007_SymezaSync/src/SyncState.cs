@@ -1,16 +1,17 @@
 namespace Symeza.Sync
 {
     /// <summary>
-    /// Nothing is 0 and the default; member order fixes each number.
+    /// None is 0 and the default; member order fixes each number, stored in i_syncstate: up to 1
+    /// is loaded for a run, 4 and above is an error, 6 is reset before every run.
     /// </summary>
     public enum SyncState
     {
-        Nothing,
-        NotToSynchronize,
-        Started,
-        WaitForfinish,
-        Error,
-        Authorization,
-        ErrorSynchonizeAgain
+        None,
+        Success,
+        Canceled,
+        Suspended,
+        SyncErrorDataIntegrityPossible,
+        ErrorConnection,
+        SyncWishCanceled
     }
 }

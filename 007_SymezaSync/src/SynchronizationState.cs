@@ -1,15 +1,16 @@
 namespace Symeza.Sync
 {
     /// <summary>
-    /// NotConnected is 0, so an unset field reads as not connected.
+    /// Unknown is 0, so an unset field reads as not connected.
     /// </summary>
     public enum SynchronizationState
     {
-        NotConnected,
-        NeedToSynchronized,
-        ActualSynchronized,
-        IsSynchronized,
-        SynchronizationError,
-        IdNotValid
+        Unknown,
+        NotUpToDate,
+        Processing,
+        Ok,
+        Error,
+        NotInSyncArea,
+        Aborted
     }
 }

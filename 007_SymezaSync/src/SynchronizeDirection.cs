@@ -1,8 +1,11 @@
+using System;
+
 namespace Symeza.Sync
 {
     /// <summary>
-    /// None is 0, the default when no direction is assigned.
+    /// None is 0, the default when no direction is assigned; Conflict holds both directions.
     /// </summary>
+    [Flags]
     public enum SynchronizeDirection
     {
         None,

@@ -1,17 +1,20 @@
 namespace Symeza.Sync
 {
     /// <summary>
-    /// Undefined is 0, the default; later members are numbered in order.
+    /// Initialize is 0, the default; later members are numbered in order.
     /// </summary>
     public enum SynchronizeState
     {
-        Undefined,
+        Initialize,
         Wait,
-        Working,
+        Start,
         Error,
-        StopedByUser,
-        StoppedByProgram,
+        StopNormal,
+        StopError,
         ConnectionError,
-        Reconnecting
+        Reconnecting,
+        StartFinish,
+        Warning,
+        ErrorOperational
     }
 }

@@ -320,6 +320,13 @@ FOREIGN KEY(u_idoperation) REFERENCES operation(u_id))"
             return QueryList<SyncInformation>(sql, new {accessInfoId});
         }
      
+        public SyncInformation GetSyncInformationById1(string id1)
+        {
+            return Query(connection => connection.QueryFirstOrDefault<SyncInformation>(
+                "SELECT u_Id Id, u_accessInfoId AccessInfoId, c_Id1 Id1, c_Id2 Id2, c_Version1 Version1, c_lastsyncversion1 LastSyncVersion1, " +
+                "c_Version2 Version2, c_lastsyncversion2 LastSyncVersion2, i_Syncstate SyncState FROM syncinformation WHERE c_id1 = @id1", new { id1 }));
+        }
+
         public int GetSyncInformationCountById1AndId2(string id1, string id2, Guid accessInfoId)
         {
             return Query(connection => connection.QueryFirst<int>("select count(*) from syncinformation where c_id1=@id1 and c_id2=@id2 and u_accessInfoId = @accessInfoId", new {id1, id2, accessInfoId}));

@@ -27,7 +27,7 @@ namespace Symeza.Sync.IO
                 switch (Type)
                 {
                     case FileSystemType.File:
-                        return Symeza.Sync.FileOperation.Create | Symeza.Sync.FileOperation.Delete | Symeza.Sync.FileOperation.Modify;
+                        return Symeza.Sync.FileOperation.Create | Symeza.Sync.FileOperation.Delete | Symeza.Sync.FileOperation.Write;
                     case FileSystemType.Directory:
                         return Symeza.Sync.FileOperation.All;
                     default:

@@ -41,13 +41,13 @@ namespace Symeza.Sync.IO
             {
                 case ChangeType.Create:
                     return CreateOrModify(true);
-                case ChangeType.Modify:
+                case ChangeType.Content:
                     return CreateOrModify(false);
-                case ChangeType.Move:
+                case ChangeType.Rename:
                     return Move();
                 case ChangeType.MoveAndModify:
                     var resMove = Move();
-                    if (resMove.State == Result.Success)
+                    if (resMove.State == Result.OK)
                         return CreateOrModify(false);
                     else
                         return resMove;
@@ -86,7 +86,7 @@ namespace Symeza.Sync.IO
                         catch (UnauthorizedAccessException e)
                         {
                             log.TraceException(e, fileOriginalName);
-                            return CreateError(e, ResultError.AccessDenied);
+                            return CreateError(e, ResultError.Authorisation);
                         }
                         catch (Exception e)
                         {
@@ -97,7 +97,7 @@ namespace Symeza.Sync.IO
 
                     // An id that is not known locally counts as already deleted and returns
                     // success.
-                    return new FileOperationResult { State = Result.Success };
+                    return new FileOperationResult { State = Result.OK };
                 default:
                     return CreateError(new FileOperationException("Function not implemented for action " + _OperationData.Action.ToString()));
             }
@@ -148,8 +148,8 @@ namespace Symeza.Sync.IO
                 {
                     NewId = fileData.Id.ToString(),
                     NewVersion = entry.Version,
-                    State = Result.Success,
-                    AdvancedState = ResultError.Ok
+                    State = Result.OK,
+                    AdvancedState = ResultError.None
                 };
             }
         }
@@ -430,8 +430,8 @@ namespace Symeza.Sync.IO
                     {
                         NewId = newData.Id,
                         NewVersion = newData.Version,
-                        State = Result.Success,
-                        AdvancedState = ResultError.Ok
+                        State = Result.OK,
+                        AdvancedState = ResultError.None
                     };
                 }
                 // Reached on a cancelled download or a missing parent folder; both come back as
@@ -441,7 +441,7 @@ namespace Symeza.Sync.IO
                     NewId = Guid.Empty.ToString(),
                     NewVersion = Guid.Empty.ToString(),
                     State = Result.Retry,
-                    AdvancedState = ResultError.Cancelled,
+                    AdvancedState = ResultError.CancelByUser,
                 };
             }
         }
@@ -454,7 +454,7 @@ namespace Symeza.Sync.IO
 
         public static void SetDesktopIcon(string directory, string iconName)
         {
-            log.Info(PTrace.fnc.Enter, "SetDesktopIcon", "directory", directory);
+            log.Info(PTrace.fnc.start, "SetDesktopIcon", "directory", directory);
           
                 try
                 {
@@ -464,23 +464,23 @@ namespace Symeza.Sync.IO
                 {
                     log.TraceException(ex);
                 }
-                log.Info(PTrace.fnc.Exit, "SetDesktopIcon");
+                log.Info(PTrace.fnc.end, "SetDesktopIcon");
             
         }
         void SetIconToProjectSpace(string directory)
         {
-            log.Info(PTrace.fnc.Enter, "SetIconToProjectSpace", "directory=", directory, "RootDir=", _Provider.DirectoryRoot.FullName);
+            log.Info(PTrace.fnc.start, "SetIconToProjectSpace", "directory=", directory, "RootDir=", _Provider.DirectoryRoot.FullName);
             // Only folders created directly under the sync root get the icon. Trailing backslashes
             // are trimmed so the two paths compare equal.
             if (Path.GetDirectoryName(directory) == _Provider.DirectoryRoot.FullName.TrimEnd('\\'))
             {
                 SetDesktopIcon(directory, "Home.ico");
             }
-            log.Info(PTrace.fnc.Exit, "SetIconToProjectSpace");
+            log.Info(PTrace.fnc.end, "SetIconToProjectSpace");
         }
         IFileOperationResult CreateError(Exception e)
         {
-            return CreateError(e, ResultError.Undefined);
+            return CreateError(e, ResultError.Unknown);
         }
         IFileOperationResult CreateError(Exception e, ResultError resError)
         {

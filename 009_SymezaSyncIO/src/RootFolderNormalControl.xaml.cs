@@ -1,4 +1,3 @@
-using Symeza.Sync.Contracts;
 using Symeza.Sync.IO.LocalResources;
 using Symeza.ViewModel;
 using System;

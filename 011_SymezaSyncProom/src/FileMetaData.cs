@@ -2,7 +2,6 @@ using System;
 using Symeza.ProSystem.Trace;
 using Symeza.Sync.Proom.LocalResources;
 using Symeza.Sync.Proom;
-using SystemFile = Symeza.Sync.Contracts.FileSystem.SystemFile;
 
 namespace Symeza.Sync.Proom
 {
@@ -73,7 +72,7 @@ namespace Symeza.Sync.Proom
         }
         else
         {
-          return FileSystemType.FileSystemItem;
+          return FileSystemType.File;
         }
       }
     }
@@ -87,7 +86,7 @@ namespace Symeza.Sync.Proom
         switch (this.Type)
         {
           // For files the move right is reported as Write; the create rights are ignored.
-          case FileSystemType.FileSystemItem:
+          case FileSystemType.File:
           {
             if (_SyncInformation.CanMove)
               rtn |= FileOperation.Write;

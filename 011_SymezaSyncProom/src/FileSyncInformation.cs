@@ -122,22 +122,22 @@ namespace Symeza.Sync.Proom
     {
       switch (changeType)
       {
-        case ChangeType.Write:
-          ChangeType = ChangeType.Write;
+        case ChangeType.Rename:
+          ChangeType = ChangeType.Rename;
           Version++;
           break;
         // A Create that follows a Write becomes Modified, so an item already written is not
         // treated as new.
         case ChangeType.Create:
-          if (ChangeType == ChangeType.Write)
-            ChangeType = ChangeType.Modified;
+          if (ChangeType == ChangeType.Rename)
+            ChangeType = ChangeType.Content;
           else
             ChangeType = changeType;
           Version++;
           break;
         // Modified and Delete are OR-ed into the current flags, but a pending Create is left as it
         // is, so an item created locally still uploads as a create.
-        case ChangeType.Modified:
+        case ChangeType.Content:
           if (ChangeType != ChangeType.Create)
             ChangeType = ChangeType | changeType;
           Version++;

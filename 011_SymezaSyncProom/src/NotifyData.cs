@@ -1,5 +1,4 @@
 using Symeza.Proom.ClientApi.Sync;
-using Symeza.Sync.Contracts;
 using System;
 
 namespace Symeza.Sync.Proom

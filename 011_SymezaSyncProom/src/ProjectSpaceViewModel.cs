@@ -1,4 +1,3 @@
-using Symeza.Proteam.SyncServer.Contracts.Data.Data;
 using Symeza.ViewModel;
 using System;
 using System.Diagnostics;

@@ -1,6 +1,5 @@
 using Symeza.Proteam.Web.Services.REST;
 using Symeza.Sync.Proom.LocalResources;
-using SystemFile = Symeza.Sync.Contracts.FileSystem.SystemFile;
 
 namespace Symeza.Sync.Proom
 {

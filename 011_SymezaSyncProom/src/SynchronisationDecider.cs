@@ -24,7 +24,7 @@ namespace Symeza.Sync.Proom
 			}
 			if (dbItem == null)
 			{
-				lokalItem.SetState(ChangeType.Added);
+				lokalItem.SetState(ChangeType.Create);
 				_ChangedItems.Add(lokalItem);
 				return true;
 			}
@@ -36,17 +36,17 @@ namespace Symeza.Sync.Proom
 			if (dbItem.FileVersionId != lokalItem.FileVersionId &&
 				!dbItem.IsFolder)
 			{
-				lokalItem.SetState(ChangeType.Changed);
+				lokalItem.SetState(ChangeType.Content);
 			}
 			// A new parent or a new name both count as a move; this is checked after the content
 			// check, so it can override Changed.
 			if (dbItem.ParentId != lokalItem.ParentId)
 			{
-				lokalItem.SetState(ChangeType.Moved);
+				lokalItem.SetState(ChangeType.Rename);
 			}
 			if (dbItem.Name != lokalItem.Name)
 			{
-				lokalItem.SetState(ChangeType.Moved);
+				lokalItem.SetState(ChangeType.Rename);
 			}
 			if (changeType != lokalItem.ChangeType)
 			{

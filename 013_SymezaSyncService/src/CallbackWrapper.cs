@@ -1,4 +1,3 @@
-using Symeza.Sync.Contracts;
 using Symeza.Sync.DataAccess;
 using Symeza.Sync.Proom;
 using System;

@@ -14,11 +14,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Symeza.ProSystem.Trace;
-using Symeza.Sync.Contracts;
 using Symeza.Sync.DataAccess;
 using Symeza.Sync.DataAccess.Interfaces;
-using Symeza.Sync.Provider.Proom.Interface;
-using Symeza.Sync.Synchronizer;
 using Symeza.Sync.Service.LocalResources;
 using Symeza.Sync.Service.WCF;
 using Messages = Symeza.Sync.Service.LocalResources.Messages;
@@ -90,7 +87,7 @@ namespace Symeza.Sync.Service
 
     List<ProjectSpaceData> IConfigurationService.GetProjectSpaceInformation()
     {
-      if (_Providers?.Get(ProviderType.Proom) is IProomService proom)
+      if (_Providers?.Get(ProviderType.RemoteFilesystem) is IProomService proom)
         return proom.GetProjectInformation().ToList();
       else
         return new List<ProjectSpaceData>();
@@ -450,41 +447,41 @@ namespace Symeza.Sync.Service
         };
 
         var strBld = new StringBuilder();
-        AddMessage(strBld, e, SynchronizeDirection.None, ChangeType.Deleted, FileSystemType.Directory,
+        AddMessage(strBld, e, SynchronizeDirection.Provider2ToProvider1, ChangeType.Delete, FileSystemType.Directory,
           (count, state) => addMsg(count, state, Messages.DirectoryDeleteN, Messages.DirectoryDelete1,
             Messages.DirectoryDeleteNError, Messages.DirectoryDelete1Error));
-        AddMessage(strBld, e, SynchronizeDirection.None, ChangeType.Deleted, FileSystemType.File,
+        AddMessage(strBld, e, SynchronizeDirection.Provider2ToProvider1, ChangeType.Delete, FileSystemType.File,
           (count, state) => addMsg(count, state, Messages.FileDeleteN, Messages.FileDelete1,
             Messages.FileDeleteNError, Messages.FileDelete1Error));
-        AddMessage(strBld, e, SynchronizeDirection.None, ChangeType.Created, FileSystemType.Directory,
+        AddMessage(strBld, e, SynchronizeDirection.Provider2ToProvider1, ChangeType.Create, FileSystemType.Directory,
           (count, state) => addMsg(count, state, Messages.DirectoryCreateN, Messages.DirectoryCreate1,
             Messages.DirectoryCreateNError, Messages.DirectoryCreate1Error));
-        AddMessage(strBld, e, SynchronizeDirection.None, ChangeType.Created, FileSystemType.File,
+        AddMessage(strBld, e, SynchronizeDirection.Provider2ToProvider1, ChangeType.Create, FileSystemType.File,
           (count, state) => addMsg(count, state, Messages.FileCreateN, Messages.FileCreate1, Messages.FileCreateNError,
             Messages.FileCreate1Error));
-        AddMessage(strBld, e, SynchronizeDirection.None, ChangeType.Changed, FileSystemType.Directory,
+        AddMessage(strBld, e, SynchronizeDirection.Provider2ToProvider1, ChangeType.Content | ChangeType.Rename, FileSystemType.Directory,
           (count, state) => addMsg(count, state, Messages.DirectoryChangeN, Messages.DirectoryChange1,
             Messages.DirectoryChangeNError, Messages.DirectoryChange1Error));
-        AddMessage(strBld, e, SynchronizeDirection.None, ChangeType.Changed, FileSystemType.File,
+        AddMessage(strBld, e, SynchronizeDirection.Provider2ToProvider1, ChangeType.Content | ChangeType.Rename, FileSystemType.File,
           (count, state) => addMsg(count, state, Messages.FileChangeN, Messages.FileChange1, Messages.FileChangeNError,
             Messages.FileChange1Error));
 
-        AddMessage(strBld, e, SynchronizeDirection.Up, ChangeType.Deleted, FileSystemType.Directory,
+        AddMessage(strBld, e, SynchronizeDirection.Provider1ToProvider2, ChangeType.Delete, FileSystemType.Directory,
           (count, state) => addMsg(count, state, Messages.DirectoryDeleteNUP, Messages.DirectoryDelete1UP,
             Messages.DirectoryDeleteNErrorUP, Messages.DirectoryDelete1ErrorUP));
-        AddMessage(strBld, e, SynchronizeDirection.Up, ChangeType.Deleted, FileSystemType.File,
+        AddMessage(strBld, e, SynchronizeDirection.Provider1ToProvider2, ChangeType.Delete, FileSystemType.File,
           (count, state) => addMsg(count, state, Messages.FileDeleteNUP, Messages.FileDelete1UP,
             Messages.FileDeleteNErrorUP, Messages.FileDelete1ErrorUP));
-        AddMessage(strBld, e, SynchronizeDirection.Up, ChangeType.Created, FileSystemType.Directory,
+        AddMessage(strBld, e, SynchronizeDirection.Provider1ToProvider2, ChangeType.Create, FileSystemType.Directory,
           (count, state) => addMsg(count, state, Messages.DirectoryCreateNUP, Messages.DirectoryCreate1UP,
             Messages.DirectoryCreateNErrorUP, Messages.DirectoryCreate1ErrorUP));
-        AddMessage(strBld, e, SynchronizeDirection.Up, ChangeType.Created, FileSystemType.File,
+        AddMessage(strBld, e, SynchronizeDirection.Provider1ToProvider2, ChangeType.Create, FileSystemType.File,
           (count, state) => addMsg(count, state, Messages.FileCreateNUP, Messages.FileCreate1UP,
             Messages.FileCreateNErrorUP, Messages.FileCreate1ErrorUP));
-        AddMessage(strBld, e, SynchronizeDirection.Up, ChangeType.Changed, FileSystemType.Directory,
+        AddMessage(strBld, e, SynchronizeDirection.Provider1ToProvider2, ChangeType.Content | ChangeType.Rename, FileSystemType.Directory,
           (count, state) => addMsg(count, state, Messages.DirectoryChangeNUP, Messages.DirectoryChange1UP,
             Messages.DirectoryChangeNErrorUP, Messages.DirectoryChange1ErrorUP));
-        AddMessage(strBld, e, SynchronizeDirection.Up, ChangeType.Changed, FileSystemType.File,
+        AddMessage(strBld, e, SynchronizeDirection.Provider1ToProvider2, ChangeType.Content | ChangeType.Rename, FileSystemType.File,
           (count, state) => addMsg(count, state, Messages.FileChangeNUP, Messages.FileChange1UP,
             Messages.FileChangeNErrorUP, Messages.FileChange1ErrorUP));
 
@@ -632,7 +629,7 @@ namespace Symeza.Sync.Service
 
     private IProomService GetProomService()
     {
-      return _Providers?[ProviderType.Proom] as IProomService;
+      return _Providers?[ProviderType.RemoteFilesystem] as IProomService;
     }
 
     private void InitProviders()

@@ -37,13 +37,13 @@ namespace Symeza.Sync
             _SynchronizeDirection = _SyncState.NeedToSynchronize();
             switch (_SynchronizeDirection)
             {
-                case Sync.SynchronizeDirection.ProviderOneToProviderTwo:
+                case Sync.SynchronizeDirection.Provider1ToProvider2:
                     _SyncStateEntrySource = _SyncState.SyncStates[0];
                     _SyncStateEntryDestination = _SyncState.SyncStates[1];
                     _ProviderSource = provider1;
                     _ProviderDestination = provider2;
                     break;
-                case Sync.SynchronizeDirection.ProviderTwoToProviderOne:
+                case Sync.SynchronizeDirection.Provider2ToProvider1:
                     _SyncStateEntrySource = _SyncState.SyncStates[1];
                     _SyncStateEntryDestination = _SyncState.SyncStates[0];
                     _ProviderSource = provider2;
@@ -115,7 +115,7 @@ namespace Symeza.Sync
             // No information about the destination parent with the specified id
 
             ISyncState syncStateInstance;
-            if (_SynchronizeDirection == Sync.SynchronizeDirection.ProviderOneToProviderTwo)
+            if (_SynchronizeDirection == Sync.SynchronizeDirection.Provider1ToProvider2)
             {
                 // Index 0 selects the provider one side of the stored mappings; the matching
                 // destination id is then read from entry 1.
@@ -164,7 +164,7 @@ namespace Symeza.Sync
             {
                 // Side effect: this overwrites the source FileState, so the New value persists on
                 // the entry after this call.
-                _SyncStateEntrySource.FileState = Sync.ChangeType.New;
+                _SyncStateEntrySource.FileState = Sync.ChangeType.Create;
             }
 
             if (_SyncStateEntrySource.FileState != Sync.ChangeType.None)

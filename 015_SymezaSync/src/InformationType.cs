@@ -7,7 +7,9 @@ namespace Symeza.Sync
         /// <summary>
         /// ClearMessage asks the receiver to remove shown text instead of adding a message.
         /// </summary>
-        ClearMessage
+        ClearMessage,
+        EndOfLife,
+        SyncOperationStep
 
     }
 

@@ -59,7 +59,7 @@ namespace Symeza.Sync
             for (int i = 0; i < items.Count; i++)
             {
                 SyncStateFile item = items[i];
-                if (item.SyncState == SyncState.Ok && item.IsDeleted())
+                if (item.SyncState == SyncState.None && item.IsDeleted())
                 { 
                     yield return item; }
             }
@@ -75,7 +75,7 @@ namespace Symeza.Sync
             for (int i = 0; i < items.Count; i++)
             {
                 var item = items[i];
-                if (item.SyncState == SyncState.Ok && item.NeedToSynchronize().HasFlag(direction) && !item.IsNew() && !item.IsDeleted())
+                if (item.SyncState == SyncState.None && item.NeedToSynchronize().HasFlag(direction) && !item.IsNew() && !item.IsDeleted())
                 { yield return item; }
             }
 
@@ -90,7 +90,7 @@ namespace Symeza.Sync
             for (int i = 0; i < items.Count; i++)
             {
                 var item = items[i];
-                if (item.SyncState != SyncState.Ok) 
+                if (item.SyncState != SyncState.None) 
                     continue;
                 if (item.SyncStates[synchronizeDirection].Id == string.Empty)
                 {

@@ -1,7 +1,6 @@
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.DataAccess.Models;
 using Symeza.Sync.LocalResources;
-using Symeza.Sync.DataAccess.Extensions;
 using Symeza.ProSystem.Trace;
 using System;
 using System.Collections.Generic;
@@ -77,12 +76,13 @@ namespace Symeza.Sync {
 		public Guid OperationStepId { get; set; }
 
 		/// <summary>
-		/// After a create or change, the current parent on side 1 (side 2 if side 1 has none) is
-		/// stored as the last synced parent. This throws if neither side has a parent.
+		/// After a create, change, rename or move, the parent on the side that changed it (side 1
+		/// unless only side 2 moved or side 1 has none) is stored as the last synced parent. This
+		/// throws if neither side has a parent.
 		/// </summary>
 		bool ISyncState.SubmitSynchronisation(ChangeType successfulAction) {
-			if (successfulAction == ChangeType.Changed || successfulAction == ChangeType.Create) {
-				if (Parents[0] != null) {
+			if ((successfulAction & (ChangeType.Content | ChangeType.Create | ChangeType.Rename)) != ChangeType.None) {
+				if (Parents[0] != null && (Parents[0].Id != LastSyncParentId || Parents[1] == null)) {
 					LastSyncParentId = Parents[0].Id;
 				} else {
 					LastSyncParentId = Parents[1].Id;
@@ -93,6 +93,7 @@ namespace Symeza.Sync {
 
 		bool ISyncState.SetSyncStateState(ISynchronizerDataService synchronizerDataService, SyncState newState, Guid accessInfoId) {
 			if (SyncState != newState) {
+				SyncState = newState;
 				log.Info(string.Format("Change syncstate for AccessInfoId: {0} to {1}", Id, SyncState));
 				synchronizerDataService.UpdateSyncInformationState(Id, accessInfoId, (int)SyncState);
 			}
@@ -343,7 +344,7 @@ namespace Symeza.Sync {
 				// synchronize it.
 				if (Parents[1].Id.ToString() == provider[1].GetRootId() && !provider[1].CanSynchronizeRoot(SyncStates[1])) {
 					message = string.Empty;
-					return SynchronizationState.NotSupported;
+					return SynchronizationState.NotInSyncArea;
 				}
 			}
 			// A state of None falls back to the state stored when the row was loaded.
@@ -353,8 +354,8 @@ namespace Symeza.Sync {
 				case SyncState.Suspended:
 					message = string.Empty;
 					return SynchronizationState.Aborted;
-				case SyncState.SaveSynchronization:
-				case SyncState.ErrorFile:
+				case SyncState.SyncWishCanceled:
+				case SyncState.SyncErrorDataIntegrityPossible:
 				case SyncState.ErrorConnection:
 					message = String.Format(MessageResources.HasSynchronizationError, SyncStates[0].Name);
 					return SynchronizationState.Error;
@@ -363,25 +364,25 @@ namespace Symeza.Sync {
 					var file2Changed = SyncStates[1].NeedToSynchronize();
 					if (file1Changed && file2Changed) {
 						message = string.Format(MessageResources.ItemChangedOnBothSide, SyncStates[0].Name);
-						return SynchronizationState.Question;
+						return SynchronizationState.NotUpToDate;
 					}
 					if (file1Changed) {
 						message = string.Format(MessageResources.LocalItemChanged, SyncStates[0].Name);
-						return SynchronizationState.Question;
+						return SynchronizationState.NotUpToDate;
 					}
 					if (file2Changed) {
 						message = string.Format(MessageResources.RemoteItemChanged, SyncStates[0].Name);
-						return SynchronizationState.Question;
+						return SynchronizationState.NotUpToDate;
 					}
 					message = string.Empty;
-					return SynchronizationState.Success;
+					return SynchronizationState.Ok;
 				// Success maps to NotSupported.
 				case SyncState.Success:
 					message = string.Empty;
-					return SynchronizationState.NotSupported;
+					return SynchronizationState.NotInSyncArea;
 				default:
 					message = string.Empty;
-					return SynchronizationState.Success;
+					return SynchronizationState.Ok;
 			}
 		}
 
@@ -393,12 +394,27 @@ namespace Symeza.Sync {
 			return String.Format("{0}: {1} {2}", LastSyncName, _SyncState[0], _SyncState[1]);
 		}
 
+		/// <summary>
+		/// The sides whose version moved since the last synchronisation: side 1 gives
+		/// Provider1ToProvider2, side 2 Provider2ToProvider1, both Conflict.
+		/// </summary>
+		public SynchronizeDirection NeedToSynchronize() {
+			var result = SynchronizeDirection.None;
+			if (NeedToSynchronize(SynchronizeDirection.Provider1ToProvider2)) {
+				result |= SynchronizeDirection.Provider1ToProvider2;
+			}
+			if (NeedToSynchronize(SynchronizeDirection.Provider2ToProvider1)) {
+				result |= SynchronizeDirection.Provider2ToProvider1;
+			}
+			return result;
+		}
+
 		internal bool NeedToSynchronize(SynchronizeDirection syncDirection) {
 			switch (syncDirection) {
-				case SynchronizeDirection.FromSource1: {
+				case SynchronizeDirection.Provider1ToProvider2: {
 						return _SyncState[0].LastSyncVersion != _SyncState[0].Version;
 					}
-				case SynchronizeDirection.FromSource2: {
+				case SynchronizeDirection.Provider2ToProvider1: {
 						return _SyncState[1].LastSyncVersion != _SyncState[1].Version;
 					}
 			}
@@ -538,7 +554,7 @@ namespace Symeza.Sync {
 		}
 
 		internal bool HasSynchronisationError() {
-			return SyncState == SyncState.ErrorConnection || SyncState == SyncState.ErrorFile;
+			return SyncState == SyncState.ErrorConnection || SyncState == SyncState.SyncErrorDataIntegrityPossible;
 		}
 
 		internal bool IsDeletedFolder() {

@@ -281,7 +281,7 @@ namespace Symeza.Sync
                                     // entry and logs the rejected local change.
                                     if (parentProvider1 && parentProvider2)
                                     {
-                                        _SynchronizeStatistic.WriteOperationStep(child.Id, "RejectFolderChange", SynchronizeDirection.Both, ChangeType.Rename, FileSystemType.Folder, child.LastSyncName, child.GetDestinationPath(), child.SyncStates[0].Name, child.SyncStates[1].Name, child.LastSyncParentId.ToString(), child.SyncStates[0].IdParent, child.SyncStates[1].IdParent);
+                                        _SynchronizeStatistic.WriteOperationStep(child.Id, "RejectFolderChange", SynchronizeDirection.Conflict, ChangeType.Rename, FileSystemType.Directory, child.LastSyncName, child.GetDestinationPath(), child.SyncStates[0].Name, child.SyncStates[1].Name, child.LastSyncParentId.ToString(), child.SyncStates[0].IdParent, child.SyncStates[1].IdParent);
                                         tracer.Info("We have changes on a folder in PROOM and local. We use the PROOM entry", child);
                                         child.UseProom(synchronizerDataService);
                                     }
@@ -317,7 +317,7 @@ namespace Symeza.Sync
 
                                     if (!child.IsNew())
                                     {
-                                        if (direction == SynchronizeDirection.Both)
+                                        if (direction == SynchronizeDirection.Conflict)
                                         {
                                             var s1 = child.SyncStates[0].FileState;
                                             var s2 = child.SyncStates[1].FileState;
@@ -352,7 +352,7 @@ namespace Symeza.Sync
                                                 // yielded child, then restored to a content change
                                                 // and saved.
                                                 var syncstate = child.SyncStates[idxRenameChanged];
-                                                syncstate.FileState = ChangeType.NoChange;
+                                                syncstate.FileState = ChangeType.None;
                                                 var version = syncstate.LastSyncVersion;
                                                 syncstate.Version = syncstate.LastSyncVersion;
                                                 yield return child;
@@ -459,9 +459,9 @@ namespace Symeza.Sync
                     Id = syncState.Id,
                     IdParent = syncState.IdParent,
                     Name = newname,
-                    Type = conflictState.IsFolder ? FileSystemType.Folder : FileSystemType.File
+                    Type = conflictState.IsFolder ? FileSystemType.Directory : FileSystemType.File
                 };
-                _SynchronizeStatistic.WriteOperationStep(conflictState.Id, "CONFLICT", SynchronizeDirection.NoSynchronizationRequired, ChangeType.NoChange, data.Type, newname, conflictState.GetDestinationPath(), syncState.Name, newname);
+                _SynchronizeStatistic.WriteOperationStep(conflictState.Id, "CONFLICT", SynchronizeDirection.None, ChangeType.None, data.Type, newname, conflictState.GetDestinationPath(), syncState.Name, newname);
 
                 try
                 {
@@ -473,7 +473,7 @@ namespace Symeza.Sync
                         log.Info("Fileoperation return null");
                         return false;
                     }
-                    else if (result.State == Result.Done)
+                    else if (result.State == Result.OK)
                     {
                         log.Info("the lokal filename has been changed");
                         syncState.Name = newname;

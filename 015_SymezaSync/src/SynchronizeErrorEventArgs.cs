@@ -14,7 +14,7 @@ namespace Symeza.Sync
         /// </summary>
         public SynchronizeErrorEventArgs()
         {
-            State = ResultError.NotDefined;
+            State = ResultError.None;
             Message = string.Empty;
             ForceStop = false;
         }

@@ -25,7 +25,7 @@ namespace Symeza.Sync
         /// Static so it survives across instances: a forced refresh reports the state of the
         /// previous real run.
         /// </summary>
-        private static SynchronizeState _LastState = SynchronizeState.Success;
+        private static SynchronizeState _LastState = SynchronizeState.StartFinish;
 
         /// <summary>
         /// ID of the Operation
@@ -202,7 +202,7 @@ namespace Symeza.Sync
         {
             using (log.GetDebugMethodTracer())
             {
-                SynchronizeState state = SynchronizeState.Success;
+                SynchronizeState state = SynchronizeState.StartFinish;
 
                 _synchronizerDataService.UpdateOperationEnd(
                     new Operation()

@@ -1,6 +1,3 @@
-using Symeza.Sync.Contracts;
-using Symeza.Sync.Contracts.Exceptions;
-using Symeza.Sync.DataAccess.Constants;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.DataAccess.Models;
 using System;
@@ -281,7 +278,7 @@ namespace Symeza.Sync
         var rootid2 = _provider[1].GetRootId();
         if (_synchronizerDataService.GetSyncInformationCountById1AndId2(rootid1, rootid2, _syncSettings.AccessInfoId) == 0)
         {
-          var syncStateFile = new SyncStateFile(_syncSettings.AccessInfoId) { Id = Guid.Empty, SyncState = SyncState.SyncWish };
+          var syncStateFile = new SyncStateFile(_syncSettings.AccessInfoId) { Id = Guid.Empty, SyncState = SyncState.None };
 
           syncStateFile.SyncStates[0].Id = rootid1;
           syncStateFile.SyncStates[0].IdParent = string.Empty;
@@ -343,14 +340,14 @@ namespace Symeza.Sync
                         return;
                       }
 
-                      // ChangeIdRead items are skipped on purpose; for the write directions both
+                      // Conflict items are skipped on purpose; for the write directions both
                       // providers must agree before the file is synchronized, otherwise the item
                       // is left for a later run.
                       var d = fileToSync.NeedToSynchronize();
                       switch (d)
                       {
-                        case SynchronizeDirection.ClassicChange:
-                        case SynchronizeDirection.ChangeIdWrite:
+                        case SynchronizeDirection.Provider1ToProvider2:
+                        case SynchronizeDirection.Provider2ToProvider1:
                           if (!(_provider[0].CanSynchronize(d, fileToSync.SyncStates[0], fileToSync.SyncStates[1]) && _provider[1].CanSynchronize(d, fileToSync.SyncStates[1], fileToSync.SyncStates[0])))
                           {
                             continue;
@@ -361,7 +358,7 @@ namespace Symeza.Sync
                           forceRefresh |= _ForceRefreshWasSet;
                           _ForceRefreshWasSet = false;
                           break;
-                        case SynchronizeDirection.ChangeIdRead:
+                        case SynchronizeDirection.Conflict:
                           break;
                       }
                     }
@@ -520,9 +517,9 @@ namespace Symeza.Sync
     {
       if (e is System.IO.IOException)
       {
-        return ResultError.NamesServerIOException;
+        return ResultError.IOException;
       }
-      return ResultError.NamesServerException;
+      return ResultError.GeneralException;
     }
 
     /// <summary>
@@ -533,7 +530,7 @@ namespace Symeza.Sync
     {
       if (!ExceptionChecker.IsImportant(e))
       {
-        return SyncState.Sync;
+        return SyncState.None;
       }
       return SyncState.SyncErrorDataIntegrityPossible;
 
@@ -558,7 +555,7 @@ namespace Symeza.Sync
 
         // Starts from Sync; the error branches below override it, and a Cancel result keeps Sync
         // and is saved unchanged.
-        currentSyncState.SyncState = SyncState.Sync;
+        currentSyncState.SyncState = SyncState.None;
 
         if (resultFileOperation.State == Result.OK)
         {
@@ -580,10 +577,11 @@ namespace Symeza.Sync
             int index;
             int indexSource;
             var sync = currentSyncState.NeedToSynchronize();
-            // ClassicChange writes to index 0 from source index 1; every other direction reaching
-            // here uses the opposite pair. The source slot is then overwritten with what the
-            // destination provider reports.
-            if (sync == SynchronizeDirection.ClassicChange)
+            // An upload (Provider1ToProvider2) has its source at index 0 and its destination at
+            // index 1; a download the opposite pair. Despite their names, index is the source and
+            // indexSource the destination slot, which is overwritten with what the destination
+            // provider reports.
+            if (sync == SynchronizeDirection.Provider1ToProvider2)
             {
               index = 0;
               indexSource = 1;
@@ -597,7 +595,7 @@ namespace Symeza.Sync
             #region if a new file or directory we got a new id
             // A created item gets its id from the operation result, so the stored id for the new
             // copy must be replaced before it is saved.
-            if (data.Action == ChangeType.New)
+            if (data.Action == ChangeType.Create)
             {
               currentSyncState.SyncStates[indexSource].Id = resultFileOperation.NewId;
             }
@@ -626,7 +624,7 @@ namespace Symeza.Sync
 
             #region refresh information from the server if the action was a move
 
-            if (data.Action == ChangeType.Move)
+            if (data.Action == ChangeType.Rename)
             {
               fsd.GetSourceInformation();
             }
@@ -659,7 +657,7 @@ namespace Symeza.Sync
               currentSyncState.SyncStates[1].Name));
           switch (resultFileOperation.AdvancedState)
           {
-            case ResultError.FileNotAvailable:
+            case ResultError.FileNotExists:
               {
                 // Paths too long to handle are parked as SyncWishCanceled and saved immediately,
                 // skipping the integrity error below.
@@ -670,16 +668,16 @@ namespace Symeza.Sync
                   return;
                 }
                 // dies geschieht wenn versehtntlich eine Datei direkt in PROOM geloche wird
-                if (data.Action != ChangeType.New)
+                if (data.Action != ChangeType.Create)
                 {
                   currentSyncState.SyncState = SyncState.SyncErrorDataIntegrityPossible;
                 }
               }
               break;
-            case ResultError.NoAccessRight:
+            case ResultError.Authorisation:
               {
                 currentSyncState.SyncState = SyncState.SyncErrorDataIntegrityPossible;
-                if (currentSyncState.NeedToSynchronize() == SynchronizeDirection.ClassicChange)
+                if (currentSyncState.NeedToSynchronize() == SynchronizeDirection.Provider1ToProvider2)
                 {
                   //es geht von proom nach local und die datei ist auf proom gelöscht worden
                   if (data.Action == ChangeType.Delete)
@@ -699,7 +697,7 @@ namespace Symeza.Sync
               {
                 // A failed creation is cancelled rather than flagged, since nothing exists on the
                 // destination yet.
-                currentSyncState.SyncState = data.Action == ChangeType.New ? SyncState.SyncWishCanceled : SyncState.SyncErrorDataIntegrityPossible;
+                currentSyncState.SyncState = data.Action == ChangeType.Create ? SyncState.SyncWishCanceled : SyncState.SyncErrorDataIntegrityPossible;
               }
               break;
           }
@@ -1106,7 +1104,7 @@ namespace Symeza.Sync
 
     /// <summary>
     /// Builds the resource key from the direction prefix, msgId and an OK or Error suffix. For
-    /// example msgId "Copy", ClassicChange and result "ok/1" give "PROOMCopyOK". "CONFLICT" is used
+    /// example msgId "Copy", Provider1ToProvider2 and result "ok/1" give "PROOMCopyOK". "CONFLICT" is used
     /// as given.
     /// </summary>
     public static string CreateMessageString(string msgId, string fileName, SynchronizeDirection direction, string result, string para1, string para2, string para3, string para4, string para5)
@@ -1115,7 +1113,7 @@ namespace Symeza.Sync
 
       if (msgId != "CONFLICT")
       {
-        resID = direction == SynchronizeDirection.ClassicChange ? "PROOM" : "LOCAL";
+        resID = direction == SynchronizeDirection.Provider1ToProvider2 ? "PROOM" : "LOCAL";
         resID += msgId;
 
         if (!string.IsNullOrEmpty(result))

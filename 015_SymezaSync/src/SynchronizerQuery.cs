@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Symeza.Sync.Contracts;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.DataAccess.Models;
 
@@ -49,7 +48,7 @@ namespace Symeza.Sync
             var message = Synchronizer.CreateMessageString(step.MsgId, step.Name, direction, step.Result, step.Para1, step.Para2, step.Para3, step.Para4, step.Para5);
             // Only the part of Result before the first '/' is compared, ignoring case, so
             // "ok/anything" counts as Synchronized. A null or other Result gives Error.
-            var state = step.Result?.Split('/')[0].ToUpper() == "OK" ? SyncOperationState.Synchronized : SyncOperationState.Error;
+            var state = step.Result?.Split('/')[0].ToUpper() == "OK" ? SyncOperationState.OK : SyncOperationState.Error;
             // The account name is null when no access info matches the step's AccessInfoId.
             return new SyncOperationStep(accessInfos.FirstOrDefault(x => x.Id == step.AccessInfoId)?.Name)
             {
@@ -68,7 +67,7 @@ namespace Symeza.Sync
                 OperationState = state,
                 MessageResourceId = step.MsgId,
                 FileType = (step.MsgId.IndexOf("Folder", StringComparison.InvariantCultureIgnoreCase) >= 0)
-                 ? FileSystemType.Folder
+                 ? FileSystemType.Directory
                  : FileSystemType.File,
             };
         }
@@ -145,7 +144,7 @@ namespace Symeza.Sync
                     Id = element.Id,
                     Message = element.Result,
                     AdvanceMessage = element.ResultMessage,
-                    Upload = element.Direction == SynchronizeDirection.Local,
+                    Upload = element.Direction == SynchronizeDirection.Provider1ToProvider2,
                     Action = element.Action.ToString(),
                     IsFolder = element.IsFolder,
                     AccountName = account?.Name,

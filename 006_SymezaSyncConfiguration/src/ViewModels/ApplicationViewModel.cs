@@ -12,13 +12,8 @@ using Symeza.Sync.Configuration.Presentation;
 using Symeza.Sync.Configuration.Properties;
 using Symeza.Sync.Configuration.Services.Interfaces;
 using Symeza.Sync.Configuration.ViewModels.Service;
-using Symeza.Sync.Contracts;
-using Symeza.Sync.Contracts.Device;
-using Symeza.Sync.Contracts.Enums;
-using Symeza.Sync.DataAccess.Helper;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.IO;
-using Symeza.Sync.Synchronizer;
 using Symeza.ViewModel;
 
 namespace Symeza.Sync.Configuration.ViewModels

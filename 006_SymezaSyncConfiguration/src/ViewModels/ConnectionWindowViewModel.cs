@@ -4,10 +4,8 @@ using Symeza.Sync.Configuration.Presentation;
 using Symeza.Sync.Configuration.Services.Interfaces;
 using Symeza.Sync.Configuration.ViewModels.Controls;
 using Symeza.Sync.Configuration.ViewModels.Service;
-using Symeza.Sync.DataAccess.Helper;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.DataAccess.Models;
-using Symeza.Sync.Presentation.Models;
 
 namespace Symeza.Sync.Configuration.ViewModels
 {

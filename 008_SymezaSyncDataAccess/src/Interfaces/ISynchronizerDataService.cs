@@ -17,6 +17,11 @@ namespace Symeza.Sync.DataAccess.Interfaces
 
 		int GetSyncInformationCountById1AndId2(string id1, string id2, Guid accessInfoId);
 
+		/// <summary>
+		/// The first pair of any account whose side 1 has this id, or null.
+		/// </summary>
+		SyncInformation GetSyncInformationById1(string id1);
+
 		void InsertSyncInformation(SyncInformation syncInformation, IDbConnection connection);
 
 		int UpdateSyncInformation(SyncInformation syncInformation, IDbConnection connection);

@@ -60,7 +60,7 @@ namespace Symeza.Proteam.Web.Model
         {
             string publicKey =
                 "<BitStrength>1024</BitStrength><RSAKeyValue>" +
-                "<Modulus>x0LFHBk7tTg29AHvDcU8RlEf9/rl0s8LMhp/88n+p2lunmn9fjpMzh4f/vaqHEbHCo7vrDhlThFoXJfCcvdPgU20NZsVJI648VU03P5tFxCMPVEO5rcArWoAinRvQwuwsQ704s/4cF8alwbgVkPuc3+A0t97fJ0uymVR2WU7/zM=</Modulus>" +
+                "<Modulus>6kHc45u0JMP9r0zmZf+hUBdluMPRrGcz8NBCuUoAf+YB2wK92JGv4q5cFCMxNOA7zUA5VrLUUfkD54xPInW0K6/0M+ZGL78WvnNCd3ltJb/Q+vvB67fd0Fd0rnEUGFrGgeesXzTw7lddPwmC0yoQU3HLh6baCKUGK/rVhZgZ3I8=</Modulus>" +
                 "<Exponent>AQAB</Exponent></RSAKeyValue>";
 
             return publicKey;
@@ -70,14 +70,14 @@ namespace Symeza.Proteam.Web.Model
         {
             string privateKey =
                 "<BitStrength>1024</BitStrength><RSAKeyValue>" +
-                "<Modulus>x0LFHBk7tTg29AHvDcU8RlEf9/rl0s8LMhp/88n+p2lunmn9fjpMzh4f/vaqHEbHCo7vrDhlThFoXJfCcvdPgU20NZsVJI648VU03P5tFxCMPVEO5rcArWoAinRvQwuwsQ704s/4cF8alwbgVkPuc3+A0t97fJ0uymVR2WU7/zM=</Modulus>" +
+                "<Modulus>6kHc45u0JMP9r0zmZf+hUBdluMPRrGcz8NBCuUoAf+YB2wK92JGv4q5cFCMxNOA7zUA5VrLUUfkD54xPInW0K6/0M+ZGL78WvnNCd3ltJb/Q+vvB67fd0Fd0rnEUGFrGgeesXzTw7lddPwmC0yoQU3HLh6baCKUGK/rVhZgZ3I8=</Modulus>" +
                 "<Exponent>AQAB</Exponent>" +
-                "<P>RSA_P_PLACEHOLDER</P>" +
-                "<Q>RSA_Q_PLACEHOLDER</Q>" +
-                "<DP>RSA_DP_PLACEHOLDER</DP>" +
-                "<DQ>RSA_DQ_PLACEHOLDER</DQ>" +
-                "<InverseQ>RSA_INVERSEQ_PLACEHOLDER</InverseQ>" +
-                "<D>RSA_D_PLACEHOLDER</D></RSAKeyValue>";
+                "<P>/pfN11SU7dU94Q8lLcvi/5JsAk8OOE9wUlT2rqdGaAhuCgcLo8tAR0rSwTnp0j8iTW3C87ca+Se0whDMcOpFqQ==</P>" +
+                "<Q>641Juk3lfNMOmiThV0fcXhN+grtbD5Ez089bAUD8FGcHq02t80fw8N6Z6SrSzwjzLDAjFx7lOM/GDI626d6Ddw==</Q>" +
+                "<DP>a3CSvIGETA4GjBjBHt+BD0uyaxMDtD3J7+TNKY2MB9Eu5upsPhZDLRLleAfBpilgh35/nCw0pNrdzFwcerZS6Q==</DP>" +
+                "<DQ>V884z+HgDfNj+ySKeI4KYWuk+rk7TgdUKb6f70y5bCWoXzy6/vkvoatp9tkG8zUj6bIcMq9Kxi32Z5IAMBjKKw==</DQ>" +
+                "<InverseQ>grRESmk9jcTT0GMFjh022mYNPSBre098bwV7U8MwSXbBKSxfpgNBzBaN9PR69NcwdGggBR2pERzEugXdxJrMqg==</InverseQ>" +
+                "<D>5DEEWzNxZ98DX6ApT3KUUNB55mHZ/XcKwaodVSEhG3WSmSUyiaRhEQ+H4pXlePx1RJsrP6kz6iYIB6ZF7+t4dLib550LW7fDXoGkj6N28qTuDjuWxxkQJdxjy/bgHJVZdigT+OCu/2tFr8e4J3tWlAcNbD/uLczmou/OLKBOOgE=</D></RSAKeyValue>";
 
             return privateKey;
         }

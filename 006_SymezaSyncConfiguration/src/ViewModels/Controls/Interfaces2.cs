@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 
-using Symeza.Sync.Configuration.Commands.SyncCommands;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.Configuration.ViewModels.Controls;
 using Symeza.Sync.Configuration.Views;
@@ -13,9 +12,6 @@ using System.Threading.Tasks;
 using Symeza.ViewModel;
 using Symeza.Sync.Configuration.Commands.AsyncCommands;
 using Symeza.Sync.Configuration.Presentation;
-using Symeza.Sync.Jobs.Configurations;
-using Symeza.Sync.Jobs.Configurations.Models;
-using Symeza.Sync.IO.Entities;
 
 
 namespace Symeza.Sync.Configuration.ViewModels.Controls

@@ -23,9 +23,17 @@ namespace Symeza.Sync.Proom
         // cache stays null and is read again on the next access.
         if (_PCId == null)
         {
-          var mos = new System.Management.ManagementClass("Win32_ComputerSystemProduct");
-          var moc = mos.GetInstances();
-          _PCId = moc.OfType<System.Management.ManagementObject>().FirstOrDefault().Properties["UUID"].Value?.ToString();
+          try
+          {
+            var mos = new System.Management.ManagementClass("Win32_ComputerSystemProduct");
+            var moc = mos.GetInstances();
+            _PCId = moc.OfType<System.Management.ManagementObject>().FirstOrDefault().Properties["UUID"].Value?.ToString();
+          }
+          catch (NotImplementedException)
+          {
+            // No WMI (Mono): the operating system's machine id stands in for the UUID.
+            _PCId = System.IO.File.ReadAllText("/etc/machine-id").Trim();
+          }
         }
         return _PCId;
       }
@@ -39,9 +47,17 @@ namespace Symeza.Sync.Proom
         // the UUID.
         if (_CPUId == null)
         {
-          System.Management.ManagementClass mc = new System.Management.ManagementClass("win32_processor");
-          System.Management.ManagementObjectCollection moc = mc.GetInstances();
-          _CPUId = moc.OfType<System.Management.ManagementObject>().FirstOrDefault().Properties["processorID"].Value.ToString();
+          try
+          {
+            System.Management.ManagementClass mc = new System.Management.ManagementClass("win32_processor");
+            System.Management.ManagementObjectCollection moc = mc.GetInstances();
+            _CPUId = moc.OfType<System.Management.ManagementObject>().FirstOrDefault().Properties["processorID"].Value.ToString();
+          }
+          catch (NotImplementedException)
+          {
+            // No WMI (Mono): there is no processor id to recognise.
+            _CPUId = string.Empty;
+          }
         }
         return _CPUId;
       }
@@ -131,12 +147,12 @@ namespace Symeza.Sync.Proom
 
     public static string CreatePublicKey()
     {
-      return "<RSAKeyValue><Modulus>x0LFHBk7tTg29AHvDcU8RlEf9/rl0s8LMhp/88n+p2lunmn9fjpMzh4f/vaqHEbHCo7vrDhlThFoXJfCcvdPgU20NZsVJI648VU03P5tFxCMPVEO5rcArWoAinRvQwuwsQ704s/4cF8alwbgVkPuc3+A0t97fJ0uymVR2WU7/zM=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+      return "<RSAKeyValue><Modulus>6kHc45u0JMP9r0zmZf+hUBdluMPRrGcz8NBCuUoAf+YB2wK92JGv4q5cFCMxNOA7zUA5VrLUUfkD54xPInW0K6/0M+ZGL78WvnNCd3ltJb/Q+vvB67fd0Fd0rnEUGFrGgeesXzTw7lddPwmC0yoQU3HLh6baCKUGK/rVhZgZ3I8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
     }
 
     internal static string CreatePrivateKey()
     {
-      return "<RSAKeyValue><Modulus>MODULUS_PLACEHOLDER</Modulus><Exponent>EXPONENT_PLACEHOLDER</Exponent><P>P_PLACEHOLDER</P><Q>Q_PLACEHOLDER</Q><DP>DP_PLACEHOLDER</DP><DQ>DQ_PLACEHOLDER</DQ><InverseQ>INVERSEQ_PLACEHOLDER</InverseQ><D>D_PLACEHOLDER</D></RSAKeyValue>";
+      return "<RSAKeyValue><Modulus>6kHc45u0JMP9r0zmZf+hUBdluMPRrGcz8NBCuUoAf+YB2wK92JGv4q5cFCMxNOA7zUA5VrLUUfkD54xPInW0K6/0M+ZGL78WvnNCd3ltJb/Q+vvB67fd0Fd0rnEUGFrGgeesXzTw7lddPwmC0yoQU3HLh6baCKUGK/rVhZgZ3I8=</Modulus><Exponent>AQAB</Exponent><P>/pfN11SU7dU94Q8lLcvi/5JsAk8OOE9wUlT2rqdGaAhuCgcLo8tAR0rSwTnp0j8iTW3C87ca+Se0whDMcOpFqQ==</P><Q>641Juk3lfNMOmiThV0fcXhN+grtbD5Ez089bAUD8FGcHq02t80fw8N6Z6SrSzwjzLDAjFx7lOM/GDI626d6Ddw==</Q><DP>a3CSvIGETA4GjBjBHt+BD0uyaxMDtD3J7+TNKY2MB9Eu5upsPhZDLRLleAfBpilgh35/nCw0pNrdzFwcerZS6Q==</DP><DQ>V884z+HgDfNj+ySKeI4KYWuk+rk7TgdUKb6f70y5bCWoXzy6/vkvoatp9tkG8zUj6bIcMq9Kxi32Z5IAMBjKKw==</DQ><InverseQ>grRESmk9jcTT0GMFjh022mYNPSBre098bwV7U8MwSXbBKSxfpgNBzBaN9PR69NcwdGggBR2pERzEugXdxJrMqg==</InverseQ><D>5DEEWzNxZ98DX6ApT3KUUNB55mHZ/XcKwaodVSEhG3WSmSUyiaRhEQ+H4pXlePx1RJsrP6kz6iYIB6ZF7+t4dLib550LW7fDXoGkj6N28qTuDjuWxxkQJdxjy/bgHJVZdigT+OCu/2tFr8e4J3tWlAcNbD/uLczmou/OLKBOOgE=</D></RSAKeyValue>";
     }
   }
 }

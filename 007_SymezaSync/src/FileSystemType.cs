@@ -1,0 +1,9 @@
+namespace Symeza.Sync
+{
+    public enum FileSystemType
+    {
+        Unknown,
+        File,
+        Directory
+    }
+}
