@@ -5,7 +5,7 @@ using Symeza.Sync.DataAccess.Interfaces;
 namespace Symeza.Sync.Proom
 {
     // Transitional: the remote provider is written with its own issue.
-    public class SyncProvider : IDataProvider
+    public class SyncProvider : IDataProvider, IProomService
     {
         public SyncProvider(string name, SyncSettings syncSettings, IProomSyncDataService proomSyncDataService) { }
         public ProviderType Type => ProviderType.RemoteFilesystem;
@@ -31,6 +31,8 @@ namespace Symeza.Sync.Proom
         public string CreateNameForRootElement(string name) => throw new NotImplementedException();
         public void SetNewNameForRootElement(string id, string name) => throw new NotImplementedException();
         public void SetSynchronizingFlag(bool synchronizing) => throw new NotImplementedException();
+        public System.Collections.Generic.IEnumerable<ProjectSpaceData> GetProjectInformation() => throw new NotImplementedException();
+        public FileLinkResult GetFileLink(string id) => throw new NotImplementedException();
         public void Dispose() { }
     }
 }
