@@ -120,8 +120,8 @@ namespace Symeza.Sync.Service
         {
             var osVersion = Environment.OSVersion;
 
-            // Vista and later
-            if (osVersion.Version.Major >= 6)
+            // Windows Vista and later; other systems have no kernel32 to register with
+            if (osVersion.Platform == PlatformID.Win32NT && osVersion.Version.Major >= 6)
             {
                 try
                 {

@@ -768,17 +768,22 @@ namespace Symeza.Sync.Service
 
   public class IPCModule
   {
+    /// <summary>
+    /// Mono refuses a secured IPC channel, so security is asked for on Windows only.
+    /// </summary>
+    private static bool EnsureSecurity => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
     public static void StartIPCServer()
     {
       IpcChannel channel = new IpcChannel("localhost:9090");
-      ChannelServices.RegisterChannel(channel, true);
+      ChannelServices.RegisterChannel(channel, EnsureSecurity);
       RemotingConfiguration.RegisterWellKnownServiceType(typeof(IPCMessage), "IPCMessage.rem", WellKnownObjectMode.Singleton);
     }
 
     public static void StartIPCClientAndSendMessage()
     {
       IpcChannel channel = new IpcChannel();
-      ChannelServices.RegisterChannel(channel, true);
+      ChannelServices.RegisterChannel(channel, EnsureSecurity);
 
       WellKnownClientTypeEntry wellKnownClient = new WellKnownClientTypeEntry(typeof(IPCMessage), "ipc://localhost:9090/IPCMessage.rem");
 

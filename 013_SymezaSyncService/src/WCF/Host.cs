@@ -20,18 +20,16 @@ namespace Symeza.Sync.Service.WCF
             {
                 ServiceHost host = new ServiceHost(o);
 
-                NetNamedPipeBinding binding = new NetNamedPipeBinding();
                 // Configuration messages may be large, so the size limit is raised to the maximum;
-                // the query binding keeps the default.
-                binding.MaxReceivedMessageSize = int.MaxValue;
-                // A 10-day receive timeout keeps idle pipe sessions from being dropped.
-                binding.ReceiveTimeout = TimeSpan.FromDays(10);
+                // the query binding keeps the default. A 10-day receive timeout keeps idle
+                // sessions from being dropped.
+                var binding = ServiceEndpoints.CreateBinding(true);
 
                 methodTracer.Trace("new", binding.CloseTimeout, binding.OpenTimeout, binding.ReceiveTimeout, binding.SendTimeout);
 
-                // Both hosts listen on local named pipes only, under distinct addresses, so the
-                // two endpoints never collide.
-                host.AddServiceEndpoint(typeof(IConfigurationService), binding, "net.pipe://localhost/ProomSynchronizer");
+                // Both hosts listen on this machine only, under distinct addresses, so the two
+                // endpoints never collide.
+                host.AddServiceEndpoint(typeof(IConfigurationService), binding, ServiceEndpoints.GetAddress(ServiceEndpoints.ConfigurationName));
                 host.Open();
                 return host;
             }
@@ -46,12 +44,11 @@ namespace Symeza.Sync.Service.WCF
             {
                 ServiceHost host = new ServiceHost(o);
 
-                NetNamedPipeBinding binding = new NetNamedPipeBinding();
-                binding.ReceiveTimeout = TimeSpan.FromDays(10);
+                var binding = ServiceEndpoints.CreateBinding(false);
 
                 methodTracer.Trace("new", binding.CloseTimeout, binding.OpenTimeout, binding.ReceiveTimeout, binding.SendTimeout);
 
-                host.AddServiceEndpoint(typeof(IQueryService), binding, "net.pipe://localhost/ProomSynchronizerQuery");
+                host.AddServiceEndpoint(typeof(IQueryService), binding, ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName));
                 host.Open();
                 return host;
             }
