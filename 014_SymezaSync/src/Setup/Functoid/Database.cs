@@ -19,7 +19,7 @@ namespace Symeza.Sync.Setup.Functoid
             try
             {
 
-                    string folderName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SYMEZA\\PROOM");
+                    string folderName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SYMEZA", "PROOM");
                 if (!Directory.Exists(folderName))
                 {
                     Directory.CreateDirectory(folderName);
