@@ -78,8 +78,12 @@ namespace Symeza.Sync.Service
     {
       lock (_InTimerLock)
       {
+        // A request during a cycle is kept for when the cycle ends.
         if (_InTimer)
+        {
+          _ForceRefreshAgain = true;
           return;
+        }
       }
       _Timer.Enabled = false;
       StartTimer(2000);
@@ -517,6 +521,8 @@ namespace Symeza.Sync.Service
     {
         var errorCount = 0;
         var cancelCount = 0;
+        SyncOperationStep lastStep = null;
+        SyncOperationStep lastError = null;
         var count = e.GetCount(synchronizeDirection, changeType, p =>
         {
             if (p.OperationState == SyncOperationState.Error)
@@ -524,17 +530,29 @@ namespace Symeza.Sync.Service
                 if (p.Result.Contains("Cancel"))
                     cancelCount++;
                 else
+                {
                     errorCount++;
+                    lastError = p;
+                }
             }
+            else
+                lastStep = p;
         }, fileSystemType);
         count -= cancelCount;
         if (count > 0)
         {
+            var total = count;
             count -= errorCount;
+            // The texts name one item by path and name, or give counts and a path, and use up to
+            // four placeholders, so the arguments follow that shape.
             if (count > 0)
-                AddLineMessage(msg, string.Format(getMessage(count, true), count));
+                AddLineMessage(msg, count == 1
+                    ? string.Format(getMessage(count, true), lastStep.Path, lastStep.FileName, lastStep.FileName, string.Empty)
+                    : string.Format(getMessage(count, true), count, lastStep.Path, lastStep.Path, lastStep.FileName));
             if (errorCount > 0)
-                AddLineMessage(msg, string.Format(getMessage(errorCount, false), errorCount));
+                AddLineMessage(msg, errorCount == 1
+                    ? string.Format(getMessage(errorCount, false), lastError.Path, lastError.FileName, lastError.ResultMessage, lastError.ResultMessage)
+                    : string.Format(getMessage(errorCount, false), errorCount, total, lastError.Path, lastError.ResultMessage));
         }
     }
 

@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Text;
+using Symeza.Proom.ClientApi;
+using Symeza.Proom.ClientApi.Sync;
+using Xunit;
+
+namespace Symeza.Sync.Tests
+{
+    /// <summary>
+    /// The remote-server stand-in, the service and the configurator stand-in as processes, as a
+    /// user starts them; the account synchronises the project space "Room".
+    /// </summary>
+    public sealed class ServiceRun : IDisposable
+    {
+        public readonly StandInServer Server = new StandInServer(
+            "{\"Users\":[{\"LoginName\":\"anna\",\"Password\":\"secret\"}],\"ProjectSpaces\":[{\"Name\":\"Room\"},{\"Name\":\"Other\"}]}");
+        public readonly TestFolder Root = new TestFolder(false);
+        public readonly MonoProgram Service;
+        public readonly MonoProgram Configurator;
+
+        public ServiceRun()
+        {
+            Upload("remote.txt", "from the server");
+            Service = new MonoProgram("Symeza.Sync.Service.exe");
+            Configurator = new MonoProgram("ConfiguratorStandIn.exe", Root.Path, Server.Url, "anna", "secret", "Room");
+            Configurator.WaitForLine(l => l == "registered");
+        }
+
+        public string RoomFolder => Path.Combine(Root.Path, "DefaultAccount", "Room");
+
+        public Connection Connect()
+        {
+            return Connection.Create(new ConnectionSettings { Url = Server.Url, Login = "anna", Password = "secret", Locale = "en" });
+        }
+
+        public Guid RoomRootItem(Connection connection)
+        {
+            var room = connection.GetProjectSpaces(out _, p => { }).Single(s => s.Name == "Room");
+            return connection.GetSyncItems(room.Id).First().ItemId;
+        }
+
+        public void Upload(string name, string content)
+        {
+            using (var connection = Connect())
+            {
+                var bytes = Encoding.UTF8.GetBytes(content);
+                connection.Upload(RoomRootItem(connection), name, null, new MemoryStream(bytes), bytes.Length, null, null);
+            }
+        }
+
+        public string ServerContent(string name)
+        {
+            using (var connection = Connect())
+            {
+                var room = connection.GetProjectSpaces(out _, p => { }).Single(s => s.Name == "Room");
+                var item = connection.GetSyncItems(room.Id).FirstOrDefault(i => i.Name == name);
+                if (item == null)
+                    return null;
+                using (var reader = new StreamReader(connection.Download(item.ItemId)))
+                    return reader.ReadToEnd();
+            }
+        }
+
+        public void Dispose()
+        {
+            // CloseApplication ends the service process.
+            Configurator.Send("close");
+            MonoProgram.Wait(() => Service.HasExited, 60, () => "the service did not end after CloseApplication");
+            Configurator.Dispose();
+            Service.Dispose();
+            Server.Dispose();
+            Root.Dispose();
+        }
+    }
+
+    public class ServiceTests : IClassFixture<ServiceRun>
+    {
+        private readonly ServiceRun _Run;
+
+        public ServiceTests(ServiceRun run)
+        {
+            _Run = run;
+        }
+
+        [Fact]
+        public void ServerFilesArriveLocallyAndLocalFilesOnTheServer()
+        {
+            var remote = Path.Combine(_Run.RoomFolder, "remote.txt");
+            MonoProgram.Wait(() => File.Exists(remote) && File.ReadAllText(remote) == "from the server", 90, () => "remote.txt did not arrive");
+            Assert.False(Directory.Exists(Path.Combine(_Run.Root.Path, "DefaultAccount", "Other")));
+
+            File.WriteAllText(Path.Combine(_Run.RoomFolder, "local.txt"), "from here");
+            MonoProgram.Wait(() => _Run.ServerContent("local.txt") == "from here", 90, () => "local.txt did not arrive on the server");
+
+            // The end-of-run summary reaches the configurator and the run finishes.
+            _Run.Configurator.WaitForLine(l => l.StartsWith("message | Information | ") && l.Contains("was created"));
+            _Run.Configurator.WaitForLine(l => l == "synchronization finished");
+        }
+
+        [Fact]
+        public void StopPausesAndStartResumes()
+        {
+            MonoProgram.Wait(() => Directory.Exists(_Run.RoomFolder), 90, () => "the project space folder did not arrive");
+            var from = _Run.Configurator.LineCount;
+            _Run.Configurator.Send("stop");
+            _Run.Configurator.WaitForLine(l => l == "state | StopNormal", from);
+            File.WriteAllText(Path.Combine(_Run.RoomFolder, "paused.txt"), "later");
+            System.Threading.Thread.Sleep(6000);
+            Assert.Null(_Run.ServerContent("paused.txt"));
+
+            _Run.Configurator.Send("start");
+            _Run.Configurator.WaitForLine(l => l == "start | True | ", from);
+            MonoProgram.Wait(() => _Run.ServerContent("paused.txt") == "later", 90, () => "paused.txt did not arrive after Start");
+        }
+
+        [Fact]
+        public void GetFileLinkAnswersAnUnknownIdWithAnError()
+        {
+            var factory = new ChannelFactory<IQueryService>(ServiceEndpoints.CreateBinding(false), new EndpointAddress(ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName)));
+            IQueryService query = null;
+            MonoProgram.Wait(() =>
+            {
+                try
+                {
+                    query = factory.CreateChannel();
+                    ((IClientChannel)query).Open();
+                    return true;
+                }
+                catch (CommunicationException)
+                {
+                    return false;
+                }
+            }, 90, () => "the query host did not open");
+            var result = query.GetFileLink("no-such-id");
+            Assert.Null(result.Link);
+            Assert.Contains("no-such-id", result.ErrorMessage);
+            factory.Abort();
+        }
+    }
+}
