@@ -111,6 +111,11 @@ namespace Symeza.Proom.ClientApi
                     using (var stream = request.GetRequestStream())
                         stream.Write(data, 0, data.Length);
                 }
+                else if (httpMethod == "POST")
+                {
+                    // Without a length the server's HttpListener answers 411 (Logout).
+                    request.ContentLength = 0;
+                }
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {
                     state.HttpStatus = (int)response.StatusCode;
