@@ -25,6 +25,29 @@ namespace Symeza.Sync.Proom
     internal int Version { get; set; }
 
     /// <summary>
+    /// A copy of an item as the server lists it; Version and ChangeType are set by the decider.
+    /// </summary>
+    internal FileSyncInformation(Proteam.Web.Services.REST.FileSyncItem item)
+    {
+      ItemId = item.ItemId;
+      ParentId = item.ParentId;
+      IsFolder = item.IsFolder;
+      Name = item.Name;
+      Bytes = item.Bytes;
+      Created = item.Created;
+      Modified = item.Modified;
+      CanDelete = item.CanDelete;
+      CanRename = item.CanRename;
+      CanMove = item.CanMove;
+      CanCreateFile = item.CanCreateFile;
+      CanCreateSubFolder = item.CanCreateSubFolder;
+      CanRead = item.CanRead;
+      IsReadOnly = item.IsReadOnly;
+      VersionNumber = item.VersionNumber;
+      FileVersionId = item.FileVersionId;
+    }
+
+    /// <summary>
     /// Objects built from a stored row are marked as existing so Save updates rather than inserts.
     /// </summary>
     public FileSyncInformation(Symeza.Sync.DataAccess.Models.SyncItem syncItem)
@@ -50,8 +73,7 @@ namespace Symeza.Sync.Proom
     }
 
     /// <summary>
-    /// Inserts when the item was not loaded from the database, otherwise updates; the flag is not
-    /// set to true afterwards, so a second Save on a fresh item inserts again.
+    /// Inserts when the item is not in the database yet, otherwise updates.
     /// </summary>
     public bool Save(IProomSyncDataService proomSyncDataService, Guid accessInfoId, IDbConnection connection)
     {
@@ -78,7 +100,10 @@ namespace Symeza.Sync.Proom
       };
 
       if (!_ExistsInDatabase)
+      {
         proomSyncDataService.InsertSyncItem(si, connection);
+        _ExistsInDatabase = true;
+      }
       else
         proomSyncDataService.UpdateSyncItem(si, connection);
 
@@ -122,8 +147,11 @@ namespace Symeza.Sync.Proom
     {
       switch (changeType)
       {
+        // Rename, Content and Delete are OR-ed into the current flags, but a pending Create is
+        // left as it is, so an item created locally still uploads as a create.
         case ChangeType.Rename:
-          ChangeType = ChangeType.Rename;
+          if (ChangeType != ChangeType.Create)
+            ChangeType = ChangeType | changeType;
           Version++;
           break;
         // A Create that follows a Write becomes Modified, so an item already written is not
@@ -135,8 +163,6 @@ namespace Symeza.Sync.Proom
             ChangeType = changeType;
           Version++;
           break;
-        // Modified and Delete are OR-ed into the current flags, but a pending Create is left as it
-        // is, so an item created locally still uploads as a create.
         case ChangeType.Content:
           if (ChangeType != ChangeType.Create)
             ChangeType = ChangeType | changeType;
@@ -156,6 +182,14 @@ namespace Symeza.Sync.Proom
     }
 
     public ChangeType ChangeType { get; set; }
+
+    /// <summary>
+    /// A project space's node, directly under the provider's root.
+    /// </summary>
+    internal bool IsProjectRoom()
+    {
+      return ParentId == SyncProvider.RootId;
+    }
 
 
     /// <summary>

@@ -38,8 +38,7 @@ namespace Symeza.Sync.Proom
 			{
 				lokalItem.SetState(ChangeType.Content);
 			}
-			// A new parent or a new name both count as a move; this is checked after the content
-			// check, so it can override Changed.
+			// A new parent or a new name both count as a move; it adds to a content change.
 			if (dbItem.ParentId != lokalItem.ParentId)
 			{
 				lokalItem.SetState(ChangeType.Rename);
