@@ -14,10 +14,11 @@ namespace Symeza.Sync.Proom
     {
       return log;
     }
-    public static IEnumerable<Sync.Proom.ProjectSpaceData> Load(SyncSettings syncSettings) 
+    public static IEnumerable<ProjectSpaceData> Load(SyncSettings syncSettings) 
     {
+      // QueryService builds its settings without project spaces.
       return
-        syncSettings.ProjectSpaces
+        (syncSettings.ProjectSpaces ?? new Symeza.Sync.DataAccess.Models.ProjectSpace[0])
           .Select(
             x => new ProjectSpaceData(x.Id, x.Synchronize, x.Name, x.MappedName, x.Locked, x.Found, x.Length, x.ClientName, x.ClientId)
           ).ToList();
@@ -28,7 +29,7 @@ namespace Symeza.Sync.Proom
     /// the settings are used. On a server error or an exception the list is empty, and only the
     /// server error sets the error text.
     /// </summary>
-    public static IEnumerable<Sync.Proom.ProjectSpaceData> Load(SyncSettings syncSettings, Symeza.Proom.ClientApi.Connection proomConnection, IReadOnlyCollection<Symeza.Sync.DataAccess.Models.ProjectSpace> projectSpaces, out string error)
+    public static IEnumerable<ProjectSpaceData> Load(SyncSettings syncSettings, Symeza.Proom.ClientApi.Connection proomConnection, IReadOnlyCollection<Symeza.Sync.DataAccess.Models.ProjectSpace> projectSpaces, out string error)
     {
       using (var tm = log.GetMethodTracer())
       {
@@ -38,7 +39,7 @@ namespace Symeza.Sync.Proom
           proomConnection.LastMethodResultState.ClearError();
           // The previous error is cleared first so HasError reflects only this call.
           var projectSpaceList = proomConnection.GetProjectSpaces(out _, p => { });
-          var items = new List<Sync.Proom.ProjectSpaceData>();
+          var items = new List<ProjectSpaceData>();
           if (proomConnection.LastMethodResultState.HasError())
           {
             tm.Trace(proomConnection.LastMethodResultState.Trace());

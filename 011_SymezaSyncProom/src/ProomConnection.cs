@@ -1,52 +1,92 @@
 using Symeza.Proom.ClientApi;
 using System;
+using System.Collections.Generic;
 
 namespace Symeza.Sync.Proom
 {
 	public class ProomConnection
 	{
-		static Connection _Connection;
-		static ConnectionSettings _Settings;
+		// One connection per server and login: the service runs one provider per account.
+		static readonly Dictionary<string, Connection> _Connections = new Dictionary<string, Connection>();
 
 		/// <summary>
-		/// Keeps one connection per process in static fields; a new one is built on first use, on
-		/// forceCreate or when the settings differ.
+		/// Keeps one connection per server and login in a static table; a new one is built on first
+		/// use, on forceCreate or when the settings differ.
 		/// </summary>
 		public static Connection Create(ConnectionSettings settings, bool forceCreate = false)
 		{
-			if (forceCreate || SettingsChanged(settings) || _Connection == null)
+			lock (_Connections)
 			{
-				CreateConnection(settings);
+				Connection connection;
+				if (forceCreate || !_Connections.TryGetValue(Key(settings), out connection) || SettingsChanged(connection.Settings, settings))
+				{
+					connection = CreateConnection(settings);
+				}
+				return connection;
 			}
-			return _Connection;
 		}
 
-		private static void CreateConnection(ConnectionSettings settings)
+		/// <summary>
+		/// Runs a call on the settings' connection; when the server no longer knows the session
+		/// (401, e.g. after a restart) logs in again once and repeats it. state is the call's outcome.
+		/// </summary>
+		internal static T Call<T>(ConnectionSettings settings, Func<Connection, T> call, out MethodResultState state)
 		{
-			if (_Connection != null)
+			var connection = Create(settings);
+			var result = call(connection);
+			if (connection.LastMethodResultState.HttpStatus == 401)
 			{
-				_Connection.Dispose();
+				connection = Create(settings, true);
+				if (connection.IsLoggedIn)
+				{
+					result = call(connection);
+				}
 			}
+			state = connection.LastMethodResultState;
+			return result;
+		}
+
+		/// <summary>
+		/// Logs the settings' connection out and forgets it.
+		/// </summary>
+		internal static void Close(ConnectionSettings settings)
+		{
+			lock (_Connections)
+			{
+				Connection connection;
+				if (_Connections.TryGetValue(Key(settings), out connection))
+				{
+					_Connections.Remove(Key(settings));
+					connection.Dispose();
+				}
+			}
+		}
+
+		private static Connection CreateConnection(ConnectionSettings settings)
+		{
+			Close(settings);
+			Connection connection;
 			try
 			{
-				_Connection = Symeza.Proom.ClientApi.Connection.Create(settings);
+				connection = Symeza.Proom.ClientApi.Connection.Create(settings);
 			}
 			catch (NotCompatibleException exc)
 			{
 				throw new InvalidOperationException(exc.GetMessage());
 			}
-			// Stores a clone, so later edits to the caller's settings object still count as a
-			// change on the next call.
-			_Settings = settings.Clone() as ConnectionSettings;
+			// The connection keeps a clone of the settings, so later edits to the caller's settings
+			// object still count as a change on the next call.
+			_Connections[Key(settings)] = connection;
+			return connection;
 		}
 
-		static bool SettingsChanged(ConnectionSettings settings)
+		static string Key(ConnectionSettings settings)
 		{
-			if (_Settings == null)
-			{
-				return settings != null;
-			}
-			
+			return settings.Url + "|" + settings.Login;
+		}
+
+		static bool SettingsChanged(ConnectionSettings stored, ConnectionSettings settings)
+		{
 			// Fills in the locale on the caller's object before comparing; this runs only after a
 			// first connection exists.
 			if(String.IsNullOrEmpty(settings.Locale))
@@ -54,7 +94,7 @@ namespace Symeza.Sync.Proom
 				settings.Locale = "de";
 			}
 
-			return !_Settings.Equals(settings);
+			return !stored.Equals(settings);
 		}
 	}
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Symeza.ProSystem.Trace;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.DataAccess.Models;
-using Symeza.Sync.Proom;
 
 namespace Symeza.Sync
 {
@@ -19,7 +18,7 @@ namespace Symeza.Sync
             AccessInfoId = accessInfoId;
             Uri = uri;
             UserName = userName;
-            Password = Crypting.Decrypt(password);
+            Password = Proom.Crypting.Decrypt(password);
             MaxFileSize = maxFileSize;
             RootFolder = rootFolder;
             Locale = locale;
