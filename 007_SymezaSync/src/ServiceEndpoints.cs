@@ -8,7 +8,8 @@ namespace Symeza.Sync
     /// <summary>
     /// The transport between the service and its clients (configurator, Explorer extension). On
     /// Windows local named pipes; elsewhere NetTcp without security on 127.0.0.1, because Mono has
-    /// no named-pipe client channel. The port comes from the exe's configuration (ServicePort).
+    /// no named-pipe client channel. The port comes from the exe's configuration (ServicePort); the
+    /// query host takes the next one, as Mono's NetTcp hosts can't share a port.
     /// </summary>
     public static class ServiceEndpoints
     {
@@ -61,7 +62,7 @@ namespace Symeza.Sync
 
         public static string GetAddress(string name)
         {
-            return UseNamedPipes ? "net.pipe://localhost/" + name : string.Format("net.tcp://127.0.0.1:{0}/{1}", Port, name);
+            return UseNamedPipes ? "net.pipe://localhost/" + name : string.Format("net.tcp://127.0.0.1:{0}/{1}", name == QueryName ? Port + 1 : Port, name);
         }
     }
 }

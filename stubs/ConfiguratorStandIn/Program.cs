@@ -68,7 +68,7 @@ namespace Symeza.Sync.Configuration
             accessInfo.MemberId = memberId;
             accessInfo.MaxFileSize = 10;
             accessInfo.IsEnabled = true;
-            service.InsertOrUpdateAccessInfo(accessInfo, serverSpaces.Select(p => new ProjectSpace
+            service.InsertOrUpdateAccessInfo(accessInfo, serverSpaces.Select(p => new DataAccess.Models.ProjectSpace
             {
                 Id = p.Id,
                 Name = p.Name,

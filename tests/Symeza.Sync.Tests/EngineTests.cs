@@ -3,7 +3,7 @@ using System.Linq;
 using Symeza.ProSystem.Trace;
 using Symeza.Sync.DataAccess;
 using Symeza.Sync.DataAccess.Models;
-using Symeza.Sync.Proom;
+using Crypting = Symeza.Sync.Proom.Crypting;
 using Xunit;
 
 namespace Symeza.Sync.Tests
