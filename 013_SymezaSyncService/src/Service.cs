@@ -99,7 +99,7 @@ namespace Symeza.Sync.Service
 
     void IConfigurationService.ResetErrors()
     {
-      _Synchronizer.ResetErrors();
+      _Synchronizer?.ResetErrors();
     }
 
     List<SyncOperationStep> IConfigurationService.GetTraceHistory()
@@ -238,6 +238,10 @@ namespace Symeza.Sync.Service
     {
       using (var t = log.GetMethodTracer(configurationFolder, locale))
       {
+        // Mono never reports a closed callback channel, so a configurator that went away is
+        // found by calling it.
+        if (CallbackHandler != null && !CallbackIsAlive())
+          communicationObject_Closed(this, EventArgs.Empty);
         if (CallbackHandler != null)
           throw new InvalidOperationException("A program is already connected");
         lock (_Locker)
@@ -253,6 +257,19 @@ namespace Symeza.Sync.Service
           _ConfiguratorIsRegistered = true;
           return Convert.ToInt32(receiveTimeout.TotalSeconds);
         }
+      }
+    }
+
+    private bool CallbackIsAlive()
+    {
+      try
+      {
+        CallbackHandler.ShowMessage(string.Empty, false);
+        return true;
+      }
+      catch (Exception)
+      {
+        return false;
       }
     }
 
