@@ -37,7 +37,7 @@ namespace Symeza.Sync.IO
             }
         }
         public string RootDirectory { get; set; }
-        internal string RootId = "Root";
+        internal string RootId = "ROOTID";
 
         public FileDataList()
         {
@@ -98,7 +98,8 @@ namespace Symeza.Sync.IO
 
         /// <summary>
         /// A null IdParent is rewritten to empty on the stored entry itself, not only on the
-        /// returned metadata. Times come from the file on disk, not from the entry.
+        /// returned metadata. The last-write time comes from the file on disk, the creation time
+        /// from the entry.
         /// </summary>
         public FileMetadata GetInformation(string id)
         {
@@ -118,7 +119,7 @@ namespace Symeza.Sync.IO
                     IdParent = entry.IdParent,
                     Name = Path.GetFileName(entry.Name),
                     FullName = fullname,
-                    CreationTimeUtc = fi.CreationTimeUtc,
+                    CreationTimeUtc = entry.CreationDateUTC,
                     LastWriteTimeUtc = fi.LastWriteTimeUtc,
                     Type = entry.Type,
                     Version = entry.Version,

@@ -34,7 +34,7 @@ namespace Symeza.Sync.IO
             {
                 char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
                 if (_OperationData.Name.IndexOfAny(invalidFileNameChars) != -1)
-                    throw new IOException(string.Format(LocalResources.Messages.InvalidCharacter, _OperationData.Name));
+                    return CreateError(new IOException(string.Format(LocalResources.Messages.InvalidCharacter, _OperationData.Name)), ResultError.IOException);
             }
 
             switch (_OperationData.Action)
@@ -65,7 +65,7 @@ namespace Symeza.Sync.IO
                             {
                                 try
                                 {
-                                    Directory.SetCreationTimeUtc(fileToDelete.FullName, DateTime.UtcNow);
+                                    DirFile.SetCreationTimeUtc(FileSystemType.Directory, fileToDelete.FullName, DateTime.UtcNow);
                                 }
                                 catch { }
                             }
@@ -143,6 +143,7 @@ namespace Symeza.Sync.IO
                 entry.Name = _OperationData.Name;
                 entry.FullName = destFileName;
                 entry.IdParent = _OperationData.IdParent;
+                _Provider.Save1Element(entry, FileProvider.SaveOperation.Update);
 
                 return new FileOperationResult
                 {
@@ -287,12 +288,12 @@ namespace Symeza.Sync.IO
                                                         // The old file's creation time is copied onto the
                                                         // temp file and checked, because File.Move keeps the
                                                         // creation time of the file it moves.
-                                                        var creationTimeUtcReference = File.GetCreationTimeUtc(destinationAbsoluteFilePath);
+                                                        var creationTimeUtcReference = DirFile.GetCreationTimeUtc(FileSystemType.File, destinationAbsoluteFilePath);
                                                         DirFile.SetCreationTimeUtc(FileSystemType.File, // keep the creation time of the existing file.
                                                             destinationFileName,
                                                             creationTimeUtcReference);
 
-                                                        var test = File.GetCreationTimeUtc(destinationFileName);
+                                                        var test = DirFile.GetCreationTimeUtc(FileSystemType.File, destinationFileName);
 
                                                         if (test != creationTimeUtcReference)
                                                             throw new InvalidOperationException(String.Format("Problem to set the DateTime on {0} We wan't to set {1} but we have {2}", destinationFileName, creationTimeUtcReference, test));
@@ -495,6 +496,24 @@ namespace Symeza.Sync.IO
                     AdvancedState = resError,
                 };
             }
+        }
+    }
+
+    internal delegate void FileOperationCallback(FileOperationState state);
+
+    [Serializable]
+    public class SynchronizeException : Exception
+    {
+        public SynchronizeException()
+        {
+        }
+
+        public SynchronizeException(string message) : base(message)
+        {
+        }
+
+        public SynchronizeException(string message, Exception innerException) : base(message, innerException)
+        {
         }
     }
 

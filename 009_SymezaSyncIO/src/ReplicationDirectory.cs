@@ -50,10 +50,6 @@ namespace Symeza.Sync.IO
                 {
                     try
                     {
-                        // No File with 0-Length
-                        if (fileInfo.Length == 0)
-                            continue;
-
                         // No hidden files
                         if ((fileInfo.Attributes & FileAttributes.Hidden) == 0)
                         {

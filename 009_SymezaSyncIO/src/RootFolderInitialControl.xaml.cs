@@ -111,18 +111,8 @@ namespace Symeza.Sync.IO
             this.ViewModel.CreateFolder(this.ViewModel.Directory);
             if (_ExistingFolderUsed)
             {
-                // The order matters: the registry entry is cleared, the current database folder is
-                // deleted, and then the registry points at the new root before AdaptFileData runs.
-                // DatabaseFolder is read after the removal, so any folder it still returns is
-                // deleted recursively.
-                RegistryHandler.RemoveRootFolder();
-                string folder = ConnectionHandler.DatabaseFolder;
-                if (!string.IsNullOrEmpty(folder))
-                {
-                    System.IO.Directory.Delete(folder, true);
-                }
-                RegistryHandler.SetRootFolder(this.ViewModel.Directory);
-                _ViewModel.AdaptFileData();
+                // The registry points at the chosen root folder and its index is kept.
+                success = new RootFolderService(this.ViewModel).ChangeRootFolder(this.ViewModel.Directory, null);
             }
             else
             {
@@ -143,41 +133,8 @@ namespace Symeza.Sync.IO
 
             if (String.IsNullOrEmpty(ViewModel.Directory))
             {
-                ViewModel.Directory = GetEmptyRootFolder();
+                ViewModel.Directory = new RootFolderService(configuration).GetEmptyRootFolder();
             }
-        }
-
-        /// <summary>
-        /// Returns UserProfile\PROOM if it is missing or has no visible entries. Otherwise it tries
-        /// PROOM1, PROOM2 and so on. For example, if PROOM and PROOM1 both hold files, the result
-        /// is PROOM2.
-        /// </summary>
-        private string GetEmptyRootFolder()
-        {
-            string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PROOM");
-            if (System.IO.Directory.Exists(path))
-            {
-                if (_ViewModel.HasNonHiddenFolderEntries(path))
-                {
-                    int i = 1;
-                    bool ok = false;
-                    do
-                    {
-                        path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), $"PROOM{i}");
-                        // Numbered candidates are only checked for top-level files, not
-                        // subfolders, so a candidate holding only folders is accepted.
-                        if (System.IO.Directory.Exists(path) && System.IO.Directory.GetFiles(path).Length > 0)
-                        {
-                            ++i;
-                        }
-                        else
-                        {
-                            ok = true;
-                        }
-                    } while (!ok);
-                }
-            }
-            return path;
         }
     }
 }

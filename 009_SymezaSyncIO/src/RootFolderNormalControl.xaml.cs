@@ -14,10 +14,9 @@ namespace Symeza.Sync.IO
     public partial class RootFolderNormalControl : ConfigurationStepControl
     {
         private ICommand _CancelMoveCommand;
-        private bool _CanCancel = true;
-        private bool _Cancel;
         private bool _IsBusy;
         private string _BusyContent = string.Empty;
+        private RootFolderService _RootFolderService;
 
         public RootFolderNormalControl()
         {
@@ -27,7 +26,7 @@ namespace Symeza.Sync.IO
         /// <summary>
         /// A non-empty target must already hold databases\Synchronizer.db, and then it is adopted
         /// without copying. An empty target receives the content: it is moved when both paths share
-        /// a drive root, and copied otherwise.
+        /// a drive root, and copied otherwise (RootFolderService).
         /// </summary>
         private void MoveButton_Click(object sender, RoutedEventArgs e)
         {
@@ -45,56 +44,19 @@ namespace Symeza.Sync.IO
 
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    string sourceFolder = Data.RegistryHandler.GetRootFolder();
                     string targetFolder = dialog.SelectedPath;
-                    if (_ViewModel.HasNonHiddenFolderEntries(targetFolder))
+                    if (RootFolderService.IsValidTarget(targetFolder))
                     {
-                        if (System.IO.File.Exists(System.IO.Path.Combine(System.IO.Path.Combine(targetFolder, "databases"), "Synchronizer.db")))
+                        SelectFolderWorker(() =>
                         {
-                            
-                            SelectFolderWorker(() =>
-                            {
-                                SetRootFolder(sourceFolder, targetFolder);
-                            });
+                            RootFolderService.ChangeRootFolder(targetFolder, status => BusyContent = status);
+                        });
 
-                            finish = true;
-                        }
-                        else
-                        {
-                            MessageBox.Show(LocalResources.RootFolderControlRes.ErrorNoValidProomFolder, "PROOM Sync", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        }
+                        finish = true;
                     }
                     else
                     {
-                        string sourceRoot = System.IO.Directory.GetDirectoryRoot(sourceFolder);
-                        string targetRoot = System.IO.Directory.GetDirectoryRoot(targetFolder);
-                        // This catch only covers starting the worker. Errors during the copy or
-                        // move surface through RunWorkerCompleted in SelectFolderWorker.
-                        try
-                        {
-                            if (sourceRoot == targetRoot)
-                            {
-                                SelectFolderWorker(() =>
-                                {
-                                    MoveRootFolder(sourceFolder, targetFolder);
-                                });
-                            }
-                            else
-                            {
-                                SelectFolderWorker(() =>
-                                {
-                                    CopyRootFolder(sourceFolder, targetFolder);
-                                });
-                            }
-                        }
-                        catch
-                        {
-                        }
-                        finally
-                        {
-                            finish = true;
-                        }
-
+                        MessageBox.Show(LocalResources.RootFolderControlRes.ErrorNoValidProomFolder, "PROOM Sync", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                 }
                 else
@@ -114,17 +76,11 @@ namespace Symeza.Sync.IO
                     _CancelMoveCommand = new RelayCommand(
                         p =>
                         {
-                            // This only sets a flag. CopyFolderRecursive checks it between
-                            // entries, so the file being copied still finishes.
-                            _Cancel = true;
+                            RootFolderService.Cancel();
                         },
                         o =>
                         {
-                            // Cancel is allowed only while copying. MoveRootFolder and
-                            // SetRootFolder turn it off because a partial move or registry update
-                            // cannot be undone here.
-                            return _CanCancel;
-
+                            return RootFolderService.CanCancel;
                         });
                 }
                 return _CancelMoveCommand;
@@ -163,6 +119,8 @@ namespace Symeza.Sync.IO
             }
         }
 
+
+        private RootFolderService RootFolderService => _RootFolderService ?? (_RootFolderService = new RootFolderService(ViewModel));
 
         private Configuration _ViewModel;
         private Configuration ViewModel
@@ -233,111 +191,5 @@ namespace Symeza.Sync.IO
             bw.RunWorkerAsync();
 
         }
-
-        /// <summary>
-        /// The old root is emptied only after the copy finishes and the registry points at the
-        /// target. After a cancel, the source stays intact and any partial copy remains in the
-        /// target.
-        /// </summary>
-        private void CopyRootFolder(string sourceFolder, string targetFolder)
-        {
-            _CanCancel = true;
-            // copy all subfolders and files
-            CopyFolderRecursive(sourceFolder, targetFolder);
-
-            // set new root folder
-            if (!_Cancel)
-            {
-                SetRootFolder(sourceFolder, targetFolder);
-            }
-
-            // remove old root
-            if (!_Cancel)
-            {
-                // delete all existing folders and files
-                foreach (string folder in System.IO.Directory.GetDirectories(sourceFolder))
-                {
-                    System.IO.Directory.Delete(folder, true);
-                }
-                foreach (string file in System.IO.Directory.GetFiles(sourceFolder))
-                {
-                    System.IO.File.Delete(file);
-                }
-            }
-        }
-
-        private void CopyFolderRecursive(string sourceFolder, string targetFolder)
-        {
-            foreach (string file in System.IO.Directory.GetFiles(sourceFolder))
-            {
-                BusyContent = file;
-                if (_Cancel)
-                {
-                    return;
-                }
-                string tf = System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(file));
-                // File.Copy without overwrite throws if the target file already exists.
-                System.IO.File.Copy(file, tf);
-                // Hidden flags are copied over by hand for both files and folders. This lets
-                // HasNonHiddenFolderEntries treat the new root the same way as the old one.
-                if ((new System.IO.DirectoryInfo(file).Attributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
-                {
-                    System.IO.DirectoryInfo tdi = new System.IO.DirectoryInfo(tf);
-                    tdi.Attributes = tdi.Attributes | System.IO.FileAttributes.Hidden;
-                }
-            }
-            foreach (string sourceSubFolder in System.IO.Directory.GetDirectories(sourceFolder))
-            {
-                if (_Cancel)
-                {
-                    return;
-                }
-                string tf = System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(sourceSubFolder));
-                System.IO.Directory.CreateDirectory(tf);
-                if ((new System.IO.DirectoryInfo(sourceSubFolder).Attributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
-                {
-                    System.IO.DirectoryInfo tdi = new System.IO.DirectoryInfo(tf);
-                    tdi.Attributes = tdi.Attributes | System.IO.FileAttributes.Hidden;
-                }
-                CopyFolderRecursive(sourceSubFolder, tf);
-            }
-        }
-
-        /// <summary>
-        /// Moves entries one by one and leaves the old root folder itself in place. It cannot be
-        /// cancelled, and a failure partway leaves entries split across both roots.
-        /// </summary>
-        private void MoveRootFolder(string sourceFolder, string targetFolder)
-        {
-            _CanCancel = false;
-            // move all subfolders
-            foreach (string folder in System.IO.Directory.GetDirectories(sourceFolder))
-            {
-                BusyContent = folder;
-                System.IO.Directory.Move(folder, System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(folder)));
-            }
-
-            // move all files
-            foreach (string file in System.IO.Directory.GetFiles(sourceFolder))
-            {
-                BusyContent = file;
-                System.IO.File.Move(file, System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(file)));
-            }
-
-            SetRootFolder(sourceFolder, targetFolder);
-        }
-
-        private void SetRootFolder(string sourceFolder, string targetFolder)
-        {
-            // Later calls to BusyContent and the registry write run on the worker thread, and
-            // ViewModel.Directory is also set from there.
-            _CanCancel = false;
-            BusyContent = LocalResources.RootFolderControlRes.AdpateDate;
-            ViewModel.Directory = targetFolder;
-            Data.RegistryHandler.SetRootFolder(ViewModel.Directory);
-            _ViewModel.AdaptFileData();
-        }
-
-
     }
 }
