@@ -64,7 +64,7 @@ namespace Symeza.Sync
     public static IQueryService ConnectToQueryHost()
     {
       ChannelFactory<IQueryService> service = new ChannelFactory<IQueryService>(
-          new NetNamedPipeBinding(), new EndpointAddress("net.pipe://localhost/ProomSynchronizerQuery"));
+          ServiceEndpoints.CreateBinding(false), new EndpointAddress(ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName)));
       IQueryService serviceClient = service.CreateChannel();
       (serviceClient as IClientChannel).Open();
       return serviceClient;
