@@ -120,9 +120,9 @@ namespace Symeza.Sync
 
     private static string AppendSlash(string s)
     {
-      if(s != null && !s.EndsWith("\\"))
+      if(s != null && !s.EndsWith(Path.DirectorySeparatorChar.ToString()))
       {
-        s += "\\";
+        s += Path.DirectorySeparatorChar;
       }
 
       return s;
@@ -163,7 +163,7 @@ namespace Symeza.Sync
 
         if (!string.IsNullOrEmpty(newRootDirectory))
         {
-          // Compares ignoring case and a trailing backslash, e.g. "D:\Proom" equals "d:\proom\".
+          // Compares ignoring case and a trailing separator, e.g. "D:\Proom" equals "d:\proom\".
           if (string.Compare(AppendSlash(newRootDirectory), AppendSlash(_RootDirectory), true) == 0)
           {
             log.Info("RootDir has not been changed yet");
@@ -171,7 +171,7 @@ namespace Symeza.Sync
           }
 
           _RootDirectory = newRootDirectory;
-          // The cached root always ends in a backslash so the prefix test does not match a sibling
+          // The cached root always ends in a separator so the prefix test does not match a sibling
           // folder such as "D:\ProomOld".
           _RootDirectory = AppendSlash(_RootDirectory);
           _PathChanged = false;
@@ -190,16 +190,12 @@ namespace Symeza.Sync
       string rootDirectory = GetRootDirectory();
       if (rootDirectory != null)
       {
-        // Both sides are lowered because the prefix test is case sensitive.
-        string targetFileLower = targetFile.ToLower();
-        rootDirectory = rootDirectory.ToLower();
-
         // Each instance answers true only for its own slot, so one file gets at most one badge
         // even though all four instances ask the service.
-        if (targetFileLower.StartsWith(rootDirectory) &&
-            GetState(targetFileLower) == _IconIndex)
+        if (targetFile.StartsWith(rootDirectory, StringComparison.OrdinalIgnoreCase) &&
+            GetState(targetFile) == _IconIndex)
         { 
-          log.Warn(string.Format("ShowOverlayIcon {0} for {1}", _IconIndex, targetFileLower));
+          log.Warn(string.Format("ShowOverlayIcon {0} for {1}", _IconIndex, targetFile));
           return true;
         }
       }
@@ -207,7 +203,7 @@ namespace Symeza.Sync
       return false;
     }
 
-    private static int _Count = 0;
+    private static readonly Type[] _SlotClasses = { typeof(ProomExt1), typeof(ProomExt2), typeof(ProomExt3), typeof(ProomExt4) };
 
     protected override bool OnGetOverlayIconFileAndIndex(
       IconFileAndIndexEventArgs e)
@@ -217,7 +213,9 @@ namespace Symeza.Sync
 
       // Slot numbers must match IconIndex values: 0 Ok, 1 Warning, 2 Error, 3 Loading (transfer
       // icon).
-      switch (_Count)
+      // Each class keeps its own slot, so the shell's repeated question gets the same answer.
+      _IconIndex = Array.IndexOf(_SlotClasses, GetType());
+      switch (_IconIndex)
       {
         case 0:
           e.IconFile = Path.Combine(assemblyPath, "Icons/ok.ico");
@@ -236,9 +234,6 @@ namespace Symeza.Sync
           break;
       }
 
-      // The static counter is shared by all four classes, so load order decides which badge each
-      // instance shows; a fifth load gets an empty icon file.
-      _IconIndex = _Count++;
       log.Info(string.Format("ProomOverlayIcon {0} loaded", _IconIndex));
       return true;
     }
