@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using Symeza.ProSystem.Trace;
@@ -65,7 +67,7 @@ namespace Symeza.Sync.Service
             try
             {
                 processName = Process.GetCurrentProcess().ProcessName;
-                processes = Process.GetProcessesByName(processName);
+                processes = Environment.OSVersion.Platform == PlatformID.Win32NT ? Process.GetProcessesByName(processName) : GetProcessesByProgram(processName);
             }
             catch (Exception e)
             {
@@ -78,6 +80,25 @@ namespace Symeza.Sync.Service
             processes = processes ?? Array.Empty<Process>();
 
             return true;
+        }
+
+        /// <summary>
+        /// Under Mono every other managed process is named after the runtime, so instances of this
+        /// program are found by the program in their command line.
+        /// </summary>
+        private static Process[] GetProcessesByProgram(string processName)
+        {
+            return Process.GetProcesses().Where(p =>
+            {
+                try
+                {
+                    return File.ReadAllText("/proc/" + p.Id + "/cmdline").Split('\0').Any(a => Path.GetFileNameWithoutExtension(a) == processName);
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            }).ToArray();
         }
 
         private static bool InstanceIsAlreadyRunning(string processName, Process[] runningProcesses)

@@ -8,24 +8,24 @@ using System.Threading;
 namespace Symeza.Sync.Tests
 {
     /// <summary>
-    /// One of the repository's programs in bin/, run under Mono with its output collected line by
-    /// line and its input open for commands, until disposed.
+    /// One of the repository's programs (from bin/ or a copy of it), run under Mono with its output
+    /// collected line by line and its input open for commands, until disposed.
     /// </summary>
     public sealed class MonoProgram : IDisposable
     {
         private readonly Process _Process;
         private readonly List<string> _Lines = new List<string>();
 
-        public MonoProgram(string exe, params string[] arguments)
+        public MonoProgram(string binFolder, string exe, params string[] arguments)
         {
             _Process = new Process
             {
-                StartInfo = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(StandInServer.BinFolder, exe) }.Concat(arguments).Select(a => "\"" + a + "\"")))
+                StartInfo = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(binFolder, exe) }.Concat(arguments).Select(a => "\"" + a + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     RedirectStandardInput = true,
-                    WorkingDirectory = StandInServer.BinFolder,
+                    WorkingDirectory = binFolder,
                 },
                 EnableRaisingEvents = true,
             };

@@ -11,22 +11,61 @@ namespace Symeza.Sync.Tests
 {
     /// <summary>
     /// The remote-server stand-in, the service and the configurator stand-in as processes, as a
-    /// user starts them; the account synchronises the project space "Room".
+    /// user starts them; the account synchronises the project space "Room". The programs run from a
+    /// copy of bin/ whose configuration names free ports, so other runs don't interfere.
     /// </summary>
     public sealed class ServiceRun : IDisposable
     {
         public readonly StandInServer Server = new StandInServer(
             "{\"Users\":[{\"LoginName\":\"anna\",\"Password\":\"secret\"}],\"ProjectSpaces\":[{\"Name\":\"Room\"},{\"Name\":\"Other\"}]}");
         public readonly TestFolder Root = new TestFolder(false);
+        public readonly TestFolder Bin = new TestFolder(false);
+        public readonly int Port = FreePortPair();
         public readonly MonoProgram Service;
         public readonly MonoProgram Configurator;
 
         public ServiceRun()
         {
+            foreach (var file in Directory.GetFiles(StandInServer.BinFolder))
+                File.Copy(file, Path.Combine(Bin.Path, Path.GetFileName(file)));
+            foreach (var config in Directory.GetFiles(Bin.Path, "*.exe.config"))
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ServicePort\" value=\"48731\"", "\"ServicePort\" value=\"" + Port + "\""));
             Upload("remote.txt", "from the server");
-            Service = new MonoProgram("Symeza.Sync.Service.exe");
-            Configurator = new MonoProgram("ConfiguratorStandIn.exe", Root.Path, Server.Url, "anna", "secret", "Room");
-            Configurator.WaitForLine(l => l == "registered");
+            Service = new MonoProgram(Bin.Path, "Symeza.Sync.Service.exe");
+            Configurator = new MonoProgram(Bin.Path, "ConfiguratorStandIn.exe", Root.Path, Server.Url, "anna", "secret", "Room");
+            try
+            {
+                Configurator.WaitForLine(l => l == "registered");
+            }
+            catch
+            {
+                End();
+                throw;
+            }
+        }
+
+        private static int FreePortPair()
+        {
+            while (true)
+            {
+                var first = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                first.Start();
+                var port = ((System.Net.IPEndPoint)first.LocalEndpoint).Port;
+                try
+                {
+                    var second = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port + 1);
+                    second.Start();
+                    second.Stop();
+                    return port;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                }
+                finally
+                {
+                    first.Stop();
+                }
+            }
         }
 
         public string RoomFolder => Path.Combine(Root.Path, "DefaultAccount", "Room");
@@ -66,13 +105,25 @@ namespace Symeza.Sync.Tests
 
         public void Dispose()
         {
-            // CloseApplication ends the service process.
-            Configurator.Send("close");
-            MonoProgram.Wait(() => Service.HasExited, 60, () => "the service did not end after CloseApplication");
+            try
+            {
+                // CloseApplication ends the service process.
+                Configurator.Send("close");
+                MonoProgram.Wait(() => Service.HasExited, 60, () => "the service did not end after CloseApplication");
+            }
+            finally
+            {
+                End();
+            }
+        }
+
+        private void End()
+        {
             Configurator.Dispose();
             Service.Dispose();
             Server.Dispose();
             Root.Dispose();
+            Bin.Dispose();
         }
     }
 
@@ -119,7 +170,8 @@ namespace Symeza.Sync.Tests
         [Fact]
         public void GetFileLinkAnswersAnUnknownIdWithAnError()
         {
-            var factory = new ChannelFactory<IQueryService>(ServiceEndpoints.CreateBinding(false), new EndpointAddress(ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName)));
+            var address = ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName).Replace(":48732/", ":" + (_Run.Port + 1) + "/");
+            var factory = new ChannelFactory<IQueryService>(ServiceEndpoints.CreateBinding(false), new EndpointAddress(address));
             IQueryService query = null;
             MonoProgram.Wait(() =>
             {
