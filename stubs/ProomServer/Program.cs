@@ -75,20 +75,26 @@ namespace ProomServer
             }
             catch (Refusal r)
             {
-                Reply(response, r.HttpStatus, new Status { StatusCode = r.Code, StatusMessage = r.Message });
+                TryReply(response, r.HttpStatus, new Status { StatusCode = r.Code, StatusMessage = r.Message });
             }
             catch (Exception ex)
             {
-                try
-                {
-                    Reply(response, 500, new Status { StatusCode = StatusCodes.CommunicationError, StatusMessage = ex.Message });
-                }
-                catch (Exception e) when (e is IOException || e is HttpListenerException || e is InvalidOperationException)
-                {
-                }
+                TryReply(response, 500, new Status { StatusCode = StatusCodes.CommunicationError, StatusMessage = ex.Message });
             }
             Console.WriteLine("{0} {1} -> {2}", context.Request.HttpMethod, context.Request.RawUrl, response.StatusCode);
             response.Close();
+        }
+
+        /// <summary>A client that went away while it was answered is not an error of the server.</summary>
+        private static void TryReply(HttpListenerResponse response, int status, Status answer)
+        {
+            try
+            {
+                Reply(response, status, answer);
+            }
+            catch (Exception e) when (e is IOException || e is HttpListenerException || e is InvalidOperationException)
+            {
+            }
         }
 
         private object Dispatch(HttpListenerContext context)
