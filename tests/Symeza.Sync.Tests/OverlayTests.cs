@@ -31,7 +31,7 @@ namespace Symeza.Sync.Tests
                 string[] badges = null;
                 MonoProgram.Wait(() =>
                 {
-                    using (var host = new MonoProgram("ExplorerHost.exe", file, outside))
+                    using (var host = new MonoProgram(_Run.Bin.Path, "ExplorerHost.exe", file, outside))
                     {
                         host.WaitForLine(l => l.StartsWith(outside + ": "));
                         badges = host.Lines.ToArray();
