@@ -181,7 +181,7 @@ namespace Symeza.Sync.Tests
                     ((IClientChannel)query).Open();
                     return true;
                 }
-                catch (CommunicationException)
+                catch (Exception e) when (e is CommunicationException || e is System.Net.Sockets.SocketException)
                 {
                     return false;
                 }
