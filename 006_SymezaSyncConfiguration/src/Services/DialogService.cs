@@ -2,6 +2,7 @@ using Symeza.Sync.Configuration.Presentation;
 using Symeza.Sync.Configuration.Services.Interfaces;
 using Symeza.Sync.Configuration.ViewModels;
 using Symeza.Sync.Configuration.ViewModels.Controls;
+using Symeza.Sync.Configuration.Views;
 using Symeza.Sync.DataAccess.Interfaces;
 using Symeza.Sync.DataAccess.Models;
 using Symeza.Sync.IO.LocalResources;

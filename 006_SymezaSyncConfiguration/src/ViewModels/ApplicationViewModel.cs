@@ -29,7 +29,7 @@ namespace Symeza.Sync.Configuration.ViewModels
         private string _rootFolder;
         private ISynchronizerQuery _Query;
         private string _DatabasFolder = string.Empty;
-        public string PRODUCTNAME = MainWindowRes.Productname;
+        public string PRODUCTNAME { get; } = MainWindowRes.Productname;
 
         protected ApplicationViewModel(TView view) : base(view)
         {
@@ -80,7 +80,8 @@ namespace Symeza.Sync.Configuration.ViewModels
             if (_Query == null)
             {
                 SyncSettings settings;
-                SyncSettings.Load(_proomSyncDataService, log.GetMethodTracer(), App.DataAccessFactory.GetRegistryHandler(), out settings);
+                using (var methodTracer = log.GetMethodTracer())
+                    SyncSettings.Load(_proomSyncDataService, methodTracer, App.DataAccessFactory.GetRegistryHandler(), out settings);
                 // Without settings nothing is cached, so the next call tries again.
                 if (settings == null)
                     return null;

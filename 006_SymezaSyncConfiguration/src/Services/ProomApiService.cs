@@ -1,0 +1,11 @@
+using Symeza.Sync.Configuration.Services.Interfaces;
+
+namespace Symeza.Sync.Configuration.Services
+{
+    /// <summary>
+    /// The remote provider's account check (011) as the configurator's IProomApiService.
+    /// </summary>
+    public class ProomApiService : Symeza.Sync.Proom.ProomApiService, IProomApiService
+    {
+    }
+}

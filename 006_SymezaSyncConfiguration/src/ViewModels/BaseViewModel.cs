@@ -1,0 +1,11 @@
+using Symeza.ViewModel;
+
+namespace Symeza.Sync.Configuration.ViewModels
+{
+    /// <summary>
+    /// Base of the configurator's window and control models: the bindable base of 001.
+    /// </summary>
+    public abstract class BaseViewModel : ViewModelDataBase
+    {
+    }
+}
