@@ -1,15 +1,20 @@
 // Stand-in for the configurator's user interface (Symeza.Sync.Configuration.exe is WPF, which Mono
-// cannot run). It does the user's part and no more: stores the root folder and the account as the
-// first-run wizard stores them, registers with the service through the configurator's Client, prints
-// the callbacks it receives and passes typed commands to the service.
+// cannot run). It does the user's part and no more, through the configurator's own classes: stores
+// the root folder and the account through the first-run wizard's model, registers with the service
+// through the configurator's Client, prints the callbacks its CallbackHandler receives and passes
+// typed commands to the service.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using Symeza.ProSystem.Trace;
+using Symeza.Sync.Configuration.Presentation;
+using Symeza.Sync.Configuration.Services;
+using Symeza.Sync.Configuration.ViewModels;
+using Symeza.Sync.Configuration.ViewModels.Controls;
 using Symeza.Sync.Configuration.ViewModels.Service;
 using Symeza.Sync.DataAccess;
-using Symeza.Sync.DataAccess.Models;
-using Symeza.Sync.Proom;
 
 namespace Symeza.Sync.Configuration
 {
@@ -33,7 +38,7 @@ namespace Symeza.Sync.Configuration
             proomSyncDataService.CheckDb();
             if (!proomSyncDataService.GetAccessInfos().Any())
             {
-                StoreAccount(proomSyncDataService, args[1], args[2], args[3], args.Skip(4).ToList());
+                StoreAccount(factory, args[1], args[2], args[3], args.Skip(4).ToList());
             }
 
             var handler = CallbackHandler.GetInstance();
@@ -56,32 +61,42 @@ namespace Symeza.Sync.Configuration
         }
 
         /// <summary>
-        /// The wizard's last step: the account with the server's project spaces, those named (all
-        /// when none is named) synchronised; the password is stored encrypted.
+        /// The first-run wizard's model driven as a user clicks through it: the root folder set,
+        /// then the connection checked against the server, then the project spaces named (all
+        /// that can be when none is named) chosen, then Finish, which stores the account.
         /// </summary>
-        private static void StoreAccount(DataAccess.Interfaces.IProomSyncDataService service, string url, string user, string password, System.Collections.Generic.IList<string> spaces)
+        private static void StoreAccount(DataAccessFactory factory, string url, string user, string password, IList<string> spaces)
         {
-            var accessInfo = new AccessInfo { Name = "DefaultAccount", Uri = url, UserName = user, Password = password, Locale = CultureInfo.CurrentUICulture.Name };
-            Guid memberId;
-            var serverSpaces = new ProomApiService().GetProjectSpaces(accessInfo, out memberId);
-            accessInfo.Password = Crypting.Encrypt(password);
-            accessInfo.MemberId = memberId;
-            accessInfo.MaxFileSize = 10;
-            accessInfo.IsEnabled = true;
-            service.InsertOrUpdateAccessInfo(accessInfo, serverSpaces.Select(p => new DataAccess.Models.ProjectSpace
+            var window = new Dialog();
+            // The dialog service is left out: it shows WPF message boxes (a refused account ends in an error).
+            var wizard = new InitialConfigurationViewModel(factory.GetRegistryHandler(), new RootFolderService(), null, new ProomApiService(), factory, window,
+                PTrace.getTracer("ConfiguratorStandIn", typeof(Program)));
+            wizard.NextCommand.ExecuteAsync().Wait();
+            var connection = (ConnectionControlViewModel)wizard.CurrentStep;
+            connection.Uri = url;
+            connection.UserName = user;
+            connection.Password = password;
+            connection.Locale = CultureInfo.CurrentUICulture.Name;
+            wizard.NextCommand.ExecuteAsync().Wait();
+            var projectSpaces = (ProjectspaceControlViewModel)wizard.CurrentStep;
+            foreach (var space in projectSpaces.ProjectSpaces)
             {
-                Id = p.Id,
-                Name = p.Name,
-                MappedName = "",
-                MappedNewName = "",
-                Found = true,
-                Locked = p.IsLocked,
-                Length = p.Length,
-                Synchronize = spaces.Count == 0 || spaces.Contains(p.Name),
-                ClientId = p.ClientId,
-                ClientName = p.ClientName
-            }).ToList());
-            Print("account stored", accessInfo.Name, string.Join(", ", serverSpaces.Select(p => p.Name)));
+                space.Synchronize = !space.IsLocked && (spaces.Count == 0 || spaces.Contains(space.ProjectSpace));
+            }
+            wizard.FinishCommand.ExecuteAsync().Wait();
+            Print("account stored", connection.Name, string.Join(", ", projectSpaces.ProjectSpaces.Select(p => p.ProjectSpace)), window.DialogResult);
+        }
+
+        /// <summary>
+        /// The wizard's window as its model sees it.
+        /// </summary>
+        private sealed class Dialog : IDialog
+        {
+            public bool? DialogResult { get; set; }
+
+            public void Close()
+            {
+            }
         }
 
         private static IConfigurationService Connect(CallbackHandler handler, string databaseFolder)

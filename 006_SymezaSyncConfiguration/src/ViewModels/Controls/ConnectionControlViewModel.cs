@@ -232,7 +232,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Controls
         internal void Save()
         {
             var accessInfo = GetAccessInfo();
-            var projectSpaces = _projectSpaces.Select(x => new ProjectSpace
+            var projectSpaces = _projectSpaces.Select(x => new DataAccess.Models.ProjectSpace
             {
                 Id = x.Id,
                 Found = x.Found,
