@@ -1,6 +1,7 @@
 extern alias configurator;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
@@ -32,26 +33,26 @@ namespace Symeza.Sync.Tests
             return connection;
         }
 
-        [Fact]
-        public void ServiceCallbacksReachCallbackHandlerThroughClient()
+        /// <summary>
+        /// The configurator's end of the connection to the service, in an application domain whose
+        /// configuration is the configurator's own (it names the service's port).
+        /// </summary>
+        public sealed class ConfiguratorSide : MarshalByRefObject
         {
-            using (var root = new TestFolder())
-            using (var service = new MonoProgram("Symeza.Sync.Service.exe"))
+            private readonly List<string> _Events = new List<string>();
+            private IConfigurationService _Service;
+
+            public void Register(string folder)
             {
                 var handler = CallbackHandler.GetInstance();
-                var messages = new List<string>();
-                handler.MessageEvent += (s, e) =>
-                {
-                    lock (messages)
-                        messages.Add(e.MessageType + " " + e.Message);
-                };
-                IConfigurationService client = null;
+                handler.MessageEvent += (s, e) => Add(e.MessageType + " " + e.Message);
+                handler.ProcessAnotherAttemptToStartSyncAppEvent += (s, e) => Add("another start");
                 MonoProgram.Wait(() =>
                 {
                     try
                     {
-                        client = Client.GetServiceClientConfiguration(handler, null);
-                        client.Register(root.Path, "en");
+                        _Service = Client.GetServiceClientConfiguration(handler, null);
+                        _Service.Register(folder, "en");
                         return true;
                     }
                     catch (Exception e) when (e is CommunicationException || e is System.Net.Sockets.SocketException)
@@ -59,15 +60,60 @@ namespace Symeza.Sync.Tests
                         return false;
                     }
                 }, 60, () => "the service did not answer");
+            }
 
-                // Pause: the service reports it through a callback.
-                client.Stop(StopMode.Normal);
-                MonoProgram.Wait(() => { lock (messages) return messages.Contains("Trace Service stopped"); }, 30, () => string.Join("\n", messages));
+            public void Pause() => _Service.Stop(StopMode.Normal);
 
-                // Exit: the service ends.
-                client.CloseApplication();
-                MonoProgram.Wait(() => service.HasExited, 60, () => "the service did not end");
-                ((ICommunicationObject)client).Abort();
+            public void Exit() => _Service.CloseApplication();
+
+            public bool Received(string e)
+            {
+                lock (_Events)
+                    return _Events.Contains(e);
+            }
+
+            private void Add(string e)
+            {
+                lock (_Events)
+                    _Events.Add(e);
+            }
+        }
+
+        [Fact]
+        public void ServiceCallbacksReachCallbackHandlerThroughClient()
+        {
+            using (var root = new TestFolder())
+            using (var bin = new TestFolder(false))
+            {
+                ServiceRun.CopyBin(bin.Path, ServiceRun.FreePortPair());
+                var domain = AppDomain.CreateDomain("configurator", null, new AppDomainSetup
+                {
+                    ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                    ConfigurationFile = Path.Combine(bin.Path, "Symeza.Sync.Configuration.exe.config")
+                });
+                try
+                {
+                    using (var service = new MonoProgram(bin.Path, "Symeza.Sync.Service.exe"))
+                    {
+                        var configurator = (ConfiguratorSide)domain.CreateInstanceAndUnwrap(typeof(ConfiguratorSide).Assembly.FullName, typeof(ConfiguratorSide).FullName);
+                        configurator.Register(root.Path);
+
+                        // A second start of the service is passed on (the status window comes up).
+                        using (new MonoProgram(bin.Path, "Symeza.Sync.Service.exe"))
+                            MonoProgram.Wait(() => configurator.Received("another start"), 60, () => "no notice of the second start");
+                        // Pause: the service reports it.
+                        configurator.Pause();
+                        MonoProgram.Wait(() => configurator.Received("Trace Service stopped"), 30, () => "no notice of the pause");
+
+                        // Exit: the service ends.
+                        configurator.Exit();
+                        MonoProgram.Wait(() => service.HasExited, 60, () => "the service did not end");
+                    }
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
             }
         }
 

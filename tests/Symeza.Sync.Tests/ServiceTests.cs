@@ -26,10 +26,7 @@ namespace Symeza.Sync.Tests
 
         public ServiceRun()
         {
-            foreach (var file in Directory.GetFiles(StandInServer.BinFolder))
-                File.Copy(file, Path.Combine(Bin.Path, Path.GetFileName(file)));
-            foreach (var config in Directory.GetFiles(Bin.Path, "*.exe.config"))
-                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ServicePort\" value=\"48731\"", "\"ServicePort\" value=\"" + Port + "\""));
+            CopyBin(Bin.Path, Port);
             Upload("remote.txt", "from the server");
             Service = new MonoProgram(Bin.Path, "Symeza.Sync.Service.exe");
             Configurator = new MonoProgram(Bin.Path, "ConfiguratorStandIn.exe", Root.Path, Server.Url, "anna", "secret", "Room");
@@ -44,7 +41,18 @@ namespace Symeza.Sync.Tests
             }
         }
 
-        private static int FreePortPair()
+        /// <summary>
+        /// bin/ copied to the folder, its programs' configurations naming the port.
+        /// </summary>
+        internal static void CopyBin(string folder, int port)
+        {
+            foreach (var file in Directory.GetFiles(StandInServer.BinFolder))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            foreach (var config in Directory.GetFiles(folder, "*.exe.config"))
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\"ServicePort\" value=\"48731\"", "\"ServicePort\" value=\"" + port + "\""));
+        }
+
+        internal static int FreePortPair()
         {
             while (true)
             {
