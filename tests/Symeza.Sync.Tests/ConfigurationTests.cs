@@ -34,6 +34,17 @@ namespace Symeza.Sync.Tests
         }
 
         /// <summary>
+        /// The account as the connection dialog's OK stores it, read back.
+        /// </summary>
+        private async Task<AccessInfo> CheckAndSave(DataAccess.Interfaces.IProomSyncDataService data)
+        {
+            var connection = Connection("secret");
+            Assert.Null(await connection.CheckAsync());
+            connection.Save();
+            return data.GetAccessInfos().Single();
+        }
+
+        /// <summary>
         /// The configurator's end of the connection to the service, in an application domain whose
         /// configuration is the configurator's own (it names the service's port).
         /// </summary>
@@ -134,12 +145,8 @@ namespace Symeza.Sync.Tests
         {
             using (new TestFolder())
             {
-                var connection = Connection("secret");
-                Assert.Null(await connection.CheckAsync());
-                connection.Save();
-
                 var data = new DataAccessFactory().GetProomSyncDataService();
-                var stored = data.GetAccessInfos().Single();
+                var stored = await CheckAndSave(data);
                 Assert.NotEqual("secret", stored.Password);
                 Assert.Equal(new[] { "Alpha", "Beta" }, data.GetProjectSpaces(stored.Id).Select(p => p.Name).OrderBy(n => n));
                 using (var tracer = PTrace.getTracer("Tests", typeof(ConfigurationTests)).GetMethodTracer())
@@ -157,11 +164,8 @@ namespace Symeza.Sync.Tests
         {
             using (new TestFolder())
             {
-                var connection = Connection("secret");
-                await connection.CheckAsync();
-                connection.Save();
                 var data = new DataAccessFactory().GetProomSyncDataService();
-                var stored = data.GetAccessInfos().Single();
+                var stored = await CheckAndSave(data);
                 var alpha = data.GetProjectSpaces(stored.Id).Single(p => p.Name == "Alpha");
                 alpha.Synchronize = true;
                 data.UpdateProjectSpaces(stored.Id, 10, new[] { alpha, new ProjectSpace { Id = Guid.NewGuid(), Name = "Gone", MappedName = "", Synchronize = true, Found = true } });

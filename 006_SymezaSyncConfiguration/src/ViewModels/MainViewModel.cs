@@ -155,7 +155,9 @@ namespace Symeza.Sync.Configuration.ViewModels
             var query = GetQuery();
             if (query == null)
                 return Task.FromResult(false);
-            var toDo = query.GetFileOperations(0, true).Concat(query.GetFileOperations(1, true)).ToList();
+            // Uploads and downloads; an item changed on both sides is listed by both providers.
+            var toDo = query.GetFileOperations(0, true).Concat(query.GetFileOperations(1, true))
+                .GroupBy(o => o.Id).Select(g => g.First()).ToList();
             var errors = query.GetFileOperationsWithErrors();
             var history = ServiceClient?.GetTraceHistory() ?? new List<SyncOperationStep>();
             Post(() =>
