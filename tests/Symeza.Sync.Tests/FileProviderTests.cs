@@ -16,16 +16,6 @@ namespace Symeza.Sync.Tests
     /// </summary>
     public class FileProviderTests
     {
-        sealed class Recorder : ISynchronizer
-        {
-            public readonly List<INotifyData> Items = new List<INotifyData>();
-            public bool Notify(INotifyData data) => NotifyItems(new List<INotifyData> { data });
-            public bool NotifyItems(List<INotifyData> data) { Items.AddRange(data); return true; }
-            public void ClearErrorState(string id) { }
-            public void ShowInfo(string infoMessage) { }
-            public void ShowError(string errorMessage) { }
-        }
-
         sealed class Local : IDisposable
         {
             readonly TestFolder _Root = new TestFolder();

@@ -28,17 +28,6 @@ namespace Symeza.Sync.Tests
             public void Dispose() => StandIn.Dispose();
         }
 
-        /// <summary>What the provider notifies.</summary>
-        private class Recorder : ISynchronizer
-        {
-            public readonly List<INotifyData> Items = new List<INotifyData>();
-            public bool Notify(INotifyData data) => NotifyItems(new List<INotifyData> { data });
-            public bool NotifyItems(List<INotifyData> data) { Items.AddRange(data); return true; }
-            public void ClearErrorState(string id) { }
-            public void ShowInfo(string infoMessage) { }
-            public void ShowError(string errorMessage) { }
-        }
-
         private readonly TestFolder _Root = new TestFolder();
         private readonly Recorder _Recorder = new Recorder();
         private readonly SyncProvider _Provider;
