@@ -84,17 +84,20 @@ namespace Symeza.Sync.Service
 
         /// <summary>
         /// Under Mono every other managed process is named after the runtime, so instances of this
-        /// program are found by the program in their command line.
+        /// program are the processes of this runtime whose assembly (the first argument after the
+        /// runtime's options) is this program's exe.
         /// </summary>
         private static Process[] GetProcessesByProgram(string processName)
         {
+            string runtime = Process.GetCurrentProcess().MainModule.FileName;
             return Process.GetProcesses().Where(p =>
             {
                 try
                 {
-                    return File.ReadAllText("/proc/" + p.Id + "/cmdline").Split('\0').Any(a => Path.GetFileNameWithoutExtension(a) == processName);
+                    string assembly = File.ReadAllText("/proc/" + p.Id + "/cmdline").Split('\0').Skip(1).FirstOrDefault(a => !a.StartsWith("-"));
+                    return Path.GetFileName(assembly) == processName + ".exe" && p.MainModule.FileName == runtime;
                 }
-                catch (IOException)
+                catch (Exception e) when (e is IOException || e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
                 {
                     return false;
                 }

@@ -23,11 +23,16 @@ namespace Symeza.Sync.Tests
         public readonly int Port = FreePortPair();
         public readonly MonoProgram Service;
         public readonly MonoProgram Configurator;
+        // Names a file of the service's name, as `tail -f` of its trace does, while the service starts.
+        private readonly System.Diagnostics.Process _Tail;
 
         public ServiceRun()
         {
             CopyBin(Bin.Path, Port);
             Upload("remote.txt", "from the server");
+            var trace = Path.Combine(Bin.Path, "Symeza.Sync.Service.txt");
+            File.WriteAllText(trace, "");
+            _Tail = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("tail", "-f \"" + trace + "\"") { UseShellExecute = false });
             Service = new MonoProgram(Bin.Path, "Symeza.Sync.Service.exe");
             Configurator = new MonoProgram(Bin.Path, "ConfiguratorStandIn.exe", Root.Path, Server.Url, "anna", "secret", "Room");
             try
@@ -129,6 +134,8 @@ namespace Symeza.Sync.Tests
         {
             Configurator.Dispose();
             Service.Dispose();
+            _Tail.Kill();
+            _Tail.Dispose();
             Server.Dispose();
             Root.Dispose();
             Bin.Dispose();
