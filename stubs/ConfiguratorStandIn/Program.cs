@@ -38,7 +38,8 @@ namespace Symeza.Sync.Configuration
             proomSyncDataService.CheckDb();
             if (!proomSyncDataService.GetAccessInfos().Any())
             {
-                StoreAccount(factory, args[1], args[2], args[3], args.Skip(4).ToList());
+                if (!StoreAccount(factory, args[1], args[2], args[3], args.Skip(4).ToList()))
+                    return 1;
             }
 
             var handler = CallbackHandler.GetInstance();
@@ -63,12 +64,13 @@ namespace Symeza.Sync.Configuration
         /// <summary>
         /// The first-run wizard's model driven as a user clicks through it: the root folder set,
         /// then the connection checked against the server, then the project spaces named (all
-        /// that can be when none is named) chosen, then Finish, which stores the account.
+        /// that can be when none is named) chosen, then Finish, which stores the account. False,
+        /// with what the wizard would show, when the connection step is not valid or is refused.
         /// </summary>
-        private static void StoreAccount(DataAccessFactory factory, string url, string user, string password, IList<string> spaces)
+        private static bool StoreAccount(DataAccessFactory factory, string url, string user, string password, IList<string> spaces)
         {
             var window = new Dialog();
-            // The dialog service is left out: it shows WPF message boxes (a refused account ends in an error).
+            // The dialog service is left out: it shows WPF message boxes.
             var wizard = new InitialConfigurationViewModel(factory.GetRegistryHandler(), new RootFolderService(), null, new ProomApiService(), factory, window,
                 PTrace.getTracer("ConfiguratorStandIn", typeof(Program)));
             wizard.NextCommand.ExecuteAsync().Wait();
@@ -77,6 +79,18 @@ namespace Symeza.Sync.Configuration
             connection.UserName = user;
             connection.Password = password;
             connection.Locale = CultureInfo.CurrentUICulture.Name;
+            if (!wizard.NextCommand.CanExecute())
+            {
+                Print("refused", "the connection step is not valid (a server URL and a user are needed)");
+                return false;
+            }
+            // The wizard shows a refusal in a WPF message box: the stand-in prints the check's error.
+            var error = connection.CheckAsync().Result;
+            if (error != null)
+            {
+                Print("refused", error);
+                return false;
+            }
             wizard.NextCommand.ExecuteAsync().Wait();
             var projectSpaces = (ProjectspaceControlViewModel)wizard.CurrentStep;
             foreach (var space in projectSpaces.ProjectSpaces)
@@ -85,6 +99,7 @@ namespace Symeza.Sync.Configuration
             }
             wizard.FinishCommand.ExecuteAsync().Wait();
             Print("account stored", connection.Name, string.Join(", ", projectSpaces.ProjectSpaces.Select(p => p.ProjectSpace)), window.DialogResult);
+            return true;
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using configurator::Symeza.Sync.Configuration;
 using configurator::Symeza.Sync.Configuration.Helpers;
 using configurator::Symeza.Sync.Configuration.Services;
+using configurator::Symeza.Sync.Configuration.ViewModels;
 using configurator::Symeza.Sync.Configuration.ViewModels.Controls;
 using configurator::Symeza.Sync.Configuration.ViewModels.Service;
 using Symeza.ProSystem.Trace;
@@ -196,6 +197,33 @@ namespace Symeza.Sync.Tests
             Assert.Equal(names.Count, names.Distinct(StringComparer.OrdinalIgnoreCase).Count());
             Assert.Equal("PLANS (Acme)", spaces[2].MappedName);
             Assert.All(spaces.Take(3), p => Assert.Equal(p.MappedName, p.MappedNewName));
+        }
+
+        /// <summary>
+        /// The status window's part: what the main model asks it to show.
+        /// </summary>
+        private sealed class StatusView : configurator::ISynchronizeProcessView
+        {
+            public readonly List<string> Shown = new List<string>();
+
+            public void ShowError(string title, string message) => Shown.Add("error " + message);
+
+            public void ShowInfo(string p, string infoMessage) => Shown.Add("info " + infoMessage);
+
+            public void OnDataLoaded()
+            {
+            }
+        }
+
+        [Fact]
+        public void AnEmptyInformationMessageShowsNoBalloon()
+        {
+            var view = new StatusView();
+            // Created off the test's synchronization context, so the callbacks reach the view at once.
+            Task.Run(() => new MainViewModel(view)).Wait();
+            CallbackHandler.GetInstance().ShowMessage("");
+            CallbackHandler.GetInstance().ShowMessage("done");
+            Assert.Equal(new[] { "info done" }, view.Shown);
         }
     }
 }

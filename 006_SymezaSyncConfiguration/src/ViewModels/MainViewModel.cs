@@ -185,7 +185,7 @@ namespace Symeza.Sync.Configuration.ViewModels
                 ToolTip = e.Message;
             else if (e.MessageType == MessageEventArgs.TypeOfMessage.Error)
                 View?.ShowError(PRODUCTNAME, e.Message);
-            else
+            else if (!string.IsNullOrEmpty(e.Message))
                 View?.ShowInfo(PRODUCTNAME, e.Message);
         }
 
