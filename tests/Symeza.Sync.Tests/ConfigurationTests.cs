@@ -216,11 +216,11 @@ namespace Symeza.Sync.Tests
         }
 
         [Fact]
-        public void AnEmptyInformationMessageShowsNoBalloon()
+        public async Task AnEmptyInformationMessageShowsNoBalloon()
         {
             var view = new StatusView();
             // Created off the test's synchronization context, so the callbacks reach the view at once.
-            Task.Run(() => new MainViewModel(view)).Wait();
+            await Task.Run(() => new MainViewModel(view));
             CallbackHandler.GetInstance().ShowMessage("");
             CallbackHandler.GetInstance().ShowMessage("done");
             Assert.Equal(new[] { "info done" }, view.Shown);
