@@ -30,7 +30,7 @@ namespace Symeza.ProSystem.Trace
 
         public static String PrintArrayEllems(IList list)
         {
-            StringBuilder result = new StringBuilder(", [");
+            StringBuilder result = new StringBuilder("[");
             for (Int32 i = 0; i < list.Count; i++)
             {
                 if (i > 0)

@@ -79,11 +79,6 @@ namespace Symeza.ProSystem.Trace
             Write(_Data.ErrorEnabled, PTrace.fnc.mid, "ERROR " + output, null);
         }
 
-        public void Fatal(params Object[] args)
-        {
-            Write(_Data.FatalEnabled, "FATAL ", args);
-        }
-
         public void TraceException(Exception ex, params Object[] args)
         {
             Write(_Data.ErrorEnabled, PTrace.fnc.mid, "EXCEPTION " + ex, args);

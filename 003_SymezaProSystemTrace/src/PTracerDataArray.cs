@@ -326,8 +326,8 @@ namespace Symeza.ProSystem.Trace
                     if (Element != null)
                     {
                         System.Collections.IList list = (Element as System.Collections.IList);
-                        // Lists are printed through PrintArrayEllems, which adds its own ", "
-                        // separator.
+                        // Lists are printed through PrintArrayEllems without the ", " separator
+                        // that other values get.
                         if (list != null)
                         {
                             Str.Append(PTrace.PrintArrayEllems(list));

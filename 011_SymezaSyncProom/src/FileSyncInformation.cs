@@ -154,7 +154,7 @@ namespace Symeza.Sync.Proom
             ChangeType = ChangeType | changeType;
           Version++;
           break;
-        // A Create that follows a Write becomes Modified, so an item already written is not
+        // A Create that follows a Rename becomes Content, so an item already renamed is not
         // treated as new.
         case ChangeType.Create:
           if (ChangeType == ChangeType.Rename)

@@ -162,7 +162,7 @@ namespace Symeza.Sync
 
             if (_SyncStateEntryDestination.Version == String.Empty)
             {
-                // Side effect: this overwrites the source FileState, so the New value persists on
+                // Side effect: this overwrites the source FileState, so the Create value persists on
                 // the entry after this call.
                 _SyncStateEntrySource.FileState = Sync.ChangeType.Create;
             }

@@ -340,7 +340,7 @@ namespace Symeza.Sync {
 
 		internal SynchronizationState GetSynchronizationState(IDataProvider[] provider, out string message) {
 			if (Parents[1] != null) {
-				// A child of side 2's root is reported as NotSupported when that provider cannot
+				// A child of side 2's root is reported as NotInSyncArea when that provider cannot
 				// synchronize it.
 				if (Parents[1].Id.ToString() == provider[1].GetRootId() && !provider[1].CanSynchronizeRoot(SyncStates[1])) {
 					message = string.Empty;
@@ -376,7 +376,7 @@ namespace Symeza.Sync {
 					}
 					message = string.Empty;
 					return SynchronizationState.Ok;
-				// Success maps to NotSupported.
+				// Success maps to NotInSyncArea.
 				case SyncState.Success:
 					message = string.Empty;
 					return SynchronizationState.NotInSyncArea;

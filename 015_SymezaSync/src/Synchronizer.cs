@@ -553,7 +553,7 @@ namespace Symeza.Sync
         }
         #endregion
 
-        // Starts from Sync; the error branches below override it, and a Cancel result keeps Sync
+        // Starts from None; the error branches below override it, and a Cancel result keeps None
         // and is saved unchanged.
         currentSyncState.SyncState = SyncState.None;
 

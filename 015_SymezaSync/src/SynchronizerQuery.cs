@@ -47,7 +47,7 @@ namespace Symeza.Sync
 
             var message = Synchronizer.CreateMessageString(step.MsgId, step.Name, direction, step.Result, step.Para1, step.Para2, step.Para3, step.Para4, step.Para5);
             // Only the part of Result before the first '/' is compared, ignoring case, so
-            // "ok/anything" counts as Synchronized. A null or other Result gives Error.
+            // "ok/anything" counts as OK. A null or other Result gives Error.
             var state = step.Result?.Split('/')[0].ToUpper() == "OK" ? SyncOperationState.OK : SyncOperationState.Error;
             // The account name is null when no access info matches the step's AccessInfoId.
             return new SyncOperationStep(accessInfos.FirstOrDefault(x => x.Id == step.AccessInfoId)?.Name)

@@ -135,8 +135,8 @@ namespace Symeza.Sync.Tests
             Assert.Equal(ResultError.FileAlreadyExists, again.AdvancedState);
 
             var moved = _Provider.FileOperation(Operation(ChangeType.Rename, file.NewId, Beta.ToString(), name, null));
+            Assert.Equal(Result.Failed, moved.State);
             Assert.Equal(ResultError.MoveBetweenProjectRoomsNotAllowed, moved.AdvancedState);
-            Assert.Equal("Items cannot be moved between project spaces.", moved.Exception.Message);
         }
 
         private Dictionary<string, INotifyData> Refresh()

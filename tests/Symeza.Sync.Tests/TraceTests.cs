@@ -42,7 +42,7 @@ namespace Symeza.Sync.Tests
             Assert.EndsWith(" : >>TraceTests.Outer, arg", lines[0]);
             Assert.EndsWith(" :   >>TraceTests.Inner", lines[1]);
             Assert.EndsWith(" :   <<TraceTests.Inner", lines[2]);
-            Assert.EndsWith(" :   ><TraceTests.Outer: mid, [1, 2]", lines[3]);
+            Assert.EndsWith(" :   ><TraceTests.Outer: mid[1, 2]", lines[3]);
             Assert.EndsWith(" : <<TraceTests.Outer", lines[4]);
             Assert.EndsWith(" :   ><debug line", lines[6]);
         }
