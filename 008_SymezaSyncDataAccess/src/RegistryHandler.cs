@@ -23,6 +23,9 @@ namespace Symeza.Sync.DataAccess
         {
             // Creates the key if it does not exist.
             Registry.SetValue(RootFolderKey, "RootFolder", rootFolder);
+            // Mono's file-backed registry writes a change to its file seconds later, and the other
+            // processes that read the root (the service, the overlay) read only that file.
+            Registry.CurrentUser.OpenSubKey(PROOM_SYNC_KEY)?.Flush();
         }
 
         public void RemoveRootFolder()

@@ -28,6 +28,9 @@ namespace Symeza.Sync.Data
         {
             // SetValue creates the key if it is missing.
             Registry.SetValue(_RootFolderKey, "RootFolder", rootFolder);
+            // Mono's file-backed registry writes a change to its file seconds later, and the other
+            // processes that read the root (the service, the overlay) read only that file.
+            Registry.CurrentUser.OpenSubKey(_ProomSyncKey)?.Flush();
         }
 
         public static void RemoveRootFolder()

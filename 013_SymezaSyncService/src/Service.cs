@@ -652,9 +652,10 @@ namespace Symeza.Sync.Service
       using (var t = log.GetMethodTracer())
       {
         t.Trace("Create Synchronizer");
-        var state = _Synchronizer?.IsStopped()?? false;
+        var previous = _Synchronizer;
         _Synchronizer = new Synchronizer(syncSettings, Messages.Culture, _proomSyncDataService, DataAccessFactory);
-        if (state)
+        // A Stop that reached the previous synchronizer, or is still under way, holds for this one.
+        if ((previous?.IsStopped() ?? false) || _StopOperationState != StopMode.None)
           _Synchronizer.Stop();
         _Synchronizer.LoadProviders(syncSettings);
 
