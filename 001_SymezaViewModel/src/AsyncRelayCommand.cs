@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Windows.Input;
 
 namespace Symeza.ViewModel
     {
@@ -40,17 +41,29 @@ namespace Symeza.ViewModel
             public override void Execute(object parameter)
                 {
                 _InExecute = true;
+                var context = SynchronizationContext.Current;
                 // The action and the after-action run on a new thread, so they must not touch UI
                 // objects directly.
                 Thread thr = new Thread(delegate()
                            {
-                               base.Execute(parameter);
-                               if (_AfterExecute != null)
-                                  _AfterExecute(parameter);
+                               try
+                                   {
+                                   base.Execute(parameter);
+                                   if (_AfterExecute != null)
+                                      _AfterExecute(parameter);
+                                   }
+                               catch (Exception ex)
+                                   {
+                                   // Nothing above this thread could handle it: it is traced.
+                                   using (var _mt = log.GetMethodTracer())
+                                       _mt.TraceException(ex, parameter);
+                                   }
 
-                               // Cleared only after the after-action returns; an exception from
-                               // the after-action leaves the command disabled.
+                               // Cleared after the after-action, also when either threw; bound
+                               // controls are asked again on the thread that started the run.
                                _InExecute = false;
+                               if (context != null)
+                                   context.Post(o => CommandManager.InvalidateRequerySuggested(), null);
                           });
                        thr.Start();
             }

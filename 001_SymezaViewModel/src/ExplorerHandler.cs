@@ -12,10 +12,12 @@ namespace Symeza.ViewModel
         /// </summary>
         public static void RestartExplorer(string folder = "")
             {
-            // Every explorer process visible to this process is killed, then one is started again.
+            // Every explorer process of this session (the user's own) is killed, then one is
+            // started again.
             Process[] explorer = Process.GetProcessesByName("explorer");
             foreach (Process Proc in explorer)
-                Proc.Kill();
+                if (Proc.SessionId == Process.GetCurrentProcess().SessionId)
+                    Proc.Kill();
 
             switch (Environment.OSVersion.Version.Major)
                 {

@@ -14,6 +14,7 @@ using configurator::Symeza.Sync.Configuration.ViewModels.Service;
 using Symeza.ProSystem.Trace;
 using Symeza.Sync.DataAccess;
 using Symeza.Sync.DataAccess.Models;
+using Symeza.ViewModel;
 using Xunit;
 
 namespace Symeza.Sync.Tests
@@ -197,6 +198,17 @@ namespace Symeza.Sync.Tests
             Assert.Equal(names.Count, names.Distinct(StringComparer.OrdinalIgnoreCase).Count());
             Assert.Equal("PLANS (Acme)", spaces[2].MappedName);
             Assert.All(spaces.Take(3), p => Assert.Equal(p.MappedName, p.MappedNewName));
+        }
+
+        [Fact]
+        public void AsyncCommandWhoseAfterActionThrowsCanRunAgain()
+        {
+            var command = new AsyncRelayCommand(o => { }, null, o => throw new InvalidOperationException("after"));
+            // Started from a thread without a synchronization context (no WPF requery here).
+            var starter = new System.Threading.Thread(() => command.Execute(null));
+            starter.Start();
+            starter.Join();
+            MonoProgram.Wait(() => command.CanExecute(null), 10, () => "the command stayed disabled");
         }
 
         /// <summary>
