@@ -9,6 +9,7 @@ using configurator::Symeza.Sync.Configuration;
 using configurator::Symeza.Sync.Configuration.Helpers;
 using configurator::Symeza.Sync.Configuration.Services;
 using configurator::Symeza.Sync.Configuration.ViewModels;
+using configurator::Symeza.Sync.Configuration.ViewModels.Collections;
 using configurator::Symeza.Sync.Configuration.ViewModels.Controls;
 using configurator::Symeza.Sync.Configuration.ViewModels.Service;
 using Symeza.ProSystem.Trace;
@@ -201,6 +202,20 @@ namespace Symeza.Sync.Tests
         }
 
         [Fact]
+        public async Task ProjectSpacesWhoseSaveFailsLeaveThePanelNotBusy()
+        {
+            using (new TestFolder())
+            {
+                // The root's databases were never created: the update fails.
+                var panel = new ProjectspaceControlViewModel(new DataAccessFactory(), false);
+                panel.SetAccessInfo(new AccessInfoViewModel(null) { Id = Guid.NewGuid(), MaxSynchronizeFileSize = 5 });
+                panel.SizeLimit = false;
+                await Assert.ThrowsAnyAsync<Exception>(() => panel.SaveCommand.ExecuteAsync());
+                Assert.False(panel.IsBusy);
+            }
+        }
+
+        [Fact]
         public void AsyncCommandWhoseAfterActionThrowsCanRunAgain()
         {
             var command = new AsyncRelayCommand(o => { }, null, o => throw new InvalidOperationException("after"));
@@ -209,6 +224,16 @@ namespace Symeza.Sync.Tests
             starter.Start();
             starter.Join();
             MonoProgram.Wait(() => command.CanExecute(null), 10, () => "the command stayed disabled");
+        }
+
+        [Fact]
+        public void PendingTransfersFindTheRowsOfAMergedList()
+        {
+            var item = new SyncOperationInformation { Id = Guid.NewGuid(), Name = "report.txt" };
+            var list = new ProvidersToDoList(new List<SyncOperationInformation> { item }, null);
+            Assert.NotNull(list.Find(item.Id));
+            list.Merge(new ProvidersToDoList(new List<SyncOperationInformation> { item }, null));
+            Assert.Same(list.Single(), list.Find(item.Id));
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Symeza.Sync.Configuration.Services
         /// </summary>
         public string SelectFolder(string selectedFolder, string description)
         {
-            var dialog = new FolderBrowserDialog { Description = RootFolderControlRes.SelectFolderDescription, SelectedPath = selectedFolder, ShowNewFolderButton = true };
+            using var dialog = new FolderBrowserDialog { Description = RootFolderControlRes.SelectFolderDescription, SelectedPath = selectedFolder, ShowNewFolderButton = true };
             DialogResult result = dialog.ShowDialog();
 
             if (result != DialogResult.OK)

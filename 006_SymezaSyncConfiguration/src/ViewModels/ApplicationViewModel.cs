@@ -251,6 +251,7 @@ namespace Symeza.Sync.Configuration.ViewModels
                     catch (Exception ex)
                     {
                         methodTracer.TraceException(ex);
+                        serviceClient = null;
                         if (i + 1 < _MaxCounter)
                         {
                             methodTracer.Trace("We wait for 500ms");

@@ -201,8 +201,11 @@ namespace Symeza.Sync.Configuration.ViewModels
             };
             worker.RunWorkerCompleted += (sender, args) =>
             {
-                // accessInfos is null here if LoadAccessInfos threw in DoWork.
-                accessInfos.ToList().ForEach(x => AccessInfos.Add(x));                
+                // accessInfos is null here if LoadAccessInfos threw in DoWork: the error is shown.
+                if (args.Error != null)
+                    _dialogService.ShowMessage(args.Error.Message, MessageBoxImage.Error);
+                else
+                    accessInfos.ToList().ForEach(x => AccessInfos.Add(x));                
                 IsBusy = false;
             };            
             worker.RunWorkerAsync();

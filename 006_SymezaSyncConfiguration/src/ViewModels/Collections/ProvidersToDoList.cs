@@ -34,6 +34,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
         internal void Merge(ProvidersToDoList newList)
         {
             Clear();
+            _LastItemFound = null;
             DateAdded.Clear();
             foreach (var sync in newList)
             {
@@ -75,6 +76,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
             }
             if (delteItems.Count > 0)
             {
+                _LastItemFound = null;
                 // Removal happens after enumeration, because changing the collection while
                 // iterating it throws.
                 foreach(var item in delteItems)

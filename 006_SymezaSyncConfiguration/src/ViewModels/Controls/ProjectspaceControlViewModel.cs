@@ -106,10 +106,18 @@ namespace Symeza.Sync.Configuration.ViewModels.Controls
                 }
             }
             // The update runs off the UI thread; MaxFileSize is null when the size limit is off.
-            await Task.Run(() => _dataAccessFactory.GetProomSyncDataService().UpdateProjectSpaces(_accessInfoId, MaxFileSize, projectSpaces));
+            try
+            {
+                await Task.Run(() => _dataAccessFactory.GetProomSyncDataService().UpdateProjectSpaces(_accessInfoId, MaxFileSize, projectSpaces));
+            }
+            catch
+            {
+                IsBusy = false;
+                throw;
+            }
 
             // The baseline is reset only after the update returns, so if it throws, HasChanges
-            // stays true and IsBusy stays set.
+            // stays true.
             _notChangedMaxSynchronizeFileSize = MaxSynchronizeFileSize;
             _notChangedSizeLimit = SizeLimit;
             _notChangedSelectedIds = GetSelectedIds();
@@ -222,6 +230,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Controls
             // The backing field is set directly so the setter does not overwrite every row's
             // loaded selection.
             _selectAll = false;
+            OnPropertyChanged(nameof(SelectAll));
             SaveCommand.RaiseCanExecuteChanged();
             CancelCommand.RaiseCanExecuteChanged();
             OnPropertyChanged(nameof(HasChanges));
