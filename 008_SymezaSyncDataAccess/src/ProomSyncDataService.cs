@@ -430,7 +430,7 @@ i_restapierror=@RestApiError WHERE u_id=@Id AND u_accessInfoId = @AccessInfoId",
             {
                 Query(_ => _.Execute(
                         @"DELETE FROM syncitems WHERE u_id in @ids AND u_accessInfoId = @accessInfoId",
-                        new { ids = splitItems, accessInfoId }));
+                        new { ids = splitItems, accessInfoId }), connection);
             }
         }
 
@@ -463,7 +463,8 @@ FROM projectspace WHERE u_accessInfoId = @accessInfoId",
         {
             Query(_ => _.Execute("update projectspace set c_mappedname=@mappedName where u_id=@id", new
             {
-                id,
+                // Bound as a Guid, in the text form the ids are stored in.
+                id = Guid.Parse(id),
                 mappedName
             }));
         }

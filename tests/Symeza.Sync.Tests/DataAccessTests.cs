@@ -41,6 +41,10 @@ namespace Symeza.Sync.Tests
                 var spaces = proom.GetProjectSpaces(account.Id);
                 Assert.Equal(2, spaces.Count);
                 Assert.True(spaces.Single(s => s.Id == spaceId).Synchronize);
+
+                // The sync engine names a space by its id's text when it gives it a local folder name.
+                proom.UpdateProjectSpaceMappedName(spaceId.ToString(), "Room (1)");
+                Assert.Equal("Room (1)", proom.GetProjectSpaces(account.Id).Single(s => s.Id == spaceId).MappedName);
             }
         }
     }
