@@ -32,7 +32,7 @@ namespace Symeza.Sync.DataAccess
         {
             // The key is opened writable so that the value can be deleted; a missing key or value
             // leaves the registry unchanged.
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(PROOM_SYNC_KEY, true);
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey(PROOM_SYNC_KEY, true);
             if (key?.GetValue("RootFolder") != null)
             {
                 key.DeleteValue("RootFolder");

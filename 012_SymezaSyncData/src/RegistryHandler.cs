@@ -35,7 +35,7 @@ namespace Symeza.Sync.Data
 
         public static void RemoveRootFolder()
         {
-            var key = Registry.CurrentUser.OpenSubKey(_ProomSyncKey, true);
+            using var key = Registry.CurrentUser.OpenSubKey(_ProomSyncKey, true);
             // Checking first means that when the value is absent, DeleteValue is not called and
             // cannot throw.
             if (key != null && key.GetValue("RootFolder") != null)
