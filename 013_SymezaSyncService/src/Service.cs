@@ -657,6 +657,8 @@ namespace Symeza.Sync.Service
         // A Stop that reached the previous synchronizer, or is still under way, holds for this one.
         if ((previous?.IsStopped() ?? false) || _StopOperationState != StopMode.None)
           _Synchronizer.Stop();
+        previous?.Providers?.Dispose();
+        previous?.Dispose();
         _Synchronizer.LoadProviders(syncSettings);
 
         InitProviders();

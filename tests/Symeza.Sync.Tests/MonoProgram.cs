@@ -71,6 +71,8 @@ namespace Symeza.Sync.Tests
 
         public bool HasExited => _Process.HasExited;
 
+        public int Id => _Process.Id;
+
         public static void Wait(Func<bool> condition, int seconds, Func<string> failure)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);

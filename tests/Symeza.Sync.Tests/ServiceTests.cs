@@ -183,6 +183,22 @@ namespace Symeza.Sync.Tests
         }
 
         [Fact]
+        public void EachCycleReleasesThePreviousCyclesFolderWatcher()
+        {
+            MonoProgram.Wait(() => Directory.Exists(_Run.RoomFolder), 90, () => "the project space folder did not arrive");
+            foreach (var name in new[] { "first.txt", "second.txt" })
+            {
+                File.WriteAllText(Path.Combine(_Run.RoomFolder, name), name);
+                MonoProgram.Wait(() => _Run.ServerContent(name) == name, 90, () => name + " did not arrive on the server");
+            }
+            // One watcher, of the synchronizer in use, holds an inotify watch per folder of the account.
+            var account = Path.GetDirectoryName(_Run.RoomFolder);
+            var watches = Directory.GetFiles("/proc/" + _Run.Service.Id + "/fdinfo")
+                .Sum(f => { try { return File.ReadLines(f).Count(l => l.StartsWith("inotify")); } catch (IOException) { return 0; } });
+            Assert.InRange(watches, 0, Directory.GetDirectories(account, "*", SearchOption.AllDirectories).Length + 1);
+        }
+
+        [Fact]
         public void GetFileLinkAnswersAnUnknownIdWithAnError()
         {
             var address = ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName).Replace(":48732/", ":" + (_Run.Port + 1) + "/");
