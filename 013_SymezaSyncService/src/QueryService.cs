@@ -91,7 +91,7 @@ namespace Symeza.Sync.Service
                 {
                     if (_ServiceHost != null)
                     {
-                        // Only the reference is dropped; the host is not closed here.
+                        _ServiceHost.Close();
                         _ServiceHost = null;
                     }
                 }

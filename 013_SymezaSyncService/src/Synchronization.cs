@@ -84,7 +84,7 @@ namespace Symeza.Sync.Service
 
             ProcessStartInfo info = new ProcessStartInfo(configPath);
             info.WorkingDirectory = path;
-            Process.Start(info);
+            Process.Start(info)?.Dispose();
         }
 
         private void CreateAutostartEntry()
@@ -96,7 +96,7 @@ namespace Symeza.Sync.Service
 
                 var path = Path.Combine(userStartupFolder.FullName, "ProomSync.lnk");
                 // A shortcut under the user startup folder already exists, so nothing is written.
-                if (File.Exists(path))
+                if (System.IO.File.Exists(path))
                 {
                     return;
                 }
