@@ -68,6 +68,10 @@ namespace Symeza.Sync.Service
             {
                 processName = Process.GetCurrentProcess().ProcessName;
                 processes = Environment.OSVersion.Platform == PlatformID.Win32NT ? Process.GetProcessesByName(processName) : GetProcessesByProgram(processName);
+                // Copies started after this one are left out (the later pid at the same time), so of
+                // two copies launched together the first keeps running.
+                var current = Process.GetCurrentProcess();
+                processes = processes?.Where(p => p.StartTime < current.StartTime || p.StartTime == current.StartTime && p.Id <= current.Id).ToArray();
             }
             catch (Exception e)
             {
@@ -106,8 +110,8 @@ namespace Symeza.Sync.Service
 
         private static bool InstanceIsAlreadyRunning(string processName, Process[] runningProcesses)
         {
-            // The current process is among those returned, so more than one means another copy
-            // already runs.
+            // The current process is among those returned, so more than one means a copy started
+            // before this one already runs.
             if (runningProcesses.Length > 1)
             {
                 Log.Error($@"The process {processName} is already running. Therefore we will stop this instance.");
@@ -150,7 +154,7 @@ namespace Symeza.Sync.Service
                 try
                 {
                     // If you do not supply the restartCommandLine argument (the value of pwzCommandLine is NULL), the pwzCommandLine string is taken from the application command line.
-                    RegisterApplicationRestart(null, RestartFlags.NONE);   // restart only when killed
+                    Marshal.ThrowExceptionForHR((int)RegisterApplicationRestart(null, RestartFlags.NONE));   // restart only when killed
                 }
                 catch (Exception e)
                 {
