@@ -16,12 +16,17 @@ namespace Symeza.Sync.Service
     {
         private static readonly Symeza.ProSystem.Trace.PTracer log = Symeza.ProSystem.Trace.PTrace.getTracer(Const.NameSpaceForTrace, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
+        private static Thread _LastThread;
+
         private static void CallService(System.Action action)
         {
-            // One thread per call means notifications have no guaranteed order; a Progress can
-            // reach the client after SynchronizationFinished.
+            // Each call's thread waits for the one before it, so notifications reach the client in
+            // the order they were made; a Progress never follows a later SynchronizationFinished.
+            Thread previous = null;
             var thread = new Thread(() =>
             {
+                previous?.Join();
+                previous = null;
                 try
                 {
                     action.Invoke();
@@ -35,6 +40,7 @@ namespace Symeza.Sync.Service
             });
 
             // Not joined: the caller returns before the client has received the notification.
+            previous = Interlocked.Exchange(ref _LastThread, thread);
             thread.Start();
         }
 

@@ -104,7 +104,7 @@ namespace Symeza.Sync.Service
 
     List<SyncOperationStep> IConfigurationService.GetTraceHistory()
     {
-      return TraceSteps.ToList();
+      lock (TraceSteps) return TraceSteps.ToList();
     }
 
     private readonly object _InTimerLock = new object();
@@ -203,7 +203,7 @@ namespace Symeza.Sync.Service
     {
       if (state != _currentState)
       {
-        TraceSteps.Add(new SyncOperationStep(null){StartTime = DateTime.Now, Message = state.ToString()});
+        lock (TraceSteps) TraceSteps.Add(new SyncOperationStep(null){StartTime = DateTime.Now, Message = state.ToString()});
 
         if (state.IsStoppedState())
           _stateBeforeStop = _currentState;
@@ -358,7 +358,7 @@ namespace Symeza.Sync.Service
             if (_Synchronizer.Start())
             {
               CallbackWrapper.ShowTraceMessage(CallbackHandler, Messages.ServiceStart, null);
-              TraceSteps.Add(new SyncOperationStep(null) { Message = Messages.ServiceStart, StartTime = DateTime.Now });
+              lock (TraceSteps) TraceSteps.Add(new SyncOperationStep(null) { Message = Messages.ServiceStart, StartTime = DateTime.Now });
               SetIconStartState();
             }
             StartTimer(100);
@@ -377,7 +377,7 @@ namespace Symeza.Sync.Service
         if (_Synchronizer != null)
         {
           CallbackWrapper.ShowTraceMessage(CallbackHandler, Messages.ServiceStopping, null);
-          TraceSteps.Add(new SyncOperationStep(null) { Message = Messages.ServiceStopping, StartTime = DateTime.Now });
+          lock (TraceSteps) TraceSteps.Add(new SyncOperationStep(null) { Message = Messages.ServiceStopping, StartTime = DateTime.Now });
           _Synchronizer.Stop();
           if (state != StopMode.Active)
           {
@@ -394,7 +394,7 @@ namespace Symeza.Sync.Service
 
         _StopOperationState = StopMode.None;
         CallbackWrapper.ShowTraceMessage(CallbackHandler, Messages.ServiceIsStopped, null);
-        TraceSteps.Add(new SyncOperationStep(null) { Message = Messages.ServiceIsStopped, StartTime = DateTime.Now });
+        lock (TraceSteps) TraceSteps.Add(new SyncOperationStep(null) { Message = Messages.ServiceIsStopped, StartTime = DateTime.Now });
       }
     }
 
@@ -413,10 +413,13 @@ namespace Symeza.Sync.Service
       {
         SetIconState(SynchronizeState.Start);
       }
-      TraceSteps.Add(new SyncOperationStep(e.AccountName) { Message = e.Message, StartTime = e.StartTime, EndTime = e.EndTime });
-      if (TraceSteps.Count > 500)
+      lock (TraceSteps)
       {
-        TraceSteps.RemoveRange(0, TraceSteps.Count - 400);
+        TraceSteps.Add(new SyncOperationStep(e.AccountName) { Message = e.Message, StartTime = e.StartTime, EndTime = e.EndTime });
+        if (TraceSteps.Count > 500)
+        {
+          TraceSteps.RemoveRange(0, TraceSteps.Count - 400);
+        }
       }
       CallbackWrapper.SetSyncItemState(CallbackHandler, e);
       GlobalCounterChanges++;
@@ -602,7 +605,7 @@ namespace Symeza.Sync.Service
                 try
                 {
                   CallbackWrapper.ShowTraceMessage(CallbackHandler, Messages.SynchronizationStart, syncSettings.Name);
-                  TraceSteps.Add(new SyncOperationStep(syncSettings.Name)
+                  lock (TraceSteps) TraceSteps.Add(new SyncOperationStep(syncSettings.Name)
                     { Message = Messages.SynchronizationStart, StartTime = DateTime.Now });
                   bool repeatSync = true;
                   while (repeatSync)
@@ -622,7 +625,7 @@ namespace Symeza.Sync.Service
                 {
                   CallbackWrapper.ShowTraceMessage(CallbackHandler, Messages.SynchronizationFinished,
                     syncSettings.Name);
-                  TraceSteps.Add(new SyncOperationStep(syncSettings.Name)
+                  lock (TraceSteps) TraceSteps.Add(new SyncOperationStep(syncSettings.Name)
                     { Message = Messages.SynchronizationFinished, StartTime = DateTime.Now });
                 }
               }
