@@ -126,7 +126,7 @@ namespace Symeza.ProSystem.Trace
                         {
                             file.Directory.Create();
                         }
-                        TextWriter writer = new StreamWriter(file.Open(FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
+                        using TextWriter writer = new StreamWriter(file.Open(FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
                         foreach (String line in queue)
                         {
                             writer.WriteLine(line);
@@ -151,11 +151,13 @@ namespace Symeza.ProSystem.Trace
         {
             get
             {
-                // Lazily created without locking, so concurrent first calls may each build an
-                // instance.
-                if (nonWebInstance == null)
-                    nonWebInstance = new PTracerDataArray(false);
-                return nonWebInstance;
+                // Created under the trace lock, so concurrent first calls share one instance.
+                lock (PTrace.Lock)
+                {
+                    if (nonWebInstance == null)
+                        nonWebInstance = new PTracerDataArray(false);
+                    return nonWebInstance;
+                }
             }
         }
         #endregion Singleton

@@ -83,7 +83,7 @@ namespace Symeza.ProSystem.Trace
         {
             // Overwrites any existing file. A serialization error is rethrown, so Serialize can
             // throw rather than return false.
-            using (TextWriter writer = new StreamWriter(filename, false, Encoding.ASCII))
+            using (TextWriter writer = new StreamWriter(filename, false, Encoding.UTF8))
             {
                 try
                 {
