@@ -86,9 +86,14 @@ namespace Symeza.Sync.IO
             _FileSystemWatcher.EnableRaisingEvents = false;
         }
 
+        /// <summary>
+        /// Changes were lost (e.g. the watcher's buffer overflowed): the listener is told that the
+        /// watched folder itself changed.
+        /// </summary>
         private void FileSystemWatcherOnError(object sender, ErrorEventArgs errorEventArgs)
         {
-
+            _EventData.Add(new FileSystemWatcherEventData(new FileSystemEventArgs(WatcherChangeTypes.Changed, _FileSystemWatcher.Path, string.Empty)));
+            StartThread();
         }
 
         private void FileSystemWatcherOnRenamed(object sender, RenamedEventArgs renamedEventArgs)
@@ -142,20 +147,22 @@ namespace Symeza.Sync.IO
 
             internal IFileChangeInformation GetNextChanges()
             {
-                if ((_QueuedInformation.IsEmpty == false) &&
-                    (_QueuedInformation.TryDequeue(out IFileChangeInformation dequeuedEntry)))
+                // Shares the lock with Add so the duplicate check never compares against an
+                // entry that has just left the queue.
+                lock (_QueuedInformation)
                 {
-                    // Shares the lock with Add so the duplicate check never compares against an
-                    // entry that has just left the queue.
-                    lock (_QueuedInformation)
+                    if ((_QueuedInformation.IsEmpty == false) &&
+                        (_QueuedInformation.TryDequeue(out IFileChangeInformation dequeuedEntry)))
                     {
                         if (dequeuedEntry == _LastEntryQueued)
                             _LastEntryQueued = null;
+                        return dequeuedEntry;
                     }
-                    return dequeuedEntry;
+                    return null;
                 }
-                return null;
             }
+
+            internal bool IsEmpty => _QueuedInformation.IsEmpty;
 
             internal void Add(IFileChangeInformation info)
             {
@@ -212,10 +219,9 @@ namespace Symeza.Sync.IO
         static private object _LockObject = new Object();
         private void StartThread()
         {
-            // Checked outside the lock, so two events arriving together can each start a thread.
-            if ((_InformOnFileSystemEvent != null) && (_InformThread == null))
+            lock (_LockObject)
             {
-                lock (_LockObject)
+                if ((_InformOnFileSystemEvent != null) && (_InformThread == null))
                 {
                     _InformThread = new Thread(() =>
                     {
@@ -236,8 +242,13 @@ namespace Symeza.Sync.IO
                             _InformOnFileSystemEvent(fileChangesList);
 
                         // Cleared only after the listener returns; events added during the
-                        // callback wait for the next event to start a new batch.
-                        _InformThread = null;
+                        // callback start the next batch at once.
+                        lock (_LockObject)
+                        {
+                            _InformThread = null;
+                            if (_EventData.IsEmpty == false)
+                                StartThread();
+                        }
                     });
                     _InformThread.Start();
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Symeza.Sync.DataAccess;
 using Symeza.Sync.DataAccess.Models;
 using Symeza.Sync.IO;
@@ -178,6 +179,38 @@ namespace Symeza.Sync.Tests
             Assert.Equal(information.Version, reported.Version);
             Assert.Equal(ChangeType.None, reported.Change & ~ChangeType.Seed);
             return reported;
+        }
+
+        /// <summary>
+        /// Asks for a refresh like the service, after a file change made while it handles the
+        /// first one.
+        /// </summary>
+        sealed class Trigger : ISynchronizerTrigger
+        {
+            public string ChangeDuringFirst;
+            public int Count;
+
+            public void ForceRefresh(IDataProvider provider)
+            {
+                if (Interlocked.Increment(ref Count) == 1)
+                {
+                    File.WriteAllText(ChangeDuringFirst, "during");
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
+        [Fact]
+        public void ChangeWhileTheServiceHandlesTheLastOneAsksForAnotherRefresh()
+        {
+            using (var local = new Local())
+            {
+                Directory.CreateDirectory(local.Path("Space"));
+                var trigger = new Trigger { ChangeDuringFirst = local.Path("Space", "b.txt") };
+                local.Provider.SetCallbackToConfigurator(trigger);
+                File.WriteAllText(local.Path("Space", "a.txt"), "a");
+                MonoProgram.Wait(() => trigger.Count >= 2, 10, () => "no refresh asked for after the change during the first");
+            }
         }
 
         [Fact]
