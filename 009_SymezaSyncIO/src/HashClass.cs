@@ -5,16 +5,15 @@ using System.Text;
 namespace Symeza.Sync.IO
 {
     /// <summary>
-    /// A single MD5 instance is shared, and ComputeHash is not safe to call concurrently on one
-    /// instance.
+    /// A single MD5 instance is shared; ComputeHash is not safe to call concurrently on one
+    /// instance, so each call holds it locked.
     /// </summary>
     public class HashClass
     {
         static readonly MD5 Md5 = MD5.Create();
         /// <summary>
-        /// Returns the hash as hyphenated hex, or the exception message if the file cannot be read,
-        /// so callers cannot tell an error from a hash by its type. FileShare.ReadWrite lets files
-        /// already open for writing be read.
+        /// Returns the hash as hyphenated hex, or null if the file cannot be read. FileShare.ReadWrite
+        /// lets files already open for writing be read.
         /// </summary>
         public static string GetHash(FileInfo file)
         {
@@ -24,37 +23,38 @@ namespace Symeza.Sync.IO
                 byte[] hashResult;
                 using (var readerB = new StreamReader(new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
-                    hashResult = Md5.ComputeHash(readerB.BaseStream);
+                    lock (Md5)
+                        hashResult = Md5.ComputeHash(readerB.BaseStream);
                 }
                 result = BitConverter.ToString(hashResult);
             }
-            catch (System.Security.SecurityException se)
+            catch (System.Security.SecurityException)
             {
-                result = se.Message;
+                result = null;
             }
-            catch (System.IO.IOException ioe)
+            catch (System.IO.IOException)
             {
-                result = ioe.Message;
+                result = null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                result = e.Message;
+                result = null;
             }
             return result;
         }
 
         static byte[] StringToByteArray(string str)
-        {  return new ASCIIEncoding().GetBytes(str); }
+        {  return new UTF8Encoding().GetBytes(str); }
 
         /// <summary>
-        /// Non-ASCII characters become '?' before hashing, so names differing only in such
-        /// characters hash the same.
+        /// The name is hashed as UTF-8, which gives an ASCII name the same bytes as ASCII did.
         /// </summary>
         public static string GetHash(string name)
         {
             try
             {
-                return BitConverter.ToString(Md5.ComputeHash(StringToByteArray(name)));
+                lock (Md5)
+                    return BitConverter.ToString(Md5.ComputeHash(StringToByteArray(name)));
             }
             catch (System.Security.SecurityException se) { return se.Message; }
             catch (IOException ioe) { return ioe.Message; }
