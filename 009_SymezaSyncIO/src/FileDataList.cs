@@ -241,9 +241,8 @@ namespace Symeza.Sync.IO
                 fullName = Path.Combine(current.Name, fullName);
                 current = FindParent(current);
             }
-            // Path.PathSeparator is the list separator ';', not the directory separator, so this
-            // trim removes only trailing semicolons.
-            return Path.Combine(this.RootDirectory, fullName.TrimEnd(new char[] { Path.PathSeparator }));
+            // A trailing directory separator is left only where a name ends in one; it is trimmed.
+            return Path.Combine(this.RootDirectory, fullName.TrimEnd(new char[] { Path.DirectorySeparatorChar }));
         }
 
         IEnumerator<FileData> IEnumerable<FileData>.GetEnumerator()
@@ -291,15 +290,15 @@ namespace Symeza.Sync.IO
 
         /// <summary>
         /// Root paths are loaded lazily from the root entries only when none were added explicitly.
-        /// The match is an ordinal-culture StartsWith prefix test, so "C:\Sync2" also matches a
-        /// root of "C:\Sync".
+        /// A path matches a root it equals or lies below, so "C:\Sync2" does not match a root of
+        /// "C:\Sync".
         /// </summary>
         internal bool HasValidPathToSynchronize(string path)
         {
             if (_RootDirectorys.Count == 0)
                 AddRootInfo();
 
-            return _RootDirectorys.Any(path.StartsWith);
+            return _RootDirectorys.Any(root => path == root || path.StartsWith(root + Path.DirectorySeparatorChar));
         }
         void AddRootInfo()
         {
