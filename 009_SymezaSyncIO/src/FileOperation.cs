@@ -314,8 +314,8 @@ namespace Symeza.Sync.IO
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    //problem to set the creation time, put back the originalfile
-                                                    if (destinationFileNameRenamedToCompare != string.Empty)
+                                                    //problem to set the creation time, put back the originalfile if it was parked
+                                                    if (destinationFileNameRenamedToCompare != string.Empty && File.Exists(destinationFileNameRenamedToCompare))
                                                     {
                                                         methodTracer.Trace("Moveback " + destinationFileNameRenamedToCompare + ", " + destinationAbsoluteFilePath);
                                                         MoveFile(destinationFileNameRenamedToCompare, destinationAbsoluteFilePath);
@@ -333,9 +333,10 @@ namespace Symeza.Sync.IO
                                                 file.Close();
                                                 if (desinationFileExistingBeforeOperation && File.Exists(destinationAbsoluteFilePath))
                                                     File.Delete(destinationAbsoluteFilePath);
-                                                if (File.Exists(destinationFileName))
-                                                    File.Delete(destinationFileName);
                                             }
+                                            // A temp file the swap did not move in is removed too.
+                                            if (destinationFileName != destinationAbsoluteFilePath && File.Exists(destinationFileName))
+                                                File.Delete(destinationFileName);
                                             // From here on destinationFileName is the real path
                                             // again, so the watcher entry removed below matches
                                             // the one added earlier.
