@@ -44,7 +44,6 @@ namespace Symeza.Sync.IO
         /// </summary>
         private void SelectButton_Click(object sender, RoutedEventArgs e)
         {
-            _ExistingFolderUsed = false;
             using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
                 bool finish = false;
@@ -76,6 +75,7 @@ namespace Symeza.Sync.IO
                         {
                             RegistryHandler.RemoveRootFolder();
                             this.ViewModel.Directory = dialog.SelectedPath;
+                            _ExistingFolderUsed = false;
                             finish = true;
                         }
                     }

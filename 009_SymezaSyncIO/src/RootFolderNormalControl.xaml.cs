@@ -64,7 +64,7 @@ namespace Symeza.Sync.IO
                     finish = true;
                 }
             } while (!finish);
-
+            dialog.Dispose();
         }
 
         public ICommand CancelMoveCommand
