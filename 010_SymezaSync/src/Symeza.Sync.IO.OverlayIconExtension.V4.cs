@@ -57,10 +57,10 @@ namespace Symeza.Sync
     {
       
       IconIndex iconIndex = IconIndex.None;
-      FileInfo fileInfo = new FileInfo(file);
 
       try
       {
+        FileInfo fileInfo = new FileInfo(file);
         try
         {
           // On any failure the channel is dropped and the query is tried exactly once more; a
@@ -134,14 +134,14 @@ namespace Symeza.Sync
       if(!string.IsNullOrEmpty(_RootDirectory))
       {
         // This lock file marks a root folder change; seeing it forces a reread of the root from
-        // the registry.
+        // the registry. Once seen, it is not looked at again until the root has been reread.
         string lockFile = Path.Combine(_RootDirectory, "_oldProomFolder.lck");
-        if (File.Exists(lockFile))
+        if (!_PathChanged && File.Exists(lockFile))
         {
           _PathChanged = true;
         
           // Waits two seconds before deleting the lock file; a failed delete is ignored and the
-          // reread is retried on the next call.
+          // reread is retried on the next call, without waiting again.
           System.Threading.Thread.Sleep(2000);
 
           try

@@ -40,12 +40,14 @@ namespace Symeza.Sync
 
     private static void NewWcfClient()
     {
-      _ServiceClientQuery = ConnectToQueryHost();
-      if(_ServiceClientQuery != null)
+      IQueryService serviceClient = ConnectToQueryHost();
+      if(serviceClient != null)
       {
-        // Every new connection first passes the database folder to the service before any query.
-        _ServiceClientQuery.SetDataDirectory(((IBaseDataService)new DataAccessFactory().GetProomSyncDataService()).DataBaseFullFolder);
+        // Every new connection first passes the database folder to the service before any query;
+        // only then is it shared.
+        serviceClient.SetDataDirectory(((IBaseDataService)new DataAccessFactory().GetProomSyncDataService()).DataBaseFullFolder);
       }
+      _ServiceClientQuery = serviceClient;
     }
 
     public static IQueryService QueryService
@@ -58,12 +60,17 @@ namespace Symeza.Sync
 
     public static void ResetChannel()
     {
+      (_ServiceClientQuery as IClientChannel)?.Abort();
       _ServiceClientQuery = null;
     }
 
+    // The factory of the last channel made; the next connection closes it with its channels.
+    static ChannelFactory<IQueryService> _Factory = null;
+
     public static IQueryService ConnectToQueryHost()
     {
-      ChannelFactory<IQueryService> service = new ChannelFactory<IQueryService>(
+      _Factory?.Abort();
+      ChannelFactory<IQueryService> service = _Factory = new ChannelFactory<IQueryService>(
           ServiceEndpoints.CreateBinding(false), new EndpointAddress(ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName)));
       IQueryService serviceClient = service.CreateChannel();
       (serviceClient as IClientChannel).Open();
