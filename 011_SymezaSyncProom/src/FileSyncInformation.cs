@@ -147,8 +147,8 @@ namespace Symeza.Sync.Proom
     {
       switch (changeType)
       {
-        // Rename, Content and Delete are OR-ed into the current flags, but a pending Create is
-        // left as it is, so an item created locally still uploads as a create.
+        // Rename and Content are OR-ed into the current flags, but a pending Create is left as it
+        // is, so an item created locally still uploads as a create.
         case ChangeType.Rename:
           if (ChangeType != ChangeType.Create)
             ChangeType = ChangeType | changeType;
@@ -168,9 +168,9 @@ namespace Symeza.Sync.Proom
             ChangeType = ChangeType | changeType;
           Version++;
           break;
+        // Delete is OR-ed in even on a pending Create: the delete wins, nothing is uploaded.
         case ChangeType.Delete:
-          if (ChangeType != ChangeType.Create)
-            ChangeType = ChangeType | ChangeType.Delete;
+          ChangeType = ChangeType | ChangeType.Delete;
           Version++;
           break;
       }

@@ -26,8 +26,8 @@ namespace Symeza.Sync.Proom
 
     /// <summary>
     /// Merges the server's project spaces with the saved choices: the passed list wins, otherwise
-    /// the settings are used. On a server error or an exception the list is empty, and only the
-    /// server error sets the error text.
+    /// the settings are used. On a server error or an exception the list is empty and the error
+    /// text tells why.
     /// </summary>
     public static IEnumerable<ProjectSpaceData> Load(SyncSettings syncSettings, Symeza.Proom.ClientApi.Connection proomConnection, IReadOnlyCollection<Symeza.Sync.DataAccess.Models.ProjectSpace> projectSpaces, out string error)
     {
@@ -92,6 +92,7 @@ namespace Symeza.Sync.Proom
         catch (System.Exception ex)
         {
           log.TraceException(ex);
+          error = ex.Message;
         }
 
         tm.TraceEnd("No projectsapces found");
