@@ -44,7 +44,7 @@ namespace Symeza.Sync
                 command.ExecuteNonQuery();
 
                 //Clear data from days ago
-                command.CommandText = "DELETE FROM operationstep WHERE d_starttime < @time and u_id not in (SELECT u_lastoperationstep FROM syncinformation)";
+                command.CommandText = "DELETE FROM operationstep WHERE d_starttime < @time and u_id not in (SELECT u_lastoperationstep FROM syncinformation WHERE u_lastoperationstep IS NOT NULL)";
                 command.AddDateTimeParameter("@time", DateTime.Now.AddDays(-28));
                 command.ExecuteNonQuery();
                 // Parameters are cleared before the next statements reuse the same command.
@@ -173,7 +173,7 @@ namespace Symeza.Sync
             }
             internal static bool UpgradeToVersion4(IDbCommand command)
             {
-                command.CommandText = "alter table operationstep add column c_stacktrace TIMESTAMP";
+                command.CommandText = "alter table operationstep add column c_stacktrace text";
                 command.ExecuteNonQuery();
                 command.CommandText = "alter table operationstep add column i_errcode int";
                 command.ExecuteNonQuery();
