@@ -33,11 +33,10 @@ namespace Symeza.Sync.Setup.Functoid
         private string GetServiceInfo(string baseUrl)
         {
             string result = "OK";
+            HttpWebResponse response = null;
 
             try
             {
-                HttpWebResponse response = null;
-                
                 HttpWebRequest realm = (HttpWebRequest)HttpWebRequest.Create(string.Format("{0}/Api/Rest/ServiceInfo", baseUrl));
                 
                 realm.UserAgent = "PROOM API";
@@ -86,6 +85,15 @@ namespace Symeza.Sync.Setup.Functoid
             {
                 
                 result = "Failed";
+            }
+            finally
+            {
+                // Closing the response also closes its stream and frees the connection for the
+                // next request to the host.
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
 
             return result;
