@@ -77,14 +77,14 @@ namespace Symeza.Sync {
 
 		/// <summary>
 		/// After a create, change, rename or move, the parent on the side that changed it (side 1
-		/// unless only side 2 moved or side 1 has none) is stored as the last synced parent. This
-		/// throws if neither side has a parent.
+		/// unless only side 2 moved or side 1 has none) is stored as the last synced parent. With
+		/// a parent on neither side it stays as it is.
 		/// </summary>
 		bool ISyncState.SubmitSynchronisation(ChangeType successfulAction) {
 			if ((successfulAction & (ChangeType.Content | ChangeType.Create | ChangeType.Rename)) != ChangeType.None) {
 				if (Parents[0] != null && (Parents[0].Id != LastSyncParentId || Parents[1] == null)) {
 					LastSyncParentId = Parents[0].Id;
-				} else {
+				} else if (Parents[1] != null) {
 					LastSyncParentId = Parents[1].Id;
 				}
 			}
@@ -517,10 +517,10 @@ namespace Symeza.Sync {
 			SyncStates[0].FileState = ChangeType.None;
 			if (Parents[0] != Parents[1]) {
 				// Moves this item out of its old parent's side 1 child list and into the new
-				// one's, so Children and Parents stay consistent.
-				Parents[0].Children[0].Remove(this);
+				// one's, so Children and Parents stay consistent; a missing parent has no list.
+				Parents[0]?.Children[0].Remove(this);
 				Parents[0] = Parents[1];
-				Parents[0].Children[0].Add(this);
+				Parents[0]?.Children[0].Add(this);
 			}
 
 			ModifySyncProvider1Data(synchronizerDataService);
@@ -537,8 +537,8 @@ namespace Symeza.Sync {
 			SyncStates[0] = replaceSyncState;
 			newItem.Parents[0] = Parents[0];
 			newItem.Parents[1] = null;
-			newItem.Parents[0].AddChildren(0, newItem);
-			Parents[0].Children[0].Remove(this);
+			newItem.Parents[0]?.AddChildren(0, newItem);
+			Parents[0]?.Children[0].Remove(this);
 			Parents[0] = null;
 			LastSyncName = String.Empty;
 			LastSyncParentId = Guid.Empty;
