@@ -66,12 +66,13 @@ namespace Symeza.Sync
         }
         
         /// <summary>
-        /// Provider index 0 means changes flow from provider 2 into provider 1, and the reverse for
-        /// index 1. New and deleted entries are left to their own passes.
+        /// Provider index 0 takes the changes made on provider 1 (to flow into provider 2), as the
+        /// new-items pass takes its new entries, and the reverse for index 1. New and deleted
+        /// entries are left to their own passes.
         /// </summary>
         internal static IEnumerable<SyncStateFile> GetChangeItemsToSynchronize(this List<SyncStateFile> items, int indexProviderSource)
         {
-            var direction = indexProviderSource == 0 ? SynchronizeDirection.Provider2ToProvider1 : SynchronizeDirection.Provider1ToProvider2;
+            var direction = indexProviderSource == 0 ? SynchronizeDirection.Provider1ToProvider2 : SynchronizeDirection.Provider2ToProvider1;
             for (int i = 0; i < items.Count; i++)
             {
                 var item = items[i];

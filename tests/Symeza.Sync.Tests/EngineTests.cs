@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Symeza.ProSystem.Trace;
+using Symeza.Proom.ClientApi;
+using Symeza.Proom.ClientApi.Sync;
 using Symeza.Sync.DataAccess;
 using Symeza.Sync.DataAccess.Models;
 using Crypting = Symeza.Sync.Proom.Crypting;
@@ -22,6 +26,96 @@ namespace Symeza.Sync.Tests
             item.SyncStates[1].Version = version2;
             item.SyncStates[1].LastSyncVersion = last2;
             return item;
+        }
+
+        /// <summary>
+        /// The engine as the service drives it: each run a new synchronizer over the local
+        /// folder and the stand-in server's project space Room, refreshed and synchronised.
+        /// </summary>
+        private sealed class Engine : IDisposable
+        {
+            private readonly StandInServer _StandIn = new StandInServer(@"{ ""Users"": [ { ""LoginName"": ""anna"", ""Password"": ""secret"" } ],
+  ""ProjectSpaces"": [ { ""Name"": ""Room"" } ] }");
+            private readonly TestFolder _Root = new TestFolder();
+            private readonly DataAccessFactory _Factory = new DataAccessFactory();
+            private readonly SyncSettings _Settings;
+
+            public Engine()
+            {
+                var data = _Factory.GetProomSyncDataService();
+                data.CheckDb();
+                _Factory.GetSynchronizerDataService().CheckDb();
+                Server = Connection.Create(new ConnectionSettings { Url = _StandIn.Url, Login = "anna", Password = "secret" });
+                var room = Server.GetProjectSpaces(out _, null).Single();
+                RoomItem = room.ItemId;
+                var account = new AccessInfo { Uri = _StandIn.Url, UserName = "anna", Password = Crypting.Encrypt("secret"), Locale = "en", Name = "A" };
+                data.InsertOrUpdateAccessInfo(account, new[] { new ProjectSpace { Id = room.Id, Name = "Room", MappedName = "Room", Synchronize = true, Found = true } });
+                using (var tracer = Log.GetMethodTracer())
+                    _Settings = SyncSettings.Load(data, tracer, _Factory.GetRegistryHandler()).Single();
+            }
+
+            public Connection Server { get; }
+
+            public Guid RoomItem { get; }
+
+            public Action<FileProgressEventArgs> Progress { get; set; }
+
+            public string Local(params string[] names) => Path.Combine(new[] { _Root.Path, "A", "Room" }.Concat(names).ToArray());
+
+            public Guid Upload(string name) => Server.Upload(RoomItem, name, null, new MemoryStream(new byte[3]), 3, null, null).ItemId;
+
+            public SyncInformation Row(Guid serverId) => _Factory.GetSynchronizerDataService().GetSyncInformations(_Settings.AccessInfoId).Single(r => r.Id2 == serverId.ToString());
+
+            public void Run()
+            {
+                var synchronizer = new Synchronizer(_Settings, null, _Factory.GetProomSyncDataService(), _Factory);
+                ((ISynchronizerEvents)synchronizer).Progress += (s, e) => Progress?.Invoke(e);
+                synchronizer.LoadProviders(_Settings);
+                using (synchronizer.Providers)
+                {
+                    foreach (var provider in synchronizer.Providers)
+                        provider.Init();
+                    var again = true;
+                    while (again && synchronizer.RefreshAllProvider(false))
+                        synchronizer.Synchronize(out again);
+                }
+            }
+
+            public void Dispose()
+            {
+                Server.Dispose();
+                _StandIn.Dispose();
+                _Root.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AFileMovedOnTheServerIntoANewFolderIsMovedLocallyInOneRun()
+        {
+            using (var engine = new Engine())
+            {
+                var file = engine.Upload("f.txt");
+                engine.Run();
+                Assert.True(File.Exists(engine.Local("f.txt")));
+
+                engine.Server.Move(file, engine.Server.CreateFolder(engine.RoomItem, "N").ItemId, "f.txt");
+                engine.Run();
+                Assert.True(File.Exists(engine.Local("N", "f.txt")));
+                Assert.False(File.Exists(engine.Local("f.txt")));
+            }
+        }
+
+        [Fact]
+        public void AFileIsStoredAsInProgressWhileItIsTransferred()
+        {
+            using (var engine = new Engine())
+            {
+                var file = engine.Upload("f.txt");
+                var states = new List<int>();
+                engine.Progress = e => states.Add(engine.Row(file).SyncState);
+                engine.Run();
+                Assert.Equal(new[] { (int)SyncState.Canceled }, states.Distinct());
+            }
         }
 
         [Fact]
