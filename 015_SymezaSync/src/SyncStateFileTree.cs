@@ -350,12 +350,18 @@ namespace Symeza.Sync
                                                 // The rename side is shown as unchanged with its
                                                 // last synced version while the caller handles the
                                                 // yielded child, then restored to a content change
-                                                // and saved.
+                                                // (with its own version again, unless the operation
+                                                // recorded a new one) and saved.
                                                 var syncstate = child.SyncStates[idxRenameChanged];
                                                 syncstate.FileState = ChangeType.None;
                                                 var version = syncstate.LastSyncVersion;
+                                                var currentVersion = syncstate.Version;
                                                 syncstate.Version = syncstate.LastSyncVersion;
                                                 yield return child;
+                                                if (syncstate.Version == version)
+                                                {
+                                                    syncstate.Version = currentVersion;
+                                                }
                                                 syncstate.LastSyncVersion = version;
                                                 syncstate.FileState = ChangeType.Content;
                                                 if (idxRenameChanged == 0)

@@ -106,6 +106,24 @@ namespace Symeza.Sync.Tests
         }
 
         [Fact]
+        public void ALocalEditStaysPendingWhenTheServersRenameCannotBeMadeLocally()
+        {
+            using (var engine = new Engine())
+            {
+                var file = engine.Upload("f.txt");
+                engine.Run();
+
+                // The server renames the file to the name of a new local file; the local copy is edited.
+                engine.Server.Move(file, engine.RoomItem, "g.txt");
+                File.WriteAllText(engine.Local("f.txt"), "edited");
+                File.WriteAllText(engine.Local("g.txt"), "other");
+                engine.Run();
+                var row = engine.Row(file);
+                Assert.NotEqual(row.LastSyncVersion1, row.Version1);
+            }
+        }
+
+        [Fact]
         public void AFileIsStoredAsInProgressWhileItIsTransferred()
         {
             using (var engine = new Engine())
