@@ -61,7 +61,7 @@ namespace Symeza.Sync.DataAccess
                 connection.Execute("delete from syncinformation where c_version1 = 'DELETED' and c_version2 = c_version1");
 
                 //Delete records with time earlier than 28 days
-                connection.Execute("DELETE FROM operationstep WHERE d_starttime < @time and u_id not in (SELECT u_lastoperationstep FROM syncinformation)", new { time = DateTime.Now.AddDays(-28) });
+                connection.Execute("DELETE FROM operationstep WHERE d_starttime < @time and u_id not in (SELECT u_lastoperationstep FROM syncinformation WHERE u_lastoperationstep IS NOT NULL)", new { time = DateTime.Now.AddDays(-28) });
                 // Must run after the step cleanup: an operation is removed only once none of its
                 // steps remain. Operations that never had any step are removed as well.
                 connection.Execute("DELETE FROM operation WHERE u_id NOT IN (SELECT distinct u_idoperation FROM operationstep)");
@@ -179,7 +179,7 @@ FOREIGN KEY(u_idoperation) REFERENCES operation(u_id))"
         {
             var queries = new[]
             {
-                "alter table operationstep add column c_stacktrace TIMESTAMP",
+                "alter table operationstep add column c_stacktrace text",
                 "alter table operationstep add column i_errcode int",
                 "update operationstep set i_errcode=0, c_stacktrace=c_resultmessage"
             };

@@ -180,6 +180,31 @@ namespace Symeza.Sync.Tests
         }
 
         [Fact]
+        public void StartOperationsRemoveOldStepsAlsoBesideAnUpgradedItemWithoutLastStep()
+        {
+            using (var root = new TestFolder())
+            {
+                var service = new DataAccessFactory().GetSynchronizerDataService();
+                service.CheckDb();
+                Item("1", "", "1", "").Save(service);
+                var operation = Guid.NewGuid();
+                service.InsertOperation(operation);
+                service.InsertOperationStep(new OperationStep { Id = Guid.NewGuid(), IdOperation = operation, Name = "old", State = "OK", MsgId = "CreateFile" });
+                using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(root.Path, "databases", "Synchronizer.db")))
+                {
+                    connection.Open();
+                    var command = connection.CreateCommand();
+                    // An old step, and an item as the version 2 upgrade leaves the rows it finds.
+                    command.CommandText = "update operationstep set d_starttime = '2000-01-01 00:00:00'; update syncinformation set u_lastoperationstep = null";
+                    command.ExecuteNonQuery();
+                    service.DoStartOperations();
+                    command.CommandText = "select count(*) from operationstep";
+                    Assert.Equal(0L, command.ExecuteScalar());
+                }
+            }
+        }
+
+        [Fact]
         public void CreateMessageStringBuildsTheResourceKey()
         {
             Assert.Equal("PROOM - criar - OK", Synchronizer.CreateMessageString("CreateFile", "f", SynchronizeDirection.Provider1ToProvider2, "OK/None", "", "", "", "", ""));
