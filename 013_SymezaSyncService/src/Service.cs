@@ -220,12 +220,14 @@ namespace Symeza.Sync.Service
     {
       using (var t = log.GetMethodTracer())
       {
-        if (CloseIsInitiated != null)
-          CloseIsInitiated();
         Stop(StopMode.Active);
         Close();
         Dispose();
         ResetSynchronizer();
+        // Raised last: the run then ends the process, which must not happen while this call is
+        // still closing the service or before the host's close has been started.
+        if (CloseIsInitiated != null)
+          CloseIsInitiated();
       }
     }
 
