@@ -225,7 +225,7 @@ namespace Symeza.Sync.Service
         Dispose();
         ResetSynchronizer();
         // Raised last: the run then ends the process, which must not happen while this call is
-        // still closing the service or before the host's close has been started.
+        // still stopping and closing the service.
         if (CloseIsInitiated != null)
           CloseIsInitiated();
       }
@@ -698,12 +698,14 @@ namespace Symeza.Sync.Service
         return;
       if (_ServiceHost != null)
       {
+        // A background thread: the process ends with the run and takes the host with it. Under
+        // Mono, the end of the process waiting for this thread could stall for up to a minute.
         new Thread(() =>
         {
           Thread.Sleep(3000);
           _ServiceHost.Close();
           _ServiceHost = null;
-        }).Start();
+        }) { IsBackground = true }.Start();
       }
     }
 
