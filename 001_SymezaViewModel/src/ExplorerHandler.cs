@@ -15,8 +15,9 @@ namespace Symeza.ViewModel
             // Every explorer process of this session (the user's own) is killed, then one is
             // started again.
             Process[] explorer = Process.GetProcessesByName("explorer");
+            int sessionId = Process.GetCurrentProcess().SessionId;
             foreach (Process Proc in explorer)
-                if (Proc.SessionId == Process.GetCurrentProcess().SessionId)
+                if (Proc.SessionId == sessionId)
                     Proc.Kill();
 
             switch (Environment.OSVersion.Version.Major)

@@ -28,14 +28,6 @@ namespace Symeza.Sync.IO
                 }
                 result = BitConverter.ToString(hashResult);
             }
-            catch (System.Security.SecurityException)
-            {
-                result = null;
-            }
-            catch (System.IO.IOException)
-            {
-                result = null;
-            }
             catch (Exception)
             {
                 result = null;

@@ -30,7 +30,7 @@ namespace Symeza.Sync.IO
         /// </summary>
         private void MoveButton_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
+            using System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
             bool finish = false;
             do
             {
@@ -64,7 +64,7 @@ namespace Symeza.Sync.IO
                     finish = true;
                 }
             } while (!finish);
-            dialog.Dispose();
+
         }
 
         public ICommand CancelMoveCommand
