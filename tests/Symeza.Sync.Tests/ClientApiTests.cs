@@ -43,7 +43,9 @@ namespace Symeza.Sync.Tests
         [Fact]
         public void SetupCheckUrlAnswersOk()
         {
-            Assert.Equal("OK", new Url().CheckUrl(_Server.Url));
+            // More calls than the connections a host is given at once.
+            for (int i = 0; i < 3; i++)
+                Assert.Equal("OK", new Url().CheckUrl(_Server.Url));
         }
     }
 }

@@ -24,17 +24,6 @@ namespace Symeza.Sync.Tests
         }
 
         [Fact]
-        public void CheckUrlAnswersEveryCallToACompatibleServer()
-        {
-            using (var server = new StandInServer(@"{ ""Users"": [ { ""LoginName"": ""anna"", ""Password"": ""secret"" } ] }"))
-            {
-                // More calls than the connections a host is given at once.
-                for (int i = 0; i < 3; i++)
-                    Assert.Equal("OK", new Url().CheckUrl(server.Url));
-            }
-        }
-
-        [Fact]
         public void CreateDatabaseWritesParametersThatDecryptToTheValuesGiven()
         {
             const string url = "http://127.0.0.1:8780/Proom12";
