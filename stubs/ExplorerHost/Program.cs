@@ -1,5 +1,5 @@
 // Stand-in for Windows Explorer's part in overlay badges: it creates the four overlay classes of
-// the extension (010), asks each once for its icon file, then for each path given asks them in
+// the extension, asks each once for its icon file, then for each path given asks them in
 // turn whether to show their badge and prints the first badge that applies.
 //   mono bin/ExplorerHost.exe <path>...
 // prints one line per path: "<path>: <icon file name>" or "<path>: none".

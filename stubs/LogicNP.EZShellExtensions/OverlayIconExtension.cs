@@ -1,5 +1,5 @@
 // Stand-in for LogicNP.EZShellExtensions, the commercial library whose OverlayIconExtension turns a
-// class into an Explorer icon-overlay handler: just the members the overlay extension (010) uses,
+// class into an Explorer icon-overlay handler: just the members the overlay extension uses,
 // plus the two entry points through which the shell (here stubs/ExplorerHost) asks it.
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for Xceed.Wpf.Toolkit.BusyIndicator (Xceed WPF toolkit), which no package registry
-// serves here; 009's RootFolderNormalControl.xaml uses it. While IsBusy it shows BusyContent
+// serves here; Symeza.Sync/IO/RootFolderNormalControl.xaml uses it. While IsBusy it shows BusyContent
 // (through BusyContentTemplate) over its content.
 using System.Windows;
 using System.Windows.Controls;
