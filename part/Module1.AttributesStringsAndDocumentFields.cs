@@ -114,12 +114,12 @@ internal static partial class Module1
 		return CreateDirectoryA(lpPathName, lpSecurityAttributes);
 	}
 
-	internal static unsafe void* DeleteDocumentList(CDocumentList* self, uint __unnamed001)
+	internal static unsafe void* DeleteDocumentList(CDocumentList* self, uint flags)
 	{
 		elt(self);
 		// Bit 0 of the flag says whether the memory is freed as well; without it only the cleanup
 		// runs, as for an object whose storage is owned elsewhere.
-		if ((__unnamed001 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(self);
 		}
@@ -131,10 +131,10 @@ internal static partial class Module1
 		return *(int*)((nint)self + 464);
 	}
 
-	internal static unsafe void* DeleteThumbnailWrapper(FileThumbnailWrapper* self, uint __unnamed001)
+	internal static unsafe void* DeleteThumbnailWrapper(FileThumbnailWrapper* self, uint flags)
 	{
 		fkp(self);
-		if ((__unnamed001 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(self);
 		}
@@ -580,10 +580,10 @@ internal static partial class Module1
 		}
 	}
 
-	internal static unsafe void* DeleteAttribute(CAttribute* self, uint __unnamed001)
+	internal static unsafe void* DeleteAttribute(CAttribute* self, uint flags)
 	{
 		dva(self);
-		if ((__unnamed001 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(self);
 		}
