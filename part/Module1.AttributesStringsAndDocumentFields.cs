@@ -16,14 +16,12 @@ internal static partial class Module1
 		}
 		// Element pointers are 4 bytes wide, so the byte gap between the two iterators is shifted
 		// right by 2 to give an element count; a gap of 12 bytes is 3 parts.
-		int num = ((*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2);
-		return num;
+		return (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2;
 	}
 
 	internal static unsafe CPart** UninitializedMovePartsInVector(std.jm* self, CPart** _First, CPart** _Last, CPart** _Ptr)
 	{
-		CPart** result = ewo(_First, _Last, _Ptr, (std.jw*)((nint)self + 8));
-		return result;
+		return ewo(_First, _Last, _Ptr, (std.jw*)((nint)self + 8));
 	}
 
 	internal static unsafe void UninitializedFillPartsScalar(CPart** _First, uint _Count, CPart** _Val, std.jw* __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
@@ -49,8 +47,7 @@ internal static partial class Module1
 
 	internal static unsafe CPart** UninitializedMovePartsUndefined(CPart** _First, CPart** _Last, CPart** _Dest, std.jw* _Al, std._Undefined_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
 	{
-		CPart** result = egh(_First, _Last, _Dest, _Al);
-		return result;
+		return egh(_First, _Last, _Dest, _Al);
 	}
 
 	internal static unsafe CPart** CopyPartsBackward(CPart** _First, CPart** _Last, CPart** _Dest, std.random_access_iterator_tag __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
@@ -232,9 +229,7 @@ internal static partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsStringVectorEmpty(std.jr* self)
 	{
-		int _Right = ((dyw(self) == 0) ? 1 : 0);
-		bool result = (byte)_Right != 0;
-		return result;
+		return dyw(self) == 0;
 	}
 
 	internal static unsafe std.jr* UninitializedFillStringVectorsInVector(std.jt* self, std.jr* _Ptr, uint _Count, std.jr* _Val)
@@ -252,8 +247,7 @@ internal static partial class Module1
 	{
 		nint m = new IntPtr(*(int*)self);
 		// The cast throws if the handle's target is not a FileThumbnail.
-		FileThumbnail result = (FileThumbnail)((GCHandle)m).Target;
-		return result;
+		return (FileThumbnail)((GCHandle)m).Target;
 	}
 
 	internal static unsafe std.ly* IncrementStringIterator(std.ly* self)
@@ -376,8 +370,7 @@ internal static partial class Module1
 			_invalid_parameter_noinfo();
 		}
 		// Byte distance is divided by the 24-byte element size; 72 bytes apart is 3 elements.
-		int num = ((*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) / 24);
-		return num;
+		return (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) / 24;
 	}
 
 	internal static unsafe std.ib* IncrementAttributeConstIterator(std.ib* self)
@@ -400,8 +393,7 @@ internal static partial class Module1
 		{
 			_invalid_parameter_noinfo();
 		}
-		int num = (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2;
-		return num;
+		return (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2;
 	}
 
 	internal static unsafe std.ma* AdvanceStringVectorIterator(std.ma* self, int _Off)
@@ -462,14 +454,12 @@ internal static partial class Module1
 
 	internal static unsafe CAttribute** UninitializedMoveAttributesInVector(std.jp* self, CAttribute** _First, CAttribute** _Last, CAttribute** _Ptr)
 	{
-		CAttribute** result = fdg(_First, _Last, _Ptr, (std.ki*)((nint)self + 8));
-		return result;
+		return fdg(_First, _Last, _Ptr, (std.ki*)((nint)self + 8));
 	}
 
 	internal static unsafe std.jr* UninitializedMoveStringVectorsInVector(std.jt* self, std.jr* _First, std.jr* _Last, std.jr* _Ptr)
 	{
-		std.jr* result = fdk(_First, _Last, _Ptr, (std.ky*)((nint)self + 8));
-		return result;
+		return fdk(_First, _Last, _Ptr, (std.ky*)((nint)self + 8));
 	}
 
 	internal static unsafe void UninitializedFillAttributesScalar(CAttribute** _First, uint _Count, CAttribute** _Val, std.ki* __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
@@ -507,8 +497,7 @@ internal static partial class Module1
 
 	internal static unsafe CAttribute** UninitializedMoveAttributesUndefined(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.ki* _Al, std._Undefined_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
 	{
-		CAttribute** result = egz(_First, _Last, _Dest, _Al);
-		return result;
+		return egz(_First, _Last, _Dest, _Al);
 	}
 
 	internal static unsafe CAttribute** CopyAttributesBackward(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.random_access_iterator_tag __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
@@ -957,15 +946,13 @@ internal static partial class Module1
 		*(int*)((nint)self + 8) = 0;
 		// This reads the front element without checking for emptiness, so it must not be called on
 		// an empty list.
-		strSMLData* result = *(strSMLData**)fjl((std.jq*)((nint)self + 12));
-		return result;
+		return *(strSMLData**)fjl((std.jq*)((nint)self + 12));
 	}
 
 	internal static unsafe strSMLData* GetLastSmlData(CSML* self)
 	{
 		*(int*)((nint)self + 8) = (int)dyk((std.jq*)((nint)self + 12)) - 1;
-		strSMLData* result = *(strSMLData**)fjm((std.jq*)((nint)self + 12));
-		return result;
+		return *(strSMLData**)fjm((std.jq*)((nint)self + 12));
 	}
 
 	internal static unsafe strSMLData* GetNextSmlData(CSML* self)
@@ -973,8 +960,7 @@ internal static partial class Module1
 		*(int*)((nint)self + 8) = *(int*)((nint)self + 8) + 1;
 		// Next returns null once the cursor reaches the count or when the list is empty, so
 		// callers loop until null.
-		strSMLData* result = ((dyk((std.jq*)((nint)self + 12)) <= 0 || *(int*)((nint)self + 8) >= (int)dyk((std.jq*)((nint)self + 12))) ? null : *GetSmlDataAt((std.jq*)((nint)self + 12), (uint)(*(int*)((nint)self + 8))));
-		return result;
+		return (dyk((std.jq*)((nint)self + 12)) <= 0 || *(int*)((nint)self + 8) >= (int)dyk((std.jq*)((nint)self + 12))) ? null : *GetSmlDataAt((std.jq*)((nint)self + 12), (uint)(*(int*)((nint)self + 8)));
 	}
 
 	internal static unsafe int GetSmlDataCount(CSML* self)
