@@ -24,7 +24,7 @@ internal static partial class Module1
 		return ewo(_First, _Last, _Ptr, (std.jw*)((nint)self + 8));
 	}
 
-	internal static unsafe void UninitializedFillPartsScalar(CPart** _First, uint _Count, CPart** _Val, std.jw* __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe void UninitializedFillPartsScalar(CPart** _First, uint _Count, CPart** _Val, std.jw* allocator, std._Scalar_ptr_iterator_tag iteratorTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		ews(_First, _Count, _Val);
 	}
@@ -45,12 +45,12 @@ internal static partial class Module1
 		return default(std._Undefined_move_tag);
 	}
 
-	internal static unsafe CPart** UninitializedMovePartsUndefined(CPart** _First, CPart** _Last, CPart** _Dest, std.jw* _Al, std._Undefined_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CPart** UninitializedMovePartsUndefined(CPart** _First, CPart** _Last, CPart** _Dest, std.jw* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		return egh(_First, _Last, _Dest, _Al);
 	}
 
-	internal static unsafe CPart** CopyPartsBackward(CPart** _First, CPart** _Last, CPart** _Dest, std.random_access_iterator_tag __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CPart** CopyPartsBackward(CPart** _First, CPart** _Last, CPart** _Dest, std.random_access_iterator_tag iteratorTag, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		// The byte span is turned into a count of 4-byte pointers; 16 bytes between first and last
 		// gives 4 parts.
@@ -73,7 +73,7 @@ internal static partial class Module1
 		return tag;
 	}
 
-	internal static unsafe void FillPartsN(CPart** _First, uint _Count, CPart** _Val, std._Range_checked_iterator_tag __unnamed003)
+	internal static unsafe void FillPartsN(CPart** _First, uint _Count, CPart** _Val, std._Range_checked_iterator_tag rangeTag)
 	{
 		// A count of zero writes nothing; each pass copies one 4-byte pointer value and advances
 		// by one slot.
@@ -462,7 +462,7 @@ internal static partial class Module1
 		return fdk(_First, _Last, _Ptr, (std.ky*)((nint)self + 8));
 	}
 
-	internal static unsafe void UninitializedFillAttributesScalar(CAttribute** _First, uint _Count, CAttribute** _Val, std.ki* __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe void UninitializedFillAttributesScalar(CAttribute** _First, uint _Count, CAttribute** _Val, std.ki* allocator, std._Scalar_ptr_iterator_tag iteratorTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		fdo(_First, _Count, _Val);
 	}
@@ -495,12 +495,12 @@ internal static partial class Module1
 		return default(std._Swap_move_tag);
 	}
 
-	internal static unsafe CAttribute** UninitializedMoveAttributesUndefined(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.ki* _Al, std._Undefined_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CAttribute** UninitializedMoveAttributesUndefined(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.ki* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		return egz(_First, _Last, _Dest, _Al);
 	}
 
-	internal static unsafe CAttribute** CopyAttributesBackward(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.random_access_iterator_tag __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CAttribute** CopyAttributesBackward(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.random_access_iterator_tag iteratorTag, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		int num = (int)((nint)_Last - (nint)_First) >> 2;
 		CAttribute** result = (CAttribute**)((nint)_Dest - num * 4);
@@ -511,7 +511,7 @@ internal static partial class Module1
 		return result;
 	}
 
-	internal static unsafe std.jr* MoveStringVectorsBackward(std.jr* _First, std.jr* _Last, std.jr* _Dest, std.forward_iterator_tag __unnamed003, std._Swap_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe std.jr* MoveStringVectorsBackward(std.jr* _First, std.jr* _Last, std.jr* _Dest, std.forward_iterator_tag iteratorTag, std._Swap_move_tag moveTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		// The walk goes from the back so overlapping ranges that move toward higher addresses are
 		// not overwritten before being read; each element is swapped into place instead of being
@@ -536,7 +536,7 @@ internal static partial class Module1
 		SwapStringVectorContents(_Left, _Right);
 	}
 
-	internal static unsafe void FillAttributesN(CAttribute** _First, uint _Count, CAttribute** _Val, std._Range_checked_iterator_tag __unnamed003)
+	internal static unsafe void FillAttributesN(CAttribute** _First, uint _Count, CAttribute** _Val, std._Range_checked_iterator_tag rangeTag)
 	{
 		while (_Count > 0)
 		{
