@@ -21,8 +21,7 @@ internal partial class Module1
 		}
 		// The result points at the first element written, which is the new start of the moved
 		// block.
-		il* result = _Dest;
-		return result;
+		return _Dest;
 	}
 
 	internal unsafe static void Swap(il* _Left, il* _Right)
@@ -79,8 +78,7 @@ internal partial class Module1
 			delete(document);
 		}
 		// The same pointer is returned in both cases. After a delete it must not be dereferenced.
-		void* result = document;
-		return result;
+		return document;
 	}
 
 	/// <summary>
@@ -638,8 +636,7 @@ internal partial class Module1
 			// inside one buffer.
 			memmove_s(ptr, (uint)(num * 4), _First, (uint)(num * 4));
 		}
-		CProFileDocument** result = ptr;
-		return result;
+		return ptr;
 	}
 
 	internal unsafe static int* UninitializedMove(int* _First, int* _Last, int* _Dest, ku* _Al, _Undefined_move_tag moveTag, _Range_checked_iterator_tag rangeTag)
@@ -656,8 +653,7 @@ internal partial class Module1
 		{
 			memmove_s(ptr, (uint)(num * 4), _First, (uint)(num * 4));
 		}
-		int* result = ptr;
-		return result;
+		return ptr;
 	}
 
 	internal unsafe static CProFileDocument** RawPointer(lu* iterator)
@@ -748,8 +744,7 @@ internal partial class Module1
 		{
 			delete(item);
 		}
-		void* result = item;
-		return result;
+		return item;
 	}
 
 	internal unsafe static CDocumentStructureItem** ElementAt(jo* vector, uint _Pos)
@@ -907,8 +902,7 @@ internal partial class Module1
 		{
 			memmove_s(ptr, (uint)(num * 4), _First, (uint)(num * 4));
 		}
-		CDocumentStructureItem** result = ptr;
-		return result;
+		return ptr;
 	}
 
 	internal unsafe static random_access_iterator_tag* IteratorCategory(random_access_iterator_tag* tag, CDocumentStructureItem*** pointer)
