@@ -172,10 +172,9 @@ internal static partial class Module1
 
 	internal static unsafe qf* AssignThumbnailRoot(qf* self, qf* _Right)
 	{
-		FileThumbnail fileThumbnail = null;
 		// Assignment reuses this object's existing handle and only retargets it, so no handle is
 		// allocated or freed here.
-		fileThumbnail = GetThumbnail(_Right);
+		FileThumbnail fileThumbnail = GetThumbnail(_Right);
 		nint m = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)m;
 		handle.Target = fileThumbnail;
