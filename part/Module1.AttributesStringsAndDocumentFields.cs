@@ -16,17 +16,15 @@ internal static partial class Module1
 		}
 		// Element pointers are 4 bytes wide, so the byte gap between the two iterators is shifted
 		// right by 2 to give an element count; a gap of 12 bytes is 3 parts.
-		int num = ((*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2);
-		return num;
+		return (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2;
 	}
 
 	internal static unsafe CPart** UninitializedMovePartsInVector(std.jm* self, CPart** _First, CPart** _Last, CPart** _Ptr)
 	{
-		CPart** result = ewo(_First, _Last, _Ptr, (std.jw*)((nint)self + 8));
-		return result;
+		return ewo(_First, _Last, _Ptr, (std.jw*)((nint)self + 8));
 	}
 
-	internal static unsafe void UninitializedFillPartsScalar(CPart** _First, uint _Count, CPart** _Val, std.jw* __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe void UninitializedFillPartsScalar(CPart** _First, uint _Count, CPart** _Val, std.jw* allocator, std._Scalar_ptr_iterator_tag iteratorTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		ews(_First, _Count, _Val);
 	}
@@ -47,13 +45,12 @@ internal static partial class Module1
 		return default(std._Undefined_move_tag);
 	}
 
-	internal static unsafe CPart** UninitializedMovePartsUndefined(CPart** _First, CPart** _Last, CPart** _Dest, std.jw* _Al, std._Undefined_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CPart** UninitializedMovePartsUndefined(CPart** _First, CPart** _Last, CPart** _Dest, std.jw* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag rangeTag)
 	{
-		CPart** result = egh(_First, _Last, _Dest, _Al);
-		return result;
+		return egh(_First, _Last, _Dest, _Al);
 	}
 
-	internal static unsafe CPart** CopyPartsBackward(CPart** _First, CPart** _Last, CPart** _Dest, std.random_access_iterator_tag __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CPart** CopyPartsBackward(CPart** _First, CPart** _Last, CPart** _Dest, std.random_access_iterator_tag iteratorTag, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		// The byte span is turned into a count of 4-byte pointers; 16 bytes between first and last
 		// gives 4 parts.
@@ -76,7 +73,7 @@ internal static partial class Module1
 		return tag;
 	}
 
-	internal static unsafe void FillPartsN(CPart** _First, uint _Count, CPart** _Val, std._Range_checked_iterator_tag __unnamed003)
+	internal static unsafe void FillPartsN(CPart** _First, uint _Count, CPart** _Val, std._Range_checked_iterator_tag rangeTag)
 	{
 		// A count of zero writes nothing; each pass copies one 4-byte pointer value and advances
 		// by one slot.
@@ -114,12 +111,12 @@ internal static partial class Module1
 		return CreateDirectoryA(lpPathName, lpSecurityAttributes);
 	}
 
-	internal static unsafe void* DeleteDocumentList(CDocumentList* self, uint __unnamed001)
+	internal static unsafe void* DeleteDocumentList(CDocumentList* self, uint flags)
 	{
 		elt(self);
 		// Bit 0 of the flag says whether the memory is freed as well; without it only the cleanup
 		// runs, as for an object whose storage is owned elsewhere.
-		if ((__unnamed001 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(self);
 		}
@@ -131,10 +128,10 @@ internal static partial class Module1
 		return *(int*)((nint)self + 464);
 	}
 
-	internal static unsafe void* DeleteThumbnailWrapper(FileThumbnailWrapper* self, uint __unnamed001)
+	internal static unsafe void* DeleteThumbnailWrapper(FileThumbnailWrapper* self, uint flags)
 	{
 		fkp(self);
-		if ((__unnamed001 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(self);
 		}
@@ -175,10 +172,9 @@ internal static partial class Module1
 
 	internal static unsafe qf* AssignThumbnailRoot(qf* self, qf* _Right)
 	{
-		FileThumbnail fileThumbnail = null;
 		// Assignment reuses this object's existing handle and only retargets it, so no handle is
 		// allocated or freed here.
-		fileThumbnail = GetThumbnail(_Right);
+		FileThumbnail fileThumbnail = GetThumbnail(_Right);
 		nint m = new IntPtr(*(int*)self);
 		GCHandle handle = (GCHandle)m;
 		handle.Target = fileThumbnail;
@@ -232,9 +228,7 @@ internal static partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsStringVectorEmpty(std.jr* self)
 	{
-		int _Right = ((dyw(self) == 0) ? 1 : 0);
-		bool result = (byte)_Right != 0;
-		return result;
+		return dyw(self) == 0;
 	}
 
 	internal static unsafe std.jr* UninitializedFillStringVectorsInVector(std.jt* self, std.jr* _Ptr, uint _Count, std.jr* _Val)
@@ -252,8 +246,7 @@ internal static partial class Module1
 	{
 		nint m = new IntPtr(*(int*)self);
 		// The cast throws if the handle's target is not a FileThumbnail.
-		FileThumbnail result = (FileThumbnail)((GCHandle)m).Target;
-		return result;
+		return (FileThumbnail)((GCHandle)m).Target;
 	}
 
 	internal static unsafe std.ly* IncrementStringIterator(std.ly* self)
@@ -376,8 +369,7 @@ internal static partial class Module1
 			_invalid_parameter_noinfo();
 		}
 		// Byte distance is divided by the 24-byte element size; 72 bytes apart is 3 elements.
-		int num = ((*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) / 24);
-		return num;
+		return (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) / 24;
 	}
 
 	internal static unsafe std.ib* IncrementAttributeConstIterator(std.ib* self)
@@ -400,8 +392,7 @@ internal static partial class Module1
 		{
 			_invalid_parameter_noinfo();
 		}
-		int num = (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2;
-		return num;
+		return (*(int*)((nint)self + 4) - *(int*)((nint)_Right + 4)) >> 2;
 	}
 
 	internal static unsafe std.ma* AdvanceStringVectorIterator(std.ma* self, int _Off)
@@ -462,17 +453,15 @@ internal static partial class Module1
 
 	internal static unsafe CAttribute** UninitializedMoveAttributesInVector(std.jp* self, CAttribute** _First, CAttribute** _Last, CAttribute** _Ptr)
 	{
-		CAttribute** result = fdg(_First, _Last, _Ptr, (std.ki*)((nint)self + 8));
-		return result;
+		return fdg(_First, _Last, _Ptr, (std.ki*)((nint)self + 8));
 	}
 
 	internal static unsafe std.jr* UninitializedMoveStringVectorsInVector(std.jt* self, std.jr* _First, std.jr* _Last, std.jr* _Ptr)
 	{
-		std.jr* result = fdk(_First, _Last, _Ptr, (std.ky*)((nint)self + 8));
-		return result;
+		return fdk(_First, _Last, _Ptr, (std.ky*)((nint)self + 8));
 	}
 
-	internal static unsafe void UninitializedFillAttributesScalar(CAttribute** _First, uint _Count, CAttribute** _Val, std.ki* __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe void UninitializedFillAttributesScalar(CAttribute** _First, uint _Count, CAttribute** _Val, std.ki* allocator, std._Scalar_ptr_iterator_tag iteratorTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		fdo(_First, _Count, _Val);
 	}
@@ -505,13 +494,12 @@ internal static partial class Module1
 		return default(std._Swap_move_tag);
 	}
 
-	internal static unsafe CAttribute** UninitializedMoveAttributesUndefined(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.ki* _Al, std._Undefined_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CAttribute** UninitializedMoveAttributesUndefined(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.ki* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag rangeTag)
 	{
-		CAttribute** result = egz(_First, _Last, _Dest, _Al);
-		return result;
+		return egz(_First, _Last, _Dest, _Al);
 	}
 
-	internal static unsafe CAttribute** CopyAttributesBackward(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.random_access_iterator_tag __unnamed003, std._Scalar_ptr_iterator_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe CAttribute** CopyAttributesBackward(CAttribute** _First, CAttribute** _Last, CAttribute** _Dest, std.random_access_iterator_tag iteratorTag, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		int num = (int)((nint)_Last - (nint)_First) >> 2;
 		CAttribute** result = (CAttribute**)((nint)_Dest - num * 4);
@@ -522,7 +510,7 @@ internal static partial class Module1
 		return result;
 	}
 
-	internal static unsafe std.jr* MoveStringVectorsBackward(std.jr* _First, std.jr* _Last, std.jr* _Dest, std.forward_iterator_tag __unnamed003, std._Swap_move_tag __unnamed004, std._Range_checked_iterator_tag __unnamed005)
+	internal static unsafe std.jr* MoveStringVectorsBackward(std.jr* _First, std.jr* _Last, std.jr* _Dest, std.forward_iterator_tag iteratorTag, std._Swap_move_tag moveTag, std._Range_checked_iterator_tag rangeTag)
 	{
 		// The walk goes from the back so overlapping ranges that move toward higher addresses are
 		// not overwritten before being read; each element is swapped into place instead of being
@@ -547,7 +535,7 @@ internal static partial class Module1
 		SwapStringVectorContents(_Left, _Right);
 	}
 
-	internal static unsafe void FillAttributesN(CAttribute** _First, uint _Count, CAttribute** _Val, std._Range_checked_iterator_tag __unnamed003)
+	internal static unsafe void FillAttributesN(CAttribute** _First, uint _Count, CAttribute** _Val, std._Range_checked_iterator_tag rangeTag)
 	{
 		while (_Count > 0)
 		{
@@ -580,10 +568,10 @@ internal static partial class Module1
 		}
 	}
 
-	internal static unsafe void* DeleteAttribute(CAttribute* self, uint __unnamed001)
+	internal static unsafe void* DeleteAttribute(CAttribute* self, uint flags)
 	{
 		dva(self);
-		if ((__unnamed001 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(self);
 		}
@@ -957,15 +945,13 @@ internal static partial class Module1
 		*(int*)((nint)self + 8) = 0;
 		// This reads the front element without checking for emptiness, so it must not be called on
 		// an empty list.
-		strSMLData* result = *(strSMLData**)fjl((std.jq*)((nint)self + 12));
-		return result;
+		return *(strSMLData**)fjl((std.jq*)((nint)self + 12));
 	}
 
 	internal static unsafe strSMLData* GetLastSmlData(CSML* self)
 	{
 		*(int*)((nint)self + 8) = (int)dyk((std.jq*)((nint)self + 12)) - 1;
-		strSMLData* result = *(strSMLData**)fjm((std.jq*)((nint)self + 12));
-		return result;
+		return *(strSMLData**)fjm((std.jq*)((nint)self + 12));
 	}
 
 	internal static unsafe strSMLData* GetNextSmlData(CSML* self)
@@ -973,8 +959,7 @@ internal static partial class Module1
 		*(int*)((nint)self + 8) = *(int*)((nint)self + 8) + 1;
 		// Next returns null once the cursor reaches the count or when the list is empty, so
 		// callers loop until null.
-		strSMLData* result = ((dyk((std.jq*)((nint)self + 12)) <= 0 || *(int*)((nint)self + 8) >= (int)dyk((std.jq*)((nint)self + 12))) ? null : *GetSmlDataAt((std.jq*)((nint)self + 12), (uint)(*(int*)((nint)self + 8))));
-		return result;
+		return (dyk((std.jq*)((nint)self + 12)) <= 0 || *(int*)((nint)self + 8) >= (int)dyk((std.jq*)((nint)self + 12))) ? null : *GetSmlDataAt((std.jq*)((nint)self + 12), (uint)(*(int*)((nint)self + 8)));
 	}
 
 	internal static unsafe int GetSmlDataCount(CSML* self)
