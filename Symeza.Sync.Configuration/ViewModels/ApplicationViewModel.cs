@@ -237,7 +237,6 @@ namespace Symeza.Sync.Configuration.ViewModels
                             // with a non-empty root folder before the first connection.
                             var databasepath = _synchronizerDataService.DataBaseFullFolder;
                             _ServiceTimeout = serviceClient.Register(databasepath, Thread.CurrentThread.CurrentUICulture.Name);
-                            var view = View;
                             // Pings are sent two seconds before the timeout the service returned
                             // from Register. For example, a timeout of 30 gives a period of 28000
                             // ms. A timeout of 2 or less gives zero or a negative value, and
