@@ -28,7 +28,7 @@ namespace Symeza.Sync.Configuration.ViewModels
         protected IProomSyncDataService _proomSyncDataService;
         private string _rootFolder;
         private ISynchronizerQuery _Query;
-        private string _DatabasFolder = string.Empty;
+        private string _DatabaseFolder = string.Empty;
         public string PRODUCTNAME { get; } = MainWindowRes.Productname;
 
         protected ApplicationViewModel(TView view) : base(view)
@@ -75,7 +75,7 @@ namespace Symeza.Sync.Configuration.ViewModels
             var databaseFolder = _synchronizerDataService.DataBaseFullFolder;
             // A cached query belongs to one database folder. A change of folder forces a rebuild
             // from freshly loaded settings.
-            if (databaseFolder != _DatabasFolder)
+            if (databaseFolder != _DatabaseFolder)
                 _Query = null;
             if (_Query == null)
             {
@@ -88,7 +88,7 @@ namespace Symeza.Sync.Configuration.ViewModels
                 DataProvidersContainer providers =
                     ProviderFactory.LoadProviderWithInit(settings, _proomSyncDataService, App.DataAccessFactory);
                 _Query = SynchronizerQuery.Create(providers, _synchronizerDataService, _proomSyncDataService);
-                _DatabasFolder = databaseFolder;
+                _DatabaseFolder = databaseFolder;
             }
             return _Query;
         }

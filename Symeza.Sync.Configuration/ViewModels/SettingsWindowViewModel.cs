@@ -81,16 +81,16 @@ namespace Symeza.Sync.Configuration.ViewModels
             DeleteCommand = new AsyncCommand(Delete, () => SelectedAccessInfo != null && !HasChanges);
         }
 
-        private bool _hasChanghes;
+        private bool _hasChanges;
         public bool HasChanges
         {
             get
             {
-                return _hasChanghes;
+                return _hasChanges;
             }
             set
             {
-                _hasChanghes = value;
+                _hasChanges = value;
                 OnPropertyChanged("HasChanges");
                 AddCommand.RaiseCanExecuteChanged();
                 EditCommand.RaiseCanExecuteChanged();

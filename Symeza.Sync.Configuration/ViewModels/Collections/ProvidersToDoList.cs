@@ -12,14 +12,14 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
     /// </summary>
     public class ProvidersToDoList : ObservableCollection<SyncStateFileViewModel>
     {
-        private Action<int, long> SummaryInformationchanged;
+        private Action<int, long> SummaryInformationChanged;
         private Dictionary<Guid, DateTime> DateAdded = new Dictionary<Guid, DateTime>();
         private SyncStateFileViewModel _LastItemFound = null;
         public ProvidersToDoList(List<SyncOperationInformation> list
                                 , Action<int, long> summaryInformationChanged)
         {
             // The callback receives the count and total byte size of items in the Ready state.
-            SummaryInformationchanged = summaryInformationChanged;
+            SummaryInformationChanged = summaryInformationChanged;
             foreach (var s in list)
             {
                 Add(new SyncStateFileViewModel(s));
@@ -52,7 +52,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
                 // Duplicate ids in newList make Dictionary.Add throw.
                 dSync.Add(sync.Id, sync);
             }
-            var delteItems = new List<SyncStateFileViewModel>();
+            var deleteItems = new List<SyncStateFileViewModel>();
             foreach (SyncStateFileViewModel local in this)
             {
                 if (dSync.ContainsKey(local.Id))
@@ -70,16 +70,16 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
                     // list, or at once if it has no recorded time.
                     if (d == null || (DateTime.UtcNow - d.Value) >= TimeSpan.FromSeconds(90))
                     {
-                        delteItems.Add(local);
+                        deleteItems.Add(local);
                     }
                 }
             }
-            if (delteItems.Count > 0)
+            if (deleteItems.Count > 0)
             {
                 _LastItemFound = null;
                 // Removal happens after enumeration, because changing the collection while
                 // iterating it throws.
-                foreach(var item in delteItems)
+                foreach(var item in deleteItems)
                 {
                     Remove(item);
                     DateAdded.Remove(item.Id);
@@ -101,7 +101,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
 
         private void CalculateTransferSummary()
         {
-            if (SummaryInformationchanged != null)
+            if (SummaryInformationChanged != null)
             {
                 var n = 0;
                 long l = 0;
@@ -110,7 +110,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
                     n++;
                     l += item.Size;
                 }
-                SummaryInformationchanged(n, l);
+                SummaryInformationChanged(n, l);
             }
 
         }
