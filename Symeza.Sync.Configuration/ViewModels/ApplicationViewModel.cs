@@ -242,8 +242,8 @@ namespace Symeza.Sync.Configuration.ViewModels
                             // ms. A timeout of 2 or less gives zero or a negative value, and
                             // System.Threading.Timer treats -1 as infinite and throws on other
                             // negatives.
-                            var t = (_ServiceTimeout - 2) * 1000;
-                            PingTimer = new System.Threading.Timer(PingService, null,t,t);
+                            var pingPeriod = (_ServiceTimeout - 2) * 1000;
+                            PingTimer = new System.Threading.Timer(PingService, null,pingPeriod,pingPeriod);
                             break;
                         }
                     }

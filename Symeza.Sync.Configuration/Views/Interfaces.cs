@@ -29,6 +29,6 @@ namespace Symeza.Sync.Configuration.Views
   public interface IMainView : IView
   {
     void ShowError(string title, string message);
-    void ShowInfo(string p, string infoMessage);
+    void ShowInfo(string title, string infoMessage);
   }
 }

@@ -108,9 +108,9 @@ namespace Symeza.Sync.Configuration.Views
             _NotifyIcon.ShowBalloonTip(5000, title, message, Forms.ToolTipIcon.Error);
         }
 
-        public void ShowInfo(string p, string infoMessage)
+        public void ShowInfo(string title, string infoMessage)
         {
-            _NotifyIcon.ShowBalloonTip(5000, p, infoMessage, Forms.ToolTipIcon.Info);
+            _NotifyIcon.ShowBalloonTip(5000, title, infoMessage, Forms.ToolTipIcon.Info);
         }
 
         public string GetActiveTabName()

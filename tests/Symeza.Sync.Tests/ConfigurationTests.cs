@@ -245,7 +245,7 @@ namespace Symeza.Sync.Tests
 
             public void ShowError(string title, string message) => Shown.Add("error " + message);
 
-            public void ShowInfo(string p, string infoMessage) => Shown.Add("info " + infoMessage);
+            public void ShowInfo(string title, string infoMessage) => Shown.Add("info " + infoMessage);
 
             public void OnDataLoaded()
             {

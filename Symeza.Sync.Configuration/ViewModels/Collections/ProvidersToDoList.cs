@@ -103,14 +103,14 @@ namespace Symeza.Sync.Configuration.ViewModels.Collections
         {
             if (SummaryInformationChanged != null)
             {
-                var n = 0;
-                long l = 0;
+                var count = 0;
+                long totalSize = 0;
                 foreach (var item in this.Where(p => p.OperationState == SyncOperationState.Ready))
                 {
-                    n++;
-                    l += item.Size;
+                    count++;
+                    totalSize += item.Size;
                 }
-                SummaryInformationChanged(n, l);
+                SummaryInformationChanged(count, totalSize);
             }
 
         }

@@ -145,9 +145,9 @@ namespace Symeza.Sync.Configuration.ViewModels.Controls
             return Task.FromResult(true);
         }
 
-        private void ChangeRootFolderProgress(string s)
+        private void ChangeRootFolderProgress(string status)
         {
-            BusyContent = s;
+            BusyContent = status;
         }
     }
 }
