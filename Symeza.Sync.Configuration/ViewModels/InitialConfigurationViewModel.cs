@@ -65,7 +65,7 @@ namespace Symeza.Sync.Configuration.ViewModels
             // window declares as DefaultMaxSyncFileSize).
             _projectspaceControlViewModel = new ProjectspaceControlViewModel(_dataAccessFactory, true)
             {
-                MaxSynchronizeFileSize = 10,
+                MaxSynchronizeFileSize = SettingsWindowViewModel.DefaultMaxSyncFileSize,
                 SizeLimit = true
             };
 

@@ -245,7 +245,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Controls
                 _accessInfoId = accessInfo.Id;
                 // Without a stored limit the size field still shows 10 while SizeLimit is false,
                 // so the limit stays off until the user enables it.
-                _notChangedMaxSynchronizeFileSize = MaxSynchronizeFileSize = accessInfo.MaxSynchronizeFileSize ?? 10;
+                _notChangedMaxSynchronizeFileSize = MaxSynchronizeFileSize = accessInfo.MaxSynchronizeFileSize ?? SettingsWindowViewModel.DefaultMaxSyncFileSize;
                 _notChangedSizeLimit = SizeLimit = accessInfo.MaxSynchronizeFileSize.HasValue;
                 SetProjectSpaces(accessInfo.ProjectSpaces);
                 return;
@@ -253,7 +253,7 @@ namespace Symeza.Sync.Configuration.ViewModels.Controls
 
             _accessInfoId = Guid.Empty;
             // With no access info, the defaults are a limit of 10 that is on, and an empty list.
-            _notChangedMaxSynchronizeFileSize = MaxSynchronizeFileSize = 10;
+            _notChangedMaxSynchronizeFileSize = MaxSynchronizeFileSize = SettingsWindowViewModel.DefaultMaxSyncFileSize;
             _notChangedSizeLimit = SizeLimit = true;
             SetProjectSpaces(new List<ProjectSpaceData>());
         }
