@@ -222,7 +222,7 @@ namespace Symeza.Sync.Configuration.ViewModels
         /// or fetching project spaces marks the account as not connected instead of dropping it,
         /// and ProjectSpaces then stays null.
         /// </summary>
-        private AccessInfoViewModel LoadAccessInfo(AccessInfo x)
+        private AccessInfoViewModel LoadAccessInfo(AccessInfo accessInfo)
         {
             IReadOnlyCollection<ProjectSpaceData> projectSpaces = null;
             var isConnected = true;
@@ -230,22 +230,22 @@ namespace Symeza.Sync.Configuration.ViewModels
             {
                 try
                 {
-                    x.Password = Crypting.Decrypt(x.Password);
+                    accessInfo.Password = Crypting.Decrypt(accessInfo.Password);
                 }
                 catch (ProomSecurityException e)
                 {
                     if (e.Message == Crypting.TheIdMustBeReplacedMessage)
                     {
-                        x.Password = Crypting.Encrypt(e.AdditionalData);
+                        accessInfo.Password = Crypting.Encrypt(e.AdditionalData);
                         // This uses the field directly; it is set because LoadAccessInfos has
                         // already gone through the lazy property.
-                        _proomSyncDataService.UpdateAccessInfo(x);
-                        x.Password = e.AdditionalData;
+                        _proomSyncDataService.UpdateAccessInfo(accessInfo);
+                        accessInfo.Password = e.AdditionalData;
                     }
                     throw;
                 }
                 Guid memberId;
-                projectSpaces = ConnectionControlViewModel.GetProjectSpaces(_proomApiService, ProomSyncDataService, x, out memberId);
+                projectSpaces = ConnectionControlViewModel.GetProjectSpaces(_proomApiService, ProomSyncDataService, accessInfo, out memberId);
             }
             catch
             {
@@ -254,17 +254,17 @@ namespace Symeza.Sync.Configuration.ViewModels
             // Each account view model gets its own data service instance from the factory.
             return new AccessInfoViewModel(_dataAccessFactory.GetProomSyncDataService())
             {
-                Id = x.Id,
-                Uri = x.Uri,
-                UserName = x.UserName,
-                Password = x.Password,
-                MemberId = x.MemberId,
-                Name = x.Name,
-                Locale = x.Locale,
+                Id = accessInfo.Id,
+                Uri = accessInfo.Uri,
+                UserName = accessInfo.UserName,
+                Password = accessInfo.Password,
+                MemberId = accessInfo.MemberId,
+                Name = accessInfo.Name,
+                Locale = accessInfo.Locale,
                 ProjectSpaces = projectSpaces,
                 IsConnected = isConnected,
-                MaxSynchronizeFileSize = x.MaxFileSize,
-                IsEnabled = x.IsEnabled
+                MaxSynchronizeFileSize = accessInfo.MaxFileSize,
+                IsEnabled = accessInfo.IsEnabled
             };
         }
 
