@@ -16,9 +16,9 @@ namespace Symeza.ViewModel
             // started again.
             Process[] explorer = Process.GetProcessesByName("explorer");
             int sessionId = Process.GetCurrentProcess().SessionId;
-            foreach (Process Proc in explorer)
-                if (Proc.SessionId == sessionId)
-                    Proc.Kill();
+            foreach (Process process in explorer)
+                if (process.SessionId == sessionId)
+                    process.Kill();
 
             switch (Environment.OSVersion.Version.Major)
                 {
