@@ -28,7 +28,7 @@ namespace Symeza.Sync.Configuration.ViewModels
         protected IProomSyncDataService _proomSyncDataService;
         private string _rootFolder;
         private ISynchronizerQuery _Query;
-        private string _DatabasFolder = string.Empty;
+        private string _DatabaseFolder = string.Empty;
         public string PRODUCTNAME { get; } = MainWindowRes.Productname;
 
         protected ApplicationViewModel(TView view) : base(view)
@@ -75,7 +75,7 @@ namespace Symeza.Sync.Configuration.ViewModels
             var databaseFolder = _synchronizerDataService.DataBaseFullFolder;
             // A cached query belongs to one database folder. A change of folder forces a rebuild
             // from freshly loaded settings.
-            if (databaseFolder != _DatabasFolder)
+            if (databaseFolder != _DatabaseFolder)
                 _Query = null;
             if (_Query == null)
             {
@@ -88,7 +88,7 @@ namespace Symeza.Sync.Configuration.ViewModels
                 DataProvidersContainer providers =
                     ProviderFactory.LoadProviderWithInit(settings, _proomSyncDataService, App.DataAccessFactory);
                 _Query = SynchronizerQuery.Create(providers, _synchronizerDataService, _proomSyncDataService);
-                _DatabasFolder = databaseFolder;
+                _DatabaseFolder = databaseFolder;
             }
             return _Query;
         }
@@ -237,14 +237,13 @@ namespace Symeza.Sync.Configuration.ViewModels
                             // with a non-empty root folder before the first connection.
                             var databasepath = _synchronizerDataService.DataBaseFullFolder;
                             _ServiceTimeout = serviceClient.Register(databasepath, Thread.CurrentThread.CurrentUICulture.Name);
-                            var view = View;
                             // Pings are sent two seconds before the timeout the service returned
                             // from Register. For example, a timeout of 30 gives a period of 28000
                             // ms. A timeout of 2 or less gives zero or a negative value, and
                             // System.Threading.Timer treats -1 as infinite and throws on other
                             // negatives.
-                            var t = (_ServiceTimeout - 2) * 1000;
-                            PingTimer = new System.Threading.Timer(PingService, null,t,t);
+                            var pingPeriod = (_ServiceTimeout - 2) * 1000;
+                            PingTimer = new System.Threading.Timer(PingService, null,pingPeriod,pingPeriod);
                             break;
                         }
                     }
