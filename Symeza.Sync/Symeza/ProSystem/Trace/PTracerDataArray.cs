@@ -14,7 +14,7 @@ namespace Symeza.ProSystem.Trace
 
         private static PTracerDataArray nonWebInstance = null;
 
-        private Int32 _Ident;
+        private Int32 _Indent;
         private String _CurrentTraceDirectory;
         private String _httpName;
         private DateTime _FolderDate;
@@ -224,7 +224,7 @@ namespace Symeza.ProSystem.Trace
                 }
                 // Closing restarts line numbering and indentation for the next trace file.
                 _LineCount = 1;
-                Ident = 0;
+                Indent = 0;
             }
             catch (Exception ex)
             {
@@ -234,13 +234,13 @@ namespace Symeza.ProSystem.Trace
         #endregion Close
 
         #region Write to Debugger
-        public Int32 Ident
+        public Int32 Indent
         {
             get
             {
-                if (_Ident >= 0)
+                if (_Indent >= 0)
                 {
-                    return _Ident;
+                    return _Indent;
                 }
                 else
                 {
@@ -252,10 +252,10 @@ namespace Symeza.ProSystem.Trace
             // margin.
             set
             {
-                _Ident = value;
-                if (_Ident < 0)
+                _Indent = value;
+                if (_Indent < 0)
                 {
-                    _Ident = 0;
+                    _Indent = 0;
                 }
             }
         }
@@ -266,12 +266,12 @@ namespace Symeza.ProSystem.Trace
 
             // An end line is outdented before being written so it aligns with its matching start
             // line.
-            if (pos == PTrace.fnc.end && this.Ident > 0)
+            if (pos == PTrace.fnc.end && this.Indent > 0)
             {
-                this.Ident--;
+                this.Indent--;
             }
 
-            result.Append(' ', this.Ident * 2);
+            result.Append(' ', this.Indent * 2);
 
             switch (pos)
             {
@@ -279,7 +279,7 @@ namespace Symeza.ProSystem.Trace
                     result.Append(">>");
                     // Indentation grows after the start line, so calls made inside are shifted two
                     // spaces further.
-                    this.Ident++;
+                    this.Indent++;
                     break;
                 case PTrace.fnc.end:
                     result.Append("<<");
