@@ -293,29 +293,29 @@ namespace Symeza.ProSystem.Trace
             return result.ToString();
         }
 
-        internal void WriteLn(PTracerData key, PTrace.fnc pos, String fktname)
+        internal void WriteLn(PTracerData data, PTrace.fnc pos, String fktname)
         {
             String Str = this.getIndentTrailer(0, pos, fktname);
 
-            this.WriteLn(pos, key, Str);
+            this.WriteLn(pos, data, Str);
         }
 
-        internal void WriteLn(PTracerData key, PTrace.fnc pos, String fktname, Int32 IntPar)
+        internal void WriteLn(PTracerData data, PTrace.fnc pos, String fktname, Int32 IntPar)
         {
 			String Str = this.getIndentTrailer(0, pos, fktname);
 
-            this.WriteLn(pos, key, String.Format("{0}, {1}", Str, IntPar));
+            this.WriteLn(pos, data, String.Format("{0}, {1}", Str, IntPar));
         }
 
-        internal void WriteLn(PTracerData key, String fktname, Int32 IntPar)
+        internal void WriteLn(PTracerData data, String fktname, Int32 IntPar)
         {
-            this.WriteLn(PTrace.fnc.mid, key, String.Format("{0}, {1}", fktname, IntPar));
+            this.WriteLn(PTrace.fnc.mid, data, String.Format("{0}, {1}", fktname, IntPar));
         }
 
-        internal void WriteLn(PTracerData key, PTrace.fnc pos, String fktname, Object[] Params)
+        internal void WriteLn(PTracerData data, PTrace.fnc pos, String fktname, Object[] Params)
         {
 			String Str = this.getIndentTrailer(0, pos, fktname);
-            this.WriteLn(pos, key, Str, Params);
+            this.WriteLn(pos, data, Str, Params);
         }
 
         internal static String ParamsArrayToString(object[] Params)
@@ -355,17 +355,17 @@ namespace Symeza.ProSystem.Trace
 	        }
         }
 
-        internal void WriteLn(PTrace.fnc pos, PTracerData key, String fktname, Object[] Params)
+        internal void WriteLn(PTrace.fnc pos, PTracerData data, String fktname, Object[] Params)
         {
             try
             {
                 if (Params != null && Params.Length > 0)
                 {
-	                this.WriteLn(pos, key, fktname + ParamsArrayToString(Params));
+	                this.WriteLn(pos, data, fktname + ParamsArrayToString(Params));
                 }
                 else
 		        {
-		            this.WriteLn(pos, key, fktname);
+		            this.WriteLn(pos, data, fktname);
 		        }
             }
             catch (Exception ex)
