@@ -11,7 +11,7 @@ namespace Symeza.ProSystem.Trace
     {
         #region Constructor helper
 
-        private void intData(String nameSpace)
+        private void initData(String nameSpace)
         {
             _TraceFolder = "";
             _OpenTraceFileName = "";
@@ -25,7 +25,7 @@ namespace Symeza.ProSystem.Trace
         #region Default constructor
         internal PTracerData(String nameSpace)
         {
-            intData(nameSpace);
+            initData(nameSpace);
         }
         #endregion //Default constructor
 
