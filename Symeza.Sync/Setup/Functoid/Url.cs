@@ -37,15 +37,15 @@ namespace Symeza.Sync.Setup.Functoid
 
             try
             {
-                HttpWebRequest realm = (HttpWebRequest)HttpWebRequest.Create(string.Format("{0}/Api/Rest/ServiceInfo", baseUrl));
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(string.Format("{0}/Api/Rest/ServiceInfo", baseUrl));
                 
-                realm.UserAgent = "PROOM API";
+                request.UserAgent = "PROOM API";
                 // The server reports compatibility for the client version sent in this header.
-                realm.Headers.Add("x-Proom-Client-Version", "2000");
-                realm.AllowAutoRedirect = true;
+                request.Headers.Add("x-Proom-Client-Version", "2000");
+                request.AllowAutoRedirect = true;
                 // GetResponse throws on non-success status codes, which the catch below turns into
                 // "Failed".
-                response = (HttpWebResponse)realm.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
                 if (response != null)
                 {
                     Stream resStream = response.GetResponseStream();
@@ -58,11 +58,11 @@ namespace Symeza.Sync.Setup.Functoid
                         // {"ClientIsCompatible":false,"Version":"1"} yields
                         // "ClientIsCompatible:false" and "Version:1". A comma inside a value would
                         // split it too.
-                        string[] memoryStream = Encoding.UTF8.GetString(data).Replace("{", "").Replace("}", "").Replace("\"", "").Replace("\\/", "/").Split(',');
+                        string[] fields = Encoding.UTF8.GetString(data).Replace("{", "").Replace("}", "").Replace("\"", "").Replace("\\/", "/").Split(',');
                         // If the key is missing or appears more than once, the result stays "OK".
-                        if (memoryStream.Where(t => t.ToUpper().Contains("CLIENTISCOMPATIBLE")).Count() == 1)
+                        if (fields.Where(t => t.ToUpper().Contains("CLIENTISCOMPATIBLE")).Count() == 1)
                         {
-                            if (!memoryStream.Where(t => t.ToUpper().Contains("CLIENTISCOMPATIBLE")).FirstOrDefault().ToUpper().Contains("TRUE"))
+                            if (!fields.Where(t => t.ToUpper().Contains("CLIENTISCOMPATIBLE")).FirstOrDefault().ToUpper().Contains("TRUE"))
                             {
                                 
                                 result = "Failed";
