@@ -227,8 +227,8 @@ value string not null)");
 
             // Also removes files matching "_*.db" in the same folder, whichever service created
             // them.
-            foreach (var o in Directory.GetFiles(Path.GetDirectoryName(DatabaseFile) ?? "", "_*.db"))
-                File.Delete(o);
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(DatabaseFile) ?? "", "_*.db"))
+                File.Delete(file);
         }
 
         protected void RemoveEmptySpaces()

@@ -72,7 +72,7 @@ l_size bigint not null
         {
             // Upper case so the text written here matches the upper-case form that
             // DeleteAccessInfo uses for this column.
-            var defaultGuidAccTemp = DefaultAccountId.ToString().ToUpper();
+            var defaultAccountId = DefaultAccountId.ToString().ToUpper();
             var queries = new[]
             {
                 "CREATE TABLE temp_syncitems AS SELECT * FROM syncitems",
@@ -93,7 +93,7 @@ u_accessInfoId guid not null,
 
  PRIMARY KEY(c_Id, u_accessInfoId)
 )",
-                "INSERT INTO syncitems SELECT c_Id, c_IdParent, c_name, b_isfolder, c_Version, d_lastchangeutc, d_creationdateutc, i_state, c_hashCode, l_size, c_path, '" + defaultGuidAccTemp + "' as u_accessInfoId FROM temp_syncitems",
+                "INSERT INTO syncitems SELECT c_Id, c_IdParent, c_name, b_isfolder, c_Version, d_lastchangeutc, d_creationdateutc, i_state, c_hashCode, l_size, c_path, '" + defaultAccountId + "' as u_accessInfoId FROM temp_syncitems",
                 "DROP TABLE temp_syncitems"
             };
 
@@ -135,12 +135,12 @@ d_lastchangeutc LastChangeUtc, d_creationdateutc CreationDateUtc, i_state State,
         public IReadOnlyCollection<FileSyncItem> GetFileSyncItemsByIdParent(string idParent, Guid accessInfoId)
         {
 
-            const string where = "SELECT c_Id Id, u_accessInfoId AccessInfoId, c_IdParent IdParent, c_name Name, b_isfolder IsFolder, c_Version Version, " +
+            const string sql = "SELECT c_Id Id, u_accessInfoId AccessInfoId, c_IdParent IdParent, c_name Name, b_isfolder IsFolder, c_Version Version, " +
                                  @"
 d_lastchangeutc LastChangeUtc, d_creationdateutc CreationDateUtc, i_state State, c_hashCode HashCode, l_size Size, c_path Path FROM syncitems WHERE c_IdParent = @idParent and u_accessInfoId = @accessInfoId";
 
 
-            return QueryList<FileSyncItem>($"{where}", new { idParent, accessInfoId });
+            return QueryList<FileSyncItem>(sql, new { idParent, accessInfoId });
         }
 
         public int DeleteFileSyncItems(IReadOnlyCollection<string> ids, Guid accessInfoId)

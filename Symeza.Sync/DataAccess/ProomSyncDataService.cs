@@ -325,7 +325,7 @@ select u_id, c_name, c_name, c_name, 1, 0, 1 from syncitems where u_parentid='00
             // A stored "10" becomes 10; a missing or non-numeric value becomes SQL NULL, so
             // i_maxFileSize stays unset.
             var maxFileSize = int.TryParse(maxFileSizeValue, out var sizeValue) ? sizeValue.ToString() : "null";
-            var defaultAccountIndo = DefaultAccountId.ToString().ToUpper();
+            var defaultAccountId = DefaultAccountId.ToString().ToUpper();
             // Each table is copied to a temp table, dropped and recreated, because the new primary
             // keys and foreign keys cannot be added in place.
             var commands = new string[]
@@ -345,7 +345,7 @@ select u_id, c_name, c_name, c_name, 1, 0, 1 from syncitems where u_parentid='00
     b_isEnabled bool,
     PRIMARY KEY(u_id)
 )",
-                $"INSERT INTO accessinfo SELECT '{defaultAccountIndo}' u_id, c_uri, c_username, c_password, c_locale, u_memberid, 'DefaultAccount' as c_name, {maxFileSize} as i_maxFileSize, 1 FROM temp_accessinfo",
+                $"INSERT INTO accessinfo SELECT '{defaultAccountId}' u_id, c_uri, c_username, c_password, c_locale, u_memberid, 'DefaultAccount' as c_name, {maxFileSize} as i_maxFileSize, 1 FROM temp_accessinfo",
                 "DROP TABLE temp_accessinfo",
                 //rescue project space
                 "CREATE TABLE temp_projectspace AS SELECT * FROM projectspace",
@@ -364,7 +364,7 @@ select u_id, c_name, c_name, c_name, 1, 0, 1 from syncitems where u_parentid='00
     PRIMARY KEY(u_id, u_accessInfoId),
     FOREIGN KEY(u_accessInfoId) REFERENCES accessinfo(u_id)
 )",
-                $"INSERT INTO projectspace select u_id, c_Name, c_MappedName, c_MappedNewName, b_synchronize, b_locked, b_found, i_length, '{defaultAccountIndo}' as u_accessInfoId FROM temp_projectspace",
+                $"INSERT INTO projectspace select u_id, c_Name, c_MappedName, c_MappedNewName, b_synchronize, b_locked, b_found, i_length, '{defaultAccountId}' as u_accessInfoId FROM temp_projectspace",
                 "DROP TABLE temp_projectspace",
                 //rescue project items
                 "CREATE TABLE temp_syncitems AS SELECT * FROM syncitems",
@@ -393,7 +393,7 @@ PRIMARY KEY(u_id, u_accessInfoId)
 )",
                 $@"INSERT INTO syncitems select u_id, u_parentid, b_isfolder, c_name, i_length, d_createon, d_modifiedon, 
 b_candelete, b_canrename, b_isreadonly, b_cancreatefile, b_canmove, b_cancreatefolder, i_changestate, c_proomversion,
-i_version, b_stateisunknown, i_restapierror, '{defaultAccountIndo}' as u_accessInfoId FROM temp_syncitems",
+i_version, b_stateisunknown, i_restapierror, '{defaultAccountId}' as u_accessInfoId FROM temp_syncitems",
                 "DROP TABLE temp_syncitems"
             };
 
