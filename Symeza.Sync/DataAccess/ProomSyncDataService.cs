@@ -78,18 +78,18 @@ FROM syncitems WHERE u_accessInfoId = @accessInfoId";
 
         public void UpdateAccessInfo(AccessInfo accessInfo)
         {
-            Query<bool>(_ =>
+            Query<bool>(conn =>
             {
-                UpdateAccessInfo(accessInfo, _);
+                UpdateAccessInfo(accessInfo, conn);
                 return true;
             });
         }
 
         public void InsertAccessInfo(AccessInfo accessInfo)
         {
-            Query<bool>(_ =>
+            Query<bool>(conn =>
             {
-                InsertAccessInfo(accessInfo, _);
+                InsertAccessInfo(accessInfo, conn);
                 return true;
             });
         }
@@ -403,8 +403,8 @@ i_version, b_stateisunknown, i_restapierror, '{defaultAccountId}' as u_accessInf
         public void InsertSyncItem(SyncItem syncItem, IDbConnection connection)
         {
             // Always sets b_stateisunknown to 0.
-            Query(_ =>
-                _.Execute(
+            Query(conn =>
+                conn.Execute(
                     @"INSERT INTO syncitems(u_id, u_parentid, b_isfolder, c_name, i_length, d_createon, d_modifiedon, b_candelete, b_isreadonly, b_cancreatefile, b_canmove, b_cancreatefolder, i_changestate, i_version, b_canrename, b_stateisunknown,c_proomversion, i_restapierror, u_accessInfoId)
 VALUES(@Id, @ParentId, @IsFolder, @Name, @Length, @CreateOn, @ModifiedOn, @CanDelete, @IsReadonly, @CanCreateFile, @CanMove, @CanCreateFolder, @ChangeState, @Version, @CanRename, 0, @ProomVersion, @RestApiError, @AccessInfoId)",
                     syncItem), connection);
@@ -412,7 +412,7 @@ VALUES(@Id, @ParentId, @IsFolder, @Name, @Length, @CreateOn, @ModifiedOn, @CanDe
 
         public void UpdateSyncItem(SyncItem syncItem, IDbConnection connection)
         {
-            Query(_ => _.Execute(
+            Query(conn => conn.Execute(
                 @"UPDATE syncitems set u_parentid=@ParentId, b_isfolder=@IsFolder, c_name=@Name, i_length=@Length, d_createon=@CreateOn, d_modifiedon=@ModifiedOn, b_candelete=@CanDelete, b_isreadonly=@IsReadonly, 
 b_cancreatefile=@CanCreateFile, b_canmove=@CanMove, b_cancreatefolder=@CanCreateFolder, i_changestate=@ChangeState, i_version=@Version, b_canrename=@CanRename, b_stateisunknown=0, c_proomversion=@ProomVersion,
 i_restapierror=@RestApiError WHERE u_id=@Id AND u_accessInfoId = @AccessInfoId", syncItem), connection);
@@ -428,7 +428,7 @@ i_restapierror=@RestApiError WHERE u_id=@Id AND u_accessInfoId = @AccessInfoId",
             // and 50.
             foreach (var splitItems in ids.ToList().Split(100))
             {
-                Query(_ => _.Execute(
+                Query(conn => conn.Execute(
                         @"DELETE FROM syncitems WHERE u_id in @ids AND u_accessInfoId = @accessInfoId",
                         new { ids = splitItems, accessInfoId }), connection);
             }
@@ -436,13 +436,13 @@ i_restapierror=@RestApiError WHERE u_id=@Id AND u_accessInfoId = @AccessInfoId",
 
         public void UpdateSyncItemChangeState(Guid id, Guid accessInfoId, int changeState)
         {
-            Query(_ => _.Execute("update syncitems set i_changestate=@changeState WHERE u_id=@id AND u_accessInfoId = @accessInfoId",
+            Query(conn => conn.Execute("update syncitems set i_changestate=@changeState WHERE u_id=@id AND u_accessInfoId = @accessInfoId",
                 new { id, accessInfoId, changeState }));
         }
 
         public void DeleteSyncItem(Guid id, Guid accessInfoId)
         {
-            Query(_ => _.Execute("delete from syncitems where u_id=@id AND u_accessInfoId = @accessInfoId",
+            Query(conn => conn.Execute("delete from syncitems where u_id=@id AND u_accessInfoId = @accessInfoId",
                 new { id, accessInfoId }));
         }
 
@@ -461,7 +461,7 @@ FROM projectspace WHERE u_accessInfoId = @accessInfoId",
         /// </summary>
         public void UpdateProjectSpaceMappedName(string id, string mappedName)
         {
-            Query(_ => _.Execute("update projectspace set c_mappedname=@mappedName where u_id=@id", new
+            Query(conn => conn.Execute("update projectspace set c_mappedname=@mappedName where u_id=@id", new
             {
                 // Bound as a Guid, in the text form the ids are stored in.
                 id = Guid.Parse(id),
@@ -475,7 +475,7 @@ FROM projectspace WHERE u_accessInfoId = @accessInfoId",
         /// </summary>
         public void DeleteProjectSpace(Guid id, IDbConnection connection)
         {
-            Query(_ => _.Execute("delete from projectspace where u_id=@id", new { id }), connection);
+            Query(conn => conn.Execute("delete from projectspace where u_id=@id", new { id }), connection);
         }
 
         public IReadOnlyCollection<SyncItem> GetSyncItems(Guid accessInfoId)
@@ -496,7 +496,7 @@ FROM projectspace WHERE u_accessInfoId = @accessInfoId",
         public SyncItem GetSyncItemById(Guid id, Guid accessInfoId, IDbConnection connection)
         {
             const string sql = SQL_GET_SYNC_ITEMS + " AND u_id = @id";
-            return Query(_ => _.QueryFirstOrDefault<SyncItem>(sql, new
+            return Query(conn => conn.QueryFirstOrDefault<SyncItem>(sql, new
             {
                 id,
                 accessInfoId
@@ -509,12 +509,12 @@ FROM projectspace WHERE u_accessInfoId = @accessInfoId",
         /// </summary>
         private void UpdateProjectSpace(ProjectSpace projectSpace, IDbConnection connection)
         {
-            Query(_ =>
+            Query(conn =>
             {
-                if (_.Execute(
+                if (conn.Execute(
                         "update projectspace set c_MappedName=@MappedName, c_MappedNewName=@MappedNewName, b_synchronize=@Synchronize, b_locked=@Locked, c_name=@Name, b_found=@Found, i_length=@Length WHERE u_id=@Id and u_accessInfoId=@AccessInfoId",
                         projectSpace) == 0)
-                    _.Execute(
+                    conn.Execute(
                         "insert into projectspace(c_MappedName, c_MappedNewName, b_synchronize, u_id, b_locked, c_name, b_found, i_length, u_accessInfoId) values (@MappedName, @MappedNewName, @Synchronize, @Id, @Locked, @Name, @Found, @Length, @AccessInfoId)",
                         projectSpace);
 
