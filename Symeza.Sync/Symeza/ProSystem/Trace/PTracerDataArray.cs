@@ -14,7 +14,7 @@ namespace Symeza.ProSystem.Trace
 
         private static PTracerDataArray nonWebInstance = null;
 
-        private Int32 _Ident;
+        private Int32 _Indent;
         private String _CurrentTraceDirectory;
         private String _httpName;
         private DateTime _FolderDate;
@@ -224,7 +224,7 @@ namespace Symeza.ProSystem.Trace
                 }
                 // Closing restarts line numbering and indentation for the next trace file.
                 _LineCount = 1;
-                Ident = 0;
+                Indent = 0;
             }
             catch (Exception ex)
             {
@@ -234,13 +234,13 @@ namespace Symeza.ProSystem.Trace
         #endregion Close
 
         #region Write to Debugger
-        public Int32 Ident
+        public Int32 Indent
         {
             get
             {
-                if (_Ident >= 0)
+                if (_Indent >= 0)
                 {
-                    return _Ident;
+                    return _Indent;
                 }
                 else
                 {
@@ -252,10 +252,10 @@ namespace Symeza.ProSystem.Trace
             // margin.
             set
             {
-                _Ident = value;
-                if (_Ident < 0)
+                _Indent = value;
+                if (_Indent < 0)
                 {
-                    _Ident = 0;
+                    _Indent = 0;
                 }
             }
         }
@@ -266,12 +266,12 @@ namespace Symeza.ProSystem.Trace
 
             // An end line is outdented before being written so it aligns with its matching start
             // line.
-            if (pos == PTrace.fnc.end && this.Ident > 0)
+            if (pos == PTrace.fnc.end && this.Indent > 0)
             {
-                this.Ident--;
+                this.Indent--;
             }
 
-            result.Append(' ', this.Ident * 2);
+            result.Append(' ', this.Indent * 2);
 
             switch (pos)
             {
@@ -279,7 +279,7 @@ namespace Symeza.ProSystem.Trace
                     result.Append(">>");
                     // Indentation grows after the start line, so calls made inside are shifted two
                     // spaces further.
-                    this.Ident++;
+                    this.Indent++;
                     break;
                 case PTrace.fnc.end:
                     result.Append("<<");
@@ -293,29 +293,29 @@ namespace Symeza.ProSystem.Trace
             return result.ToString();
         }
 
-        internal void WriteLn(PTracerData key, PTrace.fnc pos, String fktname)
+        internal void WriteLn(PTracerData data, PTrace.fnc pos, String fktname)
         {
             String Str = this.getIndentTrailer(0, pos, fktname);
 
-            this.WriteLn(pos, key, Str);
+            this.WriteLn(pos, data, Str);
         }
 
-        internal void WriteLn(PTracerData key, PTrace.fnc pos, String fktname, Int32 IntPar)
+        internal void WriteLn(PTracerData data, PTrace.fnc pos, String fktname, Int32 IntPar)
         {
 			String Str = this.getIndentTrailer(0, pos, fktname);
 
-            this.WriteLn(pos, key, String.Format("{0}, {1}", Str, IntPar));
+            this.WriteLn(pos, data, String.Format("{0}, {1}", Str, IntPar));
         }
 
-        internal void WriteLn(PTracerData key, String fktname, Int32 IntPar)
+        internal void WriteLn(PTracerData data, String fktname, Int32 IntPar)
         {
-            this.WriteLn(PTrace.fnc.mid, key, String.Format("{0}, {1}", fktname, IntPar));
+            this.WriteLn(PTrace.fnc.mid, data, String.Format("{0}, {1}", fktname, IntPar));
         }
 
-        internal void WriteLn(PTracerData key, PTrace.fnc pos, String fktname, Object[] Params)
+        internal void WriteLn(PTracerData data, PTrace.fnc pos, String fktname, Object[] Params)
         {
 			String Str = this.getIndentTrailer(0, pos, fktname);
-            this.WriteLn(pos, key, Str, Params);
+            this.WriteLn(pos, data, Str, Params);
         }
 
         internal static String ParamsArrayToString(object[] Params)
@@ -355,17 +355,17 @@ namespace Symeza.ProSystem.Trace
 	        }
         }
 
-        internal void WriteLn(PTrace.fnc pos, PTracerData key, String fktname, Object[] Params)
+        internal void WriteLn(PTrace.fnc pos, PTracerData data, String fktname, Object[] Params)
         {
             try
             {
                 if (Params != null && Params.Length > 0)
                 {
-	                this.WriteLn(pos, key, fktname + ParamsArrayToString(Params));
+	                this.WriteLn(pos, data, fktname + ParamsArrayToString(Params));
                 }
                 else
 		        {
-		            this.WriteLn(pos, key, fktname);
+		            this.WriteLn(pos, data, fktname);
 		        }
             }
             catch (Exception ex)
