@@ -185,7 +185,7 @@ namespace Symeza.Sync
     private int _IconIndex;
 
     protected override bool OnShouldDisplayOverlayIcon(
-      string targetFile, int parm2)
+      string targetFile, int attributes)
     {
       string rootDirectory = GetRootDirectory();
       if (rootDirectory != null)

@@ -24,7 +24,7 @@ namespace LogicNP.EZShellExtensions
             return false;
         }
 
-        protected virtual bool OnShouldDisplayOverlayIcon(string targetFile, int parm2)
+        protected virtual bool OnShouldDisplayOverlayIcon(string targetFile, int attributes)
         {
             return false;
         }
