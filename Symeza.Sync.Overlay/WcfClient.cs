@@ -31,7 +31,7 @@ namespace Symeza.Sync
         {
           // Connection errors are logged and swallowed, so callers get null instead of an
           // exception.
-          log.Warn(string.Format("{0}", ex.ToString()));
+          log.Warn(ex.ToString());
         }
       }
 
@@ -45,7 +45,7 @@ namespace Symeza.Sync
       {
         // Every new connection first passes the database folder to the service before any query;
         // only then is it shared.
-        serviceClient.SetDataDirectory(((IBaseDataService)new DataAccessFactory().GetProomSyncDataService()).DataBaseFullFolder);
+        serviceClient.SetDataDirectory(new DataAccessFactory().GetProomSyncDataService().DataBaseFullFolder);
       }
       _ServiceClientQuery = serviceClient;
     }
