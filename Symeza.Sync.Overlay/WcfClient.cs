@@ -70,9 +70,9 @@ namespace Symeza.Sync
     public static IQueryService ConnectToQueryHost()
     {
       _Factory?.Abort();
-      ChannelFactory<IQueryService> service = _Factory = new ChannelFactory<IQueryService>(
+      ChannelFactory<IQueryService> factory = _Factory = new ChannelFactory<IQueryService>(
           ServiceEndpoints.CreateBinding(false), new EndpointAddress(ServiceEndpoints.GetAddress(ServiceEndpoints.QueryName)));
-      IQueryService serviceClient = service.CreateChannel();
+      IQueryService serviceClient = factory.CreateChannel();
       (serviceClient as IClientChannel).Open();
       return serviceClient;
     }
