@@ -16,10 +16,10 @@ namespace Symeza.Sync.Data
             string rootFolder = string.Empty;
             // With null as the default, a missing key or value comes back null and the method
             // returns an empty string.
-            var _RootFolderValue = Registry.GetValue(_RootFolderKey, "RootFolder", null);
-            if (_RootFolderValue != null)
+            var rootFolderValue = Registry.GetValue(_RootFolderKey, "RootFolder", null);
+            if (rootFolderValue != null)
             {
-                rootFolder = _RootFolderValue.ToString();
+                rootFolder = rootFolderValue.ToString();
             }
             return rootFolder;
         }
