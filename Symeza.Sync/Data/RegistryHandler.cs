@@ -5,7 +5,7 @@ namespace Symeza.Sync.Data
 {
     public class RegistryHandler
     {
-        private static string _ProomSyncKey => $@"Software\SYMEZA\ProomSync";
+        private static string _ProomSyncKey => @"Software\SYMEZA\ProomSync";
         /// <summary>
         /// Registry.GetValue and SetValue need a full path that starts with a root hive name, so
         /// the HKEY_CURRENT_USER name is put before the relative subkey.
