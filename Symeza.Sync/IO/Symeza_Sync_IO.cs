@@ -53,9 +53,9 @@ namespace Symeza.Sync.IO {
         public static int DeleteFiles(string filePath)
         {
             SHFILEOPSTRUCT FileOp = default(SHFILEOPSTRUCT);
-            FileOp.wFunc = 3;
+            FileOp.wFunc = FO_DELETE;
             FileOp.pFrom = filePath + "\0";
-            FileOp.fFlags = 1108;
+            FileOp.fFlags = FOF_NO_UI | FOF_ALLOWUNDO;
             return SHFileOperation(ref FileOp);
         }
     }
