@@ -211,7 +211,7 @@ namespace Symeza.Sync.IO
             if (data == null)
                 throw new ArgumentNullException("data");
 
-            if (DataHasValidParent(data))
+            if (IsTopLevel(data))
             {
                 return null;
             }
@@ -222,7 +222,7 @@ namespace Symeza.Sync.IO
         /// <summary>
         /// si il a pas de parent comme le rootduparent
         /// </summary>
-        private bool DataHasValidParent(FileData data)
+        private bool IsTopLevel(FileData data)
         {
             return data.IdParent == null || data.IdParent == this.RootId;
         }
