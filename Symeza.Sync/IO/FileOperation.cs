@@ -216,9 +216,8 @@ namespace Symeza.Sync.IO
                                     {
                                         FileStream file = null;
                                         string destinationAbsoluteFilePath = destinationFileName;
-                                        // Despite its name, this flag is true when the destination
-                                        // did not exist before.
-                                        var desinationFileExistingBeforeOperation = !File.Exists(destinationAbsoluteFilePath);
+                                        // True when the destination did not exist before.
+                                        var destinationIsNew = !File.Exists(destinationAbsoluteFilePath);
                                         try
                                         {
                                             //writing attempt of the file.
@@ -275,7 +274,7 @@ namespace Symeza.Sync.IO
                                                 try
                                                 { // here the file should be written and closed
 
-                                                    if (desinationFileExistingBeforeOperation)
+                                                    if (destinationIsNew)
                                                     {
                                                         // destinationFileName is mytempfile
                                                         methodTracer.Trace("Delete: " + destinationAbsoluteFilePath);
@@ -331,7 +330,7 @@ namespace Symeza.Sync.IO
                                             if (file != null)
                                             {
                                                 file.Close();
-                                                if (desinationFileExistingBeforeOperation && File.Exists(destinationAbsoluteFilePath))
+                                                if (destinationIsNew && File.Exists(destinationAbsoluteFilePath))
                                                     File.Delete(destinationAbsoluteFilePath);
                                             }
                                             // A temp file the swap did not move in is removed too.
