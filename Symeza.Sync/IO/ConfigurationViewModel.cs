@@ -32,11 +32,11 @@ namespace Symeza.Sync.IO
                     // in letter case counts as unchanged and clears the error.
                     if (StringComparer.InvariantCultureIgnoreCase.Compare(_Directory, _DirectoryOriginal) != 0)
                     {
-                        string s;
+                        string errorText;
                         // Only the out message is used. The bool that DirectoryIsEmpty returns is
                         // ignored, so ErrorText alone carries the validation result.
-                        Configuration.DirectoryIsEmpty(_Directory, out s);
-                        this.ErrorText = s;
+                        Configuration.DirectoryIsEmpty(_Directory, out errorText);
+                        this.ErrorText = errorText;
                     }
                     else
                     {

@@ -163,13 +163,13 @@ namespace Symeza.Sync.IO
         {
             try
             {
-                FileInfo fileInfo1 = new FileInfo(destination);
-                var accessControl = fileInfo1.GetAccessControl();
+                FileInfo fileInfo = new FileInfo(destination);
+                var accessControl = fileInfo.GetAccessControl();
                 accessControl.SetAccessRuleProtection(false, false);
                 var rules = accessControl.GetAccessRules(true, false, typeof(NTAccount));
                 foreach (var rule in rules)
                     accessControl.RemoveAccessRule((FileSystemAccessRule)rule);
-                fileInfo1.SetAccessControl(accessControl);
+                fileInfo.SetAccessControl(accessControl);
             }
             catch (Exception e)
             {
@@ -292,10 +292,10 @@ namespace Symeza.Sync.IO
                                                             destinationFileName,
                                                             creationTimeUtcReference);
 
-                                                        var test = DirFile.GetCreationTimeUtc(FileSystemType.File, destinationFileName);
+                                                        var creationTimeUtcSet = DirFile.GetCreationTimeUtc(FileSystemType.File, destinationFileName);
 
-                                                        if (test != creationTimeUtcReference)
-                                                            throw new InvalidOperationException(String.Format("Problem to set the DateTime on {0} We wan't to set {1} but we have {2}", destinationFileName, creationTimeUtcReference, test));
+                                                        if (creationTimeUtcSet != creationTimeUtcReference)
+                                                            throw new InvalidOperationException(String.Format("Problem to set the DateTime on {0} We wan't to set {1} but we have {2}", destinationFileName, creationTimeUtcReference, creationTimeUtcSet));
 
                                                         destinationFileNameRenamedToCompare = _Provider.GetTempFile(DateTime.Now.Ticks.ToString() + "_" + _OperationData.Name);
                                                         // The old file is parked under a unique name made

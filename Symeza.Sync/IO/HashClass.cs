@@ -21,10 +21,10 @@ namespace Symeza.Sync.IO
             try
             {
                 byte[] hashResult;
-                using (var readerB = new StreamReader(new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                using (var reader = new StreamReader(new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     lock (Md5)
-                        hashResult = Md5.ComputeHash(readerB.BaseStream);
+                        hashResult = Md5.ComputeHash(reader.BaseStream);
                 }
                 result = BitConverter.ToString(hashResult);
             }

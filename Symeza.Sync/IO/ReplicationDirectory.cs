@@ -34,10 +34,10 @@ namespace Symeza.Sync.IO
             var directoryInfo = new DirectoryInfo(rootDir);
 
             // retFiles is a list
-            var d = new FileData(directoryInfo);
+            var directoryData = new FileData(directoryInfo);
             // Only the top folder gets rootId; subfolders are scanned with an empty id.
-            if (d.FullName == watchDir)
-                d.Id = rootId;
+            if (directoryData.FullName == watchDir)
+                directoryData.Id = rootId;
 
             string hashCode = string.Empty;
             hashCodeSum = string.Empty;
@@ -61,7 +61,7 @@ namespace Symeza.Sync.IO
                                 // renaming a file without changing it leaves the hash unchanged.
                                 hashCodeSum += hashCode; // zusammenrechnen für Verzeichnishash
                             }
-                            var f = new FileData(fileInfo, hashCode, d.Id);
+                            var f = new FileData(fileInfo, hashCode, directoryData.Id);
                             retFiles.Add(f);
                         }
                     }
@@ -102,7 +102,7 @@ namespace Symeza.Sync.IO
                         dirHash = HashClass.GetHash("d" + dirHash); // "d" = Directory markieren
                         hashCodeSum += dirHash; // zusammenrechnen für Verzeichnishash
                     }
-                    var fsub = new FileData(subDir, dirHash, d.Id);
+                    var fsub = new FileData(subDir, dirHash, directoryData.Id);
                     retFiles.Add(fsub);
                 } // ! hidden
             } // foreach subdir    
