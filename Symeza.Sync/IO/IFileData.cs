@@ -1,0 +1,5 @@
+namespace Symeza.Sync.IO {
+    internal interface IFileData {
+        FileData Get(string id);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Symeza.Sync.IO {
+    public class ProviderConfiguration
+    {
+        public string SyncFolder
+        {
+            get;
+            set;
+        }
+    }
+}
