@@ -94,11 +94,11 @@ namespace Symeza.Sync
 
         List<SyncError> ISynchronizerQuery.GetFileOperationsWithErrors()
         {
-            List<SynchonizationError> itemsWithError = new List<SynchonizationError>();
-            Dictionary<string, SynchonizationError> directorysLocal = new Dictionary<string, SynchonizationError>();
-            Dictionary<string, SynchonizationError> directorysRemote = new Dictionary<string, SynchonizationError>();
+            List<SynchronizationError> itemsWithError = new List<SynchronizationError>();
+            Dictionary<string, SynchronizationError> directorysLocal = new Dictionary<string, SynchronizationError>();
+            Dictionary<string, SynchronizationError> directorysRemote = new Dictionary<string, SynchronizationError>();
 
-            IEnumerable<SynchonizationError> itemsWithErrors = _synchronizerDataService.GetItemsWithError().Select(SynchonizationError.Create);
+            IEnumerable<SynchronizationError> itemsWithErrors = _synchronizerDataService.GetItemsWithError().Select(SynchronizationError.Create);
             IReadOnlyCollection<AccessInfo> accessInfos = this._proomSyncDataService.GetAccessInfos();
 
             // Every folder is indexed, even one without an error, because its name is needed to
@@ -330,7 +330,7 @@ namespace Symeza.Sync
         /// that is not in the dictionary ends the walk, and an unknown first parent gives an empty
         /// string.
         /// </summary>
-        private string GetDirectoryName(string id, Guid accessInfoId, Dictionary<string, SynchonizationError> directorys, Func<SynchonizationError, string> getName, Func<SynchonizationError, string> getKey)
+        private string GetDirectoryName(string id, Guid accessInfoId, Dictionary<string, SynchronizationError> directorys, Func<SynchronizationError, string> getName, Func<SynchronizationError, string> getKey)
         {
             string name = string.Empty;
             while (directorys.Keys.Contains(id + "_" + accessInfoId))

@@ -7,7 +7,7 @@ namespace Symeza.Sync
     /// Flattened view of an item with an error: pairs of ids, parents and names for side one and
     /// side two plus the step's message parameters.
     /// </summary>
-    public class SynchonizationError
+    public class SynchronizationError
     {
         internal Guid Id { get; set; }
         public Guid AccessInfoId { get; set; }
@@ -41,11 +41,11 @@ namespace Symeza.Sync
             return ((int)this.SyncState >= 4);
         }
 
-        public static SynchonizationError Create(Symeza.Sync.DataAccess.Models.ItemWithError item)
+        public static SynchronizationError Create(Symeza.Sync.DataAccess.Models.ItemWithError item)
         {
             // LocalPath and RemotePath are not filled here; StartTime maps to TimeStamp and MsgId
             // to MessageId.
-            return new SynchonizationError()
+            return new SynchronizationError()
             {
                 Id = item.Id,
                 AccessInfoId = item.AccessInfoId,
