@@ -574,22 +574,21 @@ namespace Symeza.Sync
           if (resultFileOperation.AdvancedState != ResultError.PartiallyOK)
           {
             #region find which is source and destination for the synchronization and complete the currentSate object to update the sync_information
-            int index;
             int indexSource;
+            int indexDestination;
             var sync = currentSyncState.NeedToSynchronize();
             // An upload (Provider1ToProvider2) has its source at index 0 and its destination at
-            // index 1; a download the opposite pair. Despite their names, index is the source and
-            // indexSource the destination slot, which is overwritten with what the destination
-            // provider reports.
+            // index 1; a download the opposite pair. The destination slot is then overwritten with
+            // what the destination provider reports.
             if (sync == SynchronizeDirection.Provider1ToProvider2)
             {
-              index = 0;
-              indexSource = 1;
+              indexSource = 0;
+              indexDestination = 1;
             }
             else
             {
-              index = 1;
-              indexSource = 0;
+              indexSource = 1;
+              indexDestination = 0;
             }
 
             #region if a new file or directory we got a new id
@@ -597,7 +596,7 @@ namespace Symeza.Sync
             // copy must be replaced before it is saved.
             if (data.Action == ChangeType.Create)
             {
-              currentSyncState.SyncStates[indexSource].Id = resultFileOperation.NewId;
+              currentSyncState.SyncStates[indexDestination].Id = resultFileOperation.NewId;
             }
             #endregion
 
@@ -606,19 +605,19 @@ namespace Symeza.Sync
             var destinationInformation = fsd.GetDestinationInformation();
             if (destinationInformation != null)
             {
-              currentSyncState.SyncStates[indexSource].IdParent = destinationInformation.IdParent;
-              currentSyncState.SyncStates[indexSource].LastSyncVersion = currentSyncState.SyncStates[indexSource].Version = destinationInformation.Version;
+              currentSyncState.SyncStates[indexDestination].IdParent = destinationInformation.IdParent;
+              currentSyncState.SyncStates[indexDestination].LastSyncVersion = currentSyncState.SyncStates[indexDestination].Version = destinationInformation.Version;
               // Clears only the change bits just synchronized; with FileState New|Move and Action
               // Move, New stays set and the item is not yet finished on this side.
-              currentSyncState.SyncStates[index].FileState &= ~data.Action;
+              currentSyncState.SyncStates[indexSource].FileState &= ~data.Action;
               // Only when no pending change bits remain is the last synced version moved up to the
               // current version, so a leftover change is still seen next run.
-              if (currentSyncState.SyncStates[index].FileState == ChangeType.None) // syncinformations may be not changed after syncronisation
+              if (currentSyncState.SyncStates[indexSource].FileState == ChangeType.None) // syncinformations may be not changed after syncronisation
               {
-                currentSyncState.SyncStates[index].LastSyncVersion = currentSyncState.SyncStates[index].Version;
+                currentSyncState.SyncStates[indexSource].LastSyncVersion = currentSyncState.SyncStates[indexSource].Version;
               }
-              currentSyncState.SyncStates[indexSource].Name = currentSyncState.LastSyncName = destinationInformation.Name;
-              currentSyncState.SyncStates[indexSource].Size = currentSyncState.SyncStates[index].Size;
+              currentSyncState.SyncStates[indexDestination].Name = currentSyncState.LastSyncName = destinationInformation.Name;
+              currentSyncState.SyncStates[indexDestination].Size = currentSyncState.SyncStates[indexSource].Size;
             }
             #endregion
 
@@ -631,9 +630,9 @@ namespace Symeza.Sync
             #endregion
 
             #region save the syncronisation for the changes
-            // Changes are submitted to both providers only once every pending change on the target
+            // Changes are submitted to both providers only once every pending change on the source
             // side is cleared; a partial result leaves them unsubmitted.
-            if (currentSyncState.SyncStates[index].FileState == ChangeType.None)
+            if (currentSyncState.SyncStates[indexSource].FileState == ChangeType.None)
             {
               fsd.SourceProvider.SubmitChanges(fsd.SourceId);
               fsd.DestinationProvider.SubmitChanges(fsd.DestinationId);
