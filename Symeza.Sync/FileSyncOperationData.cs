@@ -148,7 +148,7 @@ namespace Symeza.Sync
         }
 
         /// <summary>
-        /// Order matters: missing metadata means Delete, an empty destination version forces New,
+        /// Order matters: missing metadata means Delete, an empty destination version forces Create,
         /// an explicit FileState wins, then version equality, name and parent checks.
         /// </summary>
         internal ChangeType ChangeType(IFileMetadata metaData)

@@ -401,7 +401,7 @@ namespace Symeza.Sync
         }
 
         /// <summary>
-        /// The conflict name uses provider 1's user id.
+        /// The conflict name uses provider 2's user id (index 1).
         /// </summary>
         private string GetUserName()
         {
@@ -472,7 +472,7 @@ namespace Symeza.Sync
                 try
                 {
                     var result = _Providers[0].FileOperation(data);
-                    // A failed operation leaves the name unchanged and returns false; only a Done
+                    // A failed operation leaves the name unchanged and returns false; only an OK
                     // result stores the new name.
                     if (result.HasError())
                     {

@@ -395,7 +395,7 @@ namespace Symeza.Sync
 
         internal void WriteResult(Result result, ResultError advancedResult, string resultMessage)
         {
-            // Result stored as "result/advanced", e.g. "OK/NotDefined".
+            // Result stored as "result/advanced", e.g. "OK/None".
             string sres = string.Format("{0}/{1}", result, advancedResult);
 
             _synchronizerDataService.UpdateOperationStepResult(new OperationStep()

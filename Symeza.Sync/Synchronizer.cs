@@ -523,7 +523,7 @@ namespace Symeza.Sync
     }
 
     /// <summary>
-    /// Unimportant exceptions leave the item as Sync; important ones flag possible data integrity
+    /// Unimportant exceptions leave the item as None; important ones flag possible data integrity
     /// problems.
     /// </summary>
     private SyncState GetErrorState(Exception e)
@@ -569,7 +569,7 @@ namespace Symeza.Sync
           }
           #endregion
 
-          // A PartiallyOK result is saved as Sync but keeps its old versions and change bits, so
+          // A PartiallyOK result is saved as None but keeps its old versions and change bits, so
           // it is picked up again next time.
           if (resultFileOperation.AdvancedState != ResultError.PartiallyOK)
           {
@@ -607,8 +607,8 @@ namespace Symeza.Sync
             {
               currentSyncState.SyncStates[indexDestination].IdParent = destinationInformation.IdParent;
               currentSyncState.SyncStates[indexDestination].LastSyncVersion = currentSyncState.SyncStates[indexDestination].Version = destinationInformation.Version;
-              // Clears only the change bits just synchronized; with FileState New|Move and Action
-              // Move, New stays set and the item is not yet finished on this side.
+              // Clears only the change bits just synchronized; with FileState Create|Rename and
+              // Action Rename, Create stays set and the item is not yet finished on this side.
               currentSyncState.SyncStates[indexSource].FileState &= ~data.Action;
               // Only when no pending change bits remain is the last synced version moved up to the
               // current version, so a leftover change is still seen next run.

@@ -150,7 +150,7 @@ namespace Symeza.Sync
                     AccountName = account?.Name,
                 };
 
-                // An error in the Local direction is an upload, so the local name and path
+                // An error in the Provider1ToProvider2 direction is an upload, so the local name and path
                 // describe it. Any other direction uses the remote ones.
                 if (ant.Upload)
                 {
