@@ -87,13 +87,13 @@ namespace Symeza.Sync
         {
             // An entry is new for this pass when the other provider has no id for it yet, shown by
             // an empty id on that side.
-            var synchronizeDirection = indexProviderSource == 0 ? 1 : 0;
+            var indexProviderOther = indexProviderSource == 0 ? 1 : 0;
             for (int i = 0; i < items.Count; i++)
             {
                 var item = items[i];
                 if (item.SyncState != SyncState.None) 
                     continue;
-                if (item.SyncStates[synchronizeDirection].Id == string.Empty)
+                if (item.SyncStates[indexProviderOther].Id == string.Empty)
                 {
                     yield return item;
                 }

@@ -111,13 +111,13 @@ namespace Symeza.Sync {
 		}
 
 		/// <summary>
-		/// Deletes rows whose parent id on side id is in ids, recursing first into their children
+		/// Deletes rows whose parent id on side 1 or 2 is in ids, recursing first into their children
 		/// so deeper levels go before their parents.
 		/// </summary>
-		private bool Delete(IDbCommand command, int id, List<string> ids) {
-			using (log.GetMethodTracer(command, id, ids.Count)) {
+		private bool Delete(IDbCommand command, int side, List<string> ids) {
+			using (log.GetMethodTracer(command, side, ids.Count)) {
 				var where = new StringBuilder(4000);
-				where.AppendFormat("select c_id{0} from syncinformation where c_IdParent{0} in (", id);
+				where.AppendFormat("select c_id{0} from syncinformation where c_IdParent{0} in (", side);
 				for (var i = 0; i < ids.Count; i++) {
 					where.AppendFormat("@id{0},", i);
 				}
@@ -134,9 +134,9 @@ namespace Symeza.Sync {
 				if (newIds.Count > 0) {
 					// The recursion reuses the same command and replaces its text and parameters,
 					// so both are set again below before the delete runs.
-					Delete(command, id, newIds);
+					Delete(command, side, newIds);
 				}
-				where.Replace(String.Format("select c_id{0} from ", id), "delete from ");
+				where.Replace(String.Format("select c_id{0} from ", side), "delete from ");
 				command.CommandText = where.ToString();
 				SetIdParameters(command, ids);
 				return command.ExecuteNonQuery() >= 0;

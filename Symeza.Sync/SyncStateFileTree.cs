@@ -107,11 +107,11 @@ namespace Symeza.Sync
         {
             using (log.GetDebugMethodTracer(s, indexProvider))
             {
-                foreach (var childs in s.Children[indexProvider])
+                foreach (var child in s.Children[indexProvider])
                 {
-                    if (check(childs))
+                    if (check(child))
                     {
-                        WalkOnTree(childs, check, indexProvider);
+                        WalkOnTree(child, check, indexProvider);
                     }
                 }
             }

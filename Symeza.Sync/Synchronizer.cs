@@ -175,14 +175,14 @@ namespace Symeza.Sync
       return true;
     }
 
-    private bool CheckConfigurationData(IDataProvider providerWitchChangedConfiguration, IDataProvider provider)
+    private bool CheckConfigurationData(IDataProvider providerWhichChangedConfiguration, IDataProvider provider)
     {
       using(var tracer = log.GetDebugMethodTracer())
       { 
         string err;
         // Only the unchanged provider is asked CanReset; the changed one is reset directly. The
         // database is cleared only after both resets succeed.
-        if (provider.CanReset(out err) && provider.Reset(out err) && providerWitchChangedConfiguration.Reset(out err) && Reset(out err))
+        if (provider.CanReset(out err) && provider.Reset(out err) && providerWhichChangedConfiguration.Reset(out err) && Reset(out err))
         {
           return true;
         }
@@ -343,12 +343,12 @@ namespace Symeza.Sync
                       // Conflict items are skipped on purpose; for the write directions both
                       // providers must agree before the file is synchronized, otherwise the item
                       // is left for a later run.
-                      var d = fileToSync.NeedToSynchronize();
-                      switch (d)
+                      var direction = fileToSync.NeedToSynchronize();
+                      switch (direction)
                       {
                         case SynchronizeDirection.Provider1ToProvider2:
                         case SynchronizeDirection.Provider2ToProvider1:
-                          if (!(_provider[0].CanSynchronize(d, fileToSync.SyncStates[0], fileToSync.SyncStates[1]) && _provider[1].CanSynchronize(d, fileToSync.SyncStates[1], fileToSync.SyncStates[0])))
+                          if (!(_provider[0].CanSynchronize(direction, fileToSync.SyncStates[0], fileToSync.SyncStates[1]) && _provider[1].CanSynchronize(direction, fileToSync.SyncStates[1], fileToSync.SyncStates[0])))
                           {
                             continue;
                           }
@@ -1128,14 +1128,14 @@ namespace Symeza.Sync
         resID = msgId;
       }
 
-      var rm = MessageResources.ResourceManager.GetString(resID, MessageResources.Culture);
+      var format = MessageResources.ResourceManager.GetString(resID, MessageResources.Culture);
 
       // A missing resource returns a visible marker naming the key instead of an empty string;
       // string.Format then fills it with the file name and parameters.
-      if (string.IsNullOrEmpty(rm))
-        rm = "CHECK resource for ID'" + resID + "'";
+      if (string.IsNullOrEmpty(format))
+        format = "CHECK resource for ID'" + resID + "'";
 
-      return string.Format(rm, fileName, para1, para2, para3, para4, para5);
+      return string.Format(format, fileName, para1, para2, para3, para4, para5);
     }
 
     #region Control
@@ -1145,9 +1145,9 @@ namespace Symeza.Sync
     /// </summary>
     public bool Start()
     {
-      var b = ClearStopFlag();
+      var stopWasPending = ClearStopFlag();
       _CurrentState = SynchronizerState.CanRun;
-      return b;
+      return stopWasPending;
     }
 
     public bool IsActive()

@@ -135,11 +135,11 @@ namespace Symeza.Sync
                 error.RemotePath = GetDirectoryName(error.IdParent2, error.AccessInfoId, directorysRemote, p => p.Name2, p => p.IdParent2);
             }
 
-            var ants = new List<SyncError>();
+            var syncErrors = new List<SyncError>();
             foreach (var element in itemsWithError)
             {
                 var account = accessInfos.FirstOrDefault(x => x.Id == element.AccessInfoId);
-                var ant = new SyncError
+                var syncError = new SyncError
                 {
                     Id = element.Id,
                     Message = element.Result,
@@ -152,21 +152,21 @@ namespace Symeza.Sync
 
                 // An error in the Provider1ToProvider2 direction is an upload, so the local name and path
                 // describe it. Any other direction uses the remote ones.
-                if (ant.Upload)
+                if (syncError.Upload)
                 {
-                    ant.Name = element.Name1;
-                    ant.Path = element.LocalPath;
+                    syncError.Name = element.Name1;
+                    syncError.Path = element.LocalPath;
                 }
                 else
                 {
-                    ant.Name = element.Name2;
-                    ant.Path = element.RemotePath;
+                    syncError.Name = element.Name2;
+                    syncError.Path = element.RemotePath;
                 }
 
-                ants.Add(ant);
+                syncErrors.Add(syncError);
             }
 
-            return ants;
+            return syncErrors;
         }
 
         List<SyncOperationInformation> ISynchronizerQuery.GetFileOperations(int providerId, bool checkForCanSynchronize)
@@ -203,7 +203,7 @@ namespace Symeza.Sync
             }
 
             var accessInfos = this._proomSyncDataService.GetAccessInfos();
-            var ss = _synchronizerDataService.GetOperationStepsByTime(fromTime, toTime).Select(x => this.ConvertSyncOperationStep(x, accessInfos));
+            var allSteps = _synchronizerDataService.GetOperationStepsByTime(fromTime, toTime).Select(x => this.ConvertSyncOperationStep(x, accessInfos));
 
             //If the itemId has multiple errors, we only care about the latest, see PBI#7788
             List<SyncOperationStep> steps = new List<SyncOperationStep>();
@@ -211,7 +211,7 @@ namespace Symeza.Sync
             // step.
             Dictionary<Guid, SyncOperationStep> fileIdAndStepCache = new Dictionary<Guid, SyncOperationStep>();
 
-            foreach (var s in ss)
+            foreach (var s in allSteps)
             {
                 // if error
                 if (s.HasError())
