@@ -241,36 +241,36 @@ namespace Symeza.Sync
                             }
                             else
                             {
-                                bool parentProvider1 = false;
-                                bool parentProvider2 = false;
+                                bool changedOnProvider1 = false;
+                                bool changedOnProvider2 = false;
 
                                 // A parent or name change on a side counts as a change on that
                                 // side; BothSides marks both.
                                 ChangeOnSide parentside = child.GetParentChanging();
                                 if (parentside == ChangeOnSide.BothSides)
                                 {
-                                    parentProvider1 = parentProvider2 = true;
+                                    changedOnProvider1 = changedOnProvider2 = true;
                                 }
                                 else
                                 {
-                                    parentProvider1 = parentside == ChangeOnSide.Provider1;
-                                    parentProvider2 = parentside == ChangeOnSide.Provider2;
+                                    changedOnProvider1 = parentside == ChangeOnSide.Provider1;
+                                    changedOnProvider2 = parentside == ChangeOnSide.Provider2;
                                 }
 
                                 ChangeOnSide nameChanged = child.GetNameChanging();
                                 if (nameChanged == ChangeOnSide.BothSides)
                                 {
-                                    parentProvider1 = parentProvider2 = true;
+                                    changedOnProvider1 = changedOnProvider2 = true;
                                 }
                                 else
                                 {
-                                    if (!parentProvider1)
+                                    if (!changedOnProvider1)
                                     {
-                                        parentProvider1 = nameChanged == ChangeOnSide.Provider1;
+                                        changedOnProvider1 = nameChanged == ChangeOnSide.Provider1;
                                     }
-                                    if (!parentProvider2)
+                                    if (!changedOnProvider2)
                                     {
-                                        parentProvider2 = nameChanged == ChangeOnSide.Provider2;
+                                        changedOnProvider2 = nameChanged == ChangeOnSide.Provider2;
                                     }
                                 }
 
@@ -279,7 +279,7 @@ namespace Symeza.Sync
 
                                     // A folder changed on both sides keeps the online workspace
                                     // entry and logs the rejected local change.
-                                    if (parentProvider1 && parentProvider2)
+                                    if (changedOnProvider1 && changedOnProvider2)
                                     {
                                         _SynchronizeStatistic.WriteOperationStep(child.Id, "RejectFolderChange", SynchronizeDirection.Conflict, ChangeType.Rename, FileSystemType.Directory, child.LastSyncName, child.GetDestinationPath(), child.SyncStates[0].Name, child.SyncStates[1].Name, child.LastSyncParentId.ToString(), child.SyncStates[0].IdParent, child.SyncStates[1].IdParent);
                                         tracer.Info("We have changes on a folder in PROOM and local. We use the PROOM entry", child);
@@ -290,13 +290,13 @@ namespace Symeza.Sync
                                         // A folder changed on one side only takes the current
                                         // version as synced on the other side, unless that version
                                         // is the deleted marker.
-                                        if (!parentProvider1 && child.SyncStates[0].LastSyncVersion != child.SyncStates[0].Version
+                                        if (!changedOnProvider1 && child.SyncStates[0].LastSyncVersion != child.SyncStates[0].Version
                                             && child.SyncStates[0].Version != "DELETED")
                                         {
                                             log.Info("Setze Version lokal", child);
                                             child.SyncStates[0].LastSyncVersion = child.SyncStates[0].Version;
                                         }
-                                        if (!parentProvider2 && child.SyncStates[1].LastSyncVersion != child.SyncStates[1].Version
+                                        if (!changedOnProvider2 && child.SyncStates[1].LastSyncVersion != child.SyncStates[1].Version
                                             && child.SyncStates[1].Version != "DELETED")
                                         {
                                             log.Info("Setze Version PROOM", child);
@@ -308,7 +308,7 @@ namespace Symeza.Sync
                                 {
                                     // A file moved or renamed on both sides gets a conflict copy
                                     // added to this folder's children.
-                                    if (parentProvider1 && parentProvider2)
+                                    if (changedOnProvider1 && changedOnProvider2)
                                     {
                                         tracer.Info("The parents are different", child.Id);
                                         var conflictChild = child.CreateAsNew(_accessInfoId, synchronizerDataService);
