@@ -68,8 +68,7 @@ namespace Symeza.Sync {
 
 		ISyncState[] ISyncState.Parents {
 			get {
-				ISyncState[] parents = _Parents;
-				return parents;
+				return _Parents;
 			}
 		}
 

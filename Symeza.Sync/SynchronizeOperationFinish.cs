@@ -60,7 +60,7 @@ namespace Symeza.Sync
                 }
                 else
                     return false;
-            }).Count(); ;
+            }).Count();
         }
 
         public override string ToString()
