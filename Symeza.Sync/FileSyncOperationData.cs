@@ -204,7 +204,7 @@ namespace Symeza.Sync
         {
             // The "DELETED" version marker short-circuits to null, which ChangeType then treats as
             // Delete.
-            if (_SyncStateEntrySource.Version == "DELETED")
+            if (_SyncStateEntrySource.Version == Synchronizer.C_DELETED)
                 return (null);
 
             return SourceProvider.GetInformation(SourceId);
@@ -212,7 +212,7 @@ namespace Symeza.Sync
 
         internal IFileMetadata GetDestinationInformation()
         {
-            if (_SyncStateEntryDestination.Version == "DELETED")
+            if (_SyncStateEntryDestination.Version == Synchronizer.C_DELETED)
                 return (null);
             return DestinationProvider.GetInformation(DestinationId);
         }
@@ -223,7 +223,7 @@ namespace Symeza.Sync
         /// </summary>
         private IFileMetadata GetDestinationInformationForRefresh()         // For Cleaning temporary files
         {
-            if (_SyncStateEntryDestination.Version == "DELETED")
+            if (_SyncStateEntryDestination.Version == Synchronizer.C_DELETED)
             {
                 return DestinationProvider.GetInformation(DestinationParentId);
             }
@@ -232,7 +232,7 @@ namespace Symeza.Sync
 
         private IFileMetadata GetSourceInformationForRefresh()         // For Cleaning temporary files
         {
-            if (_SyncStateEntrySource.Version == "DELETED")
+            if (_SyncStateEntrySource.Version == Synchronizer.C_DELETED)
             {
                 return SourceProvider.GetInformation(SourceParentId);
             }

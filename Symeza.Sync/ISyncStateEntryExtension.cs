@@ -7,7 +7,7 @@ namespace Symeza.Sync
     {
         internal static bool IsDeleted(this ISyncStateEntry sse)
         {
-            return (sse.Version == "DELETED");
+            return (sse.Version == Synchronizer.C_DELETED);
         }
 
         internal static bool IsChanged(this ISyncStateEntry sse)

@@ -291,13 +291,13 @@ namespace Symeza.Sync
                                         // version as synced on the other side, unless that version
                                         // is the deleted marker.
                                         if (!changedOnProvider1 && child.SyncStates[0].LastSyncVersion != child.SyncStates[0].Version
-                                            && child.SyncStates[0].Version != "DELETED")
+                                            && child.SyncStates[0].Version != Synchronizer.C_DELETED)
                                         {
                                             log.Info("Setze Version lokal", child);
                                             child.SyncStates[0].LastSyncVersion = child.SyncStates[0].Version;
                                         }
                                         if (!changedOnProvider2 && child.SyncStates[1].LastSyncVersion != child.SyncStates[1].Version
-                                            && child.SyncStates[1].Version != "DELETED")
+                                            && child.SyncStates[1].Version != Synchronizer.C_DELETED)
                                         {
                                             log.Info("Setze Version PROOM", child);
                                             child.SyncStates[1].LastSyncVersion = child.SyncStates[1].Version;
