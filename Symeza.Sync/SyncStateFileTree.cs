@@ -412,8 +412,8 @@ namespace Symeza.Sync
         {
             // Looks for an entry with the same name among the other provider's children in this
             // folder.
-            var index = indexSource == 0 ? 1 : 0;
-            SyncStateFile conflictState = currentFolderItem.Children[index].GetEntryWithName(syncState.Name, index);
+            var indexOther = indexSource == 0 ? 1 : 0;
+            SyncStateFile conflictState = currentFolderItem.Children[indexOther].GetEntryWithName(syncState.Name, indexOther);
             // A match that is this very sync state is not a conflict.
             if (conflictState != null && conflictState.SyncStates[indexSource] != syncState)
             {
@@ -448,7 +448,7 @@ namespace Symeza.Sync
                 {
                     counter--;
                     newname = string.Format("{0}-conflict-{1}{3}{2}", name, userName, extension, counter);
-                    conflictState = currentFolderItem.Children[index].GetEntryWithName(newname, index);
+                    conflictState = currentFolderItem.Children[indexOther].GetEntryWithName(newname, indexOther);
                     if (conflictState == null)
                     {
                         conflictState = currentFolderItem.Children[indexSource].GetEntryWithName(newname, indexSource);

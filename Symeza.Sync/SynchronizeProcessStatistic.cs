@@ -290,7 +290,7 @@ namespace Symeza.Sync
         /// </summary>
         private Guid CreateStepMessage(Result result, ResultError advancedResult, string resultMessage, string stacktrace)
         {
-            Guid LogID = Guid.Empty;
+            Guid stepId = Guid.Empty;
             if (_CurrentStep != null)
             {
                 _CurrentStep.Result = result.ToString() + "/" + advancedResult.ToString();
@@ -316,13 +316,13 @@ namespace Symeza.Sync
 
                 OnStep(_CurrentStep);
 
-                LogID = _CurrentStep.Id;
+                stepId = _CurrentStep.Id;
             }
             // Cleared so a second result for the same step returns the empty Guid and raises
             // nothing.
             _CurrentStep = null;
 
-            return (LogID);
+            return (stepId);
         }
 
         internal void SetEndFlag(SynchronizeOperationFinished synchronizeOperationFinished)

@@ -740,8 +740,8 @@ namespace Symeza.Sync
     /// </summary>
     private void CheckForDeletedProjectRoomsLocal(ISynchronizerDataService synchronizerDataService)
     {
-      var res = synchronizerDataService.GetDeletedRootIds(_syncSettings.AccessInfoId);
-      if (res.Count > 0)
+      var deletedRootIds = synchronizerDataService.GetDeletedRootIds(_syncSettings.AccessInfoId);
+      if (deletedRootIds.Count > 0)
       {
         var sortedItems = new Dictionary<string, List<string>>();
         synchronizerDataService.GetDeletedSyncInformations(_syncSettings.AccessInfoId).ToList().ForEach(x =>
@@ -759,7 +759,7 @@ namespace Symeza.Sync
         // Pushed first so it is deleted last, after every collected id.
         hierachieFromFathertoChilds.Push("ROOTID");
         var nextIds = new List<string>();
-        nextIds.AddRange(res);
+        nextIds.AddRange(deletedRootIds);
         while (nextIds.Count > 0)
         {
           var act = nextIds[0];
