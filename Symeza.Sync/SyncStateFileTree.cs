@@ -107,11 +107,11 @@ namespace Symeza.Sync
         {
             using (log.GetDebugMethodTracer(s, indexProvider))
             {
-                foreach (var childs in s.Children[indexProvider])
+                foreach (var child in s.Children[indexProvider])
                 {
-                    if (check(childs))
+                    if (check(child))
                     {
-                        WalkOnTree(childs, check, indexProvider);
+                        WalkOnTree(child, check, indexProvider);
                     }
                 }
             }
@@ -241,36 +241,36 @@ namespace Symeza.Sync
                             }
                             else
                             {
-                                bool parentProvider1 = false;
-                                bool parentProvider2 = false;
+                                bool changedOnProvider1 = false;
+                                bool changedOnProvider2 = false;
 
                                 // A parent or name change on a side counts as a change on that
                                 // side; BothSides marks both.
                                 ChangeOnSide parentside = child.GetParentChanging();
                                 if (parentside == ChangeOnSide.BothSides)
                                 {
-                                    parentProvider1 = parentProvider2 = true;
+                                    changedOnProvider1 = changedOnProvider2 = true;
                                 }
                                 else
                                 {
-                                    parentProvider1 = parentside == ChangeOnSide.Provider1;
-                                    parentProvider2 = parentside == ChangeOnSide.Provider2;
+                                    changedOnProvider1 = parentside == ChangeOnSide.Provider1;
+                                    changedOnProvider2 = parentside == ChangeOnSide.Provider2;
                                 }
 
                                 ChangeOnSide nameChanged = child.GetNameChanging();
                                 if (nameChanged == ChangeOnSide.BothSides)
                                 {
-                                    parentProvider1 = parentProvider2 = true;
+                                    changedOnProvider1 = changedOnProvider2 = true;
                                 }
                                 else
                                 {
-                                    if (!parentProvider1)
+                                    if (!changedOnProvider1)
                                     {
-                                        parentProvider1 = nameChanged == ChangeOnSide.Provider1;
+                                        changedOnProvider1 = nameChanged == ChangeOnSide.Provider1;
                                     }
-                                    if (!parentProvider2)
+                                    if (!changedOnProvider2)
                                     {
-                                        parentProvider2 = nameChanged == ChangeOnSide.Provider2;
+                                        changedOnProvider2 = nameChanged == ChangeOnSide.Provider2;
                                     }
                                 }
 
@@ -279,7 +279,7 @@ namespace Symeza.Sync
 
                                     // A folder changed on both sides keeps the online workspace
                                     // entry and logs the rejected local change.
-                                    if (parentProvider1 && parentProvider2)
+                                    if (changedOnProvider1 && changedOnProvider2)
                                     {
                                         _SynchronizeStatistic.WriteOperationStep(child.Id, "RejectFolderChange", SynchronizeDirection.Conflict, ChangeType.Rename, FileSystemType.Directory, child.LastSyncName, child.GetDestinationPath(), child.SyncStates[0].Name, child.SyncStates[1].Name, child.LastSyncParentId.ToString(), child.SyncStates[0].IdParent, child.SyncStates[1].IdParent);
                                         tracer.Info("We have changes on a folder in PROOM and local. We use the PROOM entry", child);
@@ -290,14 +290,14 @@ namespace Symeza.Sync
                                         // A folder changed on one side only takes the current
                                         // version as synced on the other side, unless that version
                                         // is the deleted marker.
-                                        if (!parentProvider1 && child.SyncStates[0].LastSyncVersion != child.SyncStates[0].Version
-                                            && child.SyncStates[0].Version != "DELETED")
+                                        if (!changedOnProvider1 && child.SyncStates[0].LastSyncVersion != child.SyncStates[0].Version
+                                            && child.SyncStates[0].Version != Synchronizer.C_DELETED)
                                         {
                                             log.Info("Setze Version lokal", child);
                                             child.SyncStates[0].LastSyncVersion = child.SyncStates[0].Version;
                                         }
-                                        if (!parentProvider2 && child.SyncStates[1].LastSyncVersion != child.SyncStates[1].Version
-                                            && child.SyncStates[1].Version != "DELETED")
+                                        if (!changedOnProvider2 && child.SyncStates[1].LastSyncVersion != child.SyncStates[1].Version
+                                            && child.SyncStates[1].Version != Synchronizer.C_DELETED)
                                         {
                                             log.Info("Setze Version PROOM", child);
                                             child.SyncStates[1].LastSyncVersion = child.SyncStates[1].Version;
@@ -308,7 +308,7 @@ namespace Symeza.Sync
                                 {
                                     // A file moved or renamed on both sides gets a conflict copy
                                     // added to this folder's children.
-                                    if (parentProvider1 && parentProvider2)
+                                    if (changedOnProvider1 && changedOnProvider2)
                                     {
                                         tracer.Info("The parents are different", child.Id);
                                         var conflictChild = child.CreateAsNew(_accessInfoId, synchronizerDataService);
@@ -401,7 +401,7 @@ namespace Symeza.Sync
         }
 
         /// <summary>
-        /// The conflict name uses provider 1's user id.
+        /// The conflict name uses provider 2's user id (index 1).
         /// </summary>
         private string GetUserName()
         {
@@ -412,8 +412,8 @@ namespace Symeza.Sync
         {
             // Looks for an entry with the same name among the other provider's children in this
             // folder.
-            var index = indexSource == 0 ? 1 : 0;
-            SyncStateFile conflictState = currentFolderItem.Children[index].GetEntryWithName(syncState.Name, index);
+            var indexOther = indexSource == 0 ? 1 : 0;
+            SyncStateFile conflictState = currentFolderItem.Children[indexOther].GetEntryWithName(syncState.Name, indexOther);
             // A match that is this very sync state is not a conflict.
             if (conflictState != null && conflictState.SyncStates[indexSource] != syncState)
             {
@@ -448,7 +448,7 @@ namespace Symeza.Sync
                 {
                     counter--;
                     newname = string.Format("{0}-conflict-{1}{3}{2}", name, userName, extension, counter);
-                    conflictState = currentFolderItem.Children[index].GetEntryWithName(newname, index);
+                    conflictState = currentFolderItem.Children[indexOther].GetEntryWithName(newname, indexOther);
                     if (conflictState == null)
                     {
                         conflictState = currentFolderItem.Children[indexSource].GetEntryWithName(newname, indexSource);
@@ -472,7 +472,7 @@ namespace Symeza.Sync
                 try
                 {
                     var result = _Providers[0].FileOperation(data);
-                    // A failed operation leaves the name unchanged and returns false; only a Done
+                    // A failed operation leaves the name unchanged and returns false; only an OK
                     // result stores the new name.
                     if (result.HasError())
                     {

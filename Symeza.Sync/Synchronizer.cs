@@ -175,14 +175,14 @@ namespace Symeza.Sync
       return true;
     }
 
-    private bool CheckConfigurationData(IDataProvider providerWitchChangedConfiguration, IDataProvider provider)
+    private bool CheckConfigurationData(IDataProvider providerWhichChangedConfiguration, IDataProvider provider)
     {
       using(var tracer = log.GetDebugMethodTracer())
       { 
         string err;
         // Only the unchanged provider is asked CanReset; the changed one is reset directly. The
         // database is cleared only after both resets succeed.
-        if (provider.CanReset(out err) && provider.Reset(out err) && providerWitchChangedConfiguration.Reset(out err) && Reset(out err))
+        if (provider.CanReset(out err) && provider.Reset(out err) && providerWhichChangedConfiguration.Reset(out err) && Reset(out err))
         {
           return true;
         }
@@ -343,12 +343,12 @@ namespace Symeza.Sync
                       // Conflict items are skipped on purpose; for the write directions both
                       // providers must agree before the file is synchronized, otherwise the item
                       // is left for a later run.
-                      var d = fileToSync.NeedToSynchronize();
-                      switch (d)
+                      var direction = fileToSync.NeedToSynchronize();
+                      switch (direction)
                       {
                         case SynchronizeDirection.Provider1ToProvider2:
                         case SynchronizeDirection.Provider2ToProvider1:
-                          if (!(_provider[0].CanSynchronize(d, fileToSync.SyncStates[0], fileToSync.SyncStates[1]) && _provider[1].CanSynchronize(d, fileToSync.SyncStates[1], fileToSync.SyncStates[0])))
+                          if (!(_provider[0].CanSynchronize(direction, fileToSync.SyncStates[0], fileToSync.SyncStates[1]) && _provider[1].CanSynchronize(direction, fileToSync.SyncStates[1], fileToSync.SyncStates[0])))
                           {
                             continue;
                           }
@@ -523,7 +523,7 @@ namespace Symeza.Sync
     }
 
     /// <summary>
-    /// Unimportant exceptions leave the item as Sync; important ones flag possible data integrity
+    /// Unimportant exceptions leave the item as None; important ones flag possible data integrity
     /// problems.
     /// </summary>
     private SyncState GetErrorState(Exception e)
@@ -569,27 +569,26 @@ namespace Symeza.Sync
           }
           #endregion
 
-          // A PartiallyOK result is saved as Sync but keeps its old versions and change bits, so
+          // A PartiallyOK result is saved as None but keeps its old versions and change bits, so
           // it is picked up again next time.
           if (resultFileOperation.AdvancedState != ResultError.PartiallyOK)
           {
             #region find which is source and destination for the synchronization and complete the currentSate object to update the sync_information
-            int index;
             int indexSource;
+            int indexDestination;
             var sync = currentSyncState.NeedToSynchronize();
             // An upload (Provider1ToProvider2) has its source at index 0 and its destination at
-            // index 1; a download the opposite pair. Despite their names, index is the source and
-            // indexSource the destination slot, which is overwritten with what the destination
-            // provider reports.
+            // index 1; a download the opposite pair. The destination slot is then overwritten with
+            // what the destination provider reports.
             if (sync == SynchronizeDirection.Provider1ToProvider2)
             {
-              index = 0;
-              indexSource = 1;
+              indexSource = 0;
+              indexDestination = 1;
             }
             else
             {
-              index = 1;
-              indexSource = 0;
+              indexSource = 1;
+              indexDestination = 0;
             }
 
             #region if a new file or directory we got a new id
@@ -597,7 +596,7 @@ namespace Symeza.Sync
             // copy must be replaced before it is saved.
             if (data.Action == ChangeType.Create)
             {
-              currentSyncState.SyncStates[indexSource].Id = resultFileOperation.NewId;
+              currentSyncState.SyncStates[indexDestination].Id = resultFileOperation.NewId;
             }
             #endregion
 
@@ -606,19 +605,19 @@ namespace Symeza.Sync
             var destinationInformation = fsd.GetDestinationInformation();
             if (destinationInformation != null)
             {
-              currentSyncState.SyncStates[indexSource].IdParent = destinationInformation.IdParent;
-              currentSyncState.SyncStates[indexSource].LastSyncVersion = currentSyncState.SyncStates[indexSource].Version = destinationInformation.Version;
-              // Clears only the change bits just synchronized; with FileState New|Move and Action
-              // Move, New stays set and the item is not yet finished on this side.
-              currentSyncState.SyncStates[index].FileState &= ~data.Action;
+              currentSyncState.SyncStates[indexDestination].IdParent = destinationInformation.IdParent;
+              currentSyncState.SyncStates[indexDestination].LastSyncVersion = currentSyncState.SyncStates[indexDestination].Version = destinationInformation.Version;
+              // Clears only the change bits just synchronized; with FileState Create|Rename and
+              // Action Rename, Create stays set and the item is not yet finished on this side.
+              currentSyncState.SyncStates[indexSource].FileState &= ~data.Action;
               // Only when no pending change bits remain is the last synced version moved up to the
               // current version, so a leftover change is still seen next run.
-              if (currentSyncState.SyncStates[index].FileState == ChangeType.None) // syncinformations may be not changed after syncronisation
+              if (currentSyncState.SyncStates[indexSource].FileState == ChangeType.None) // syncinformations may be not changed after syncronisation
               {
-                currentSyncState.SyncStates[index].LastSyncVersion = currentSyncState.SyncStates[index].Version;
+                currentSyncState.SyncStates[indexSource].LastSyncVersion = currentSyncState.SyncStates[indexSource].Version;
               }
-              currentSyncState.SyncStates[indexSource].Name = currentSyncState.LastSyncName = destinationInformation.Name;
-              currentSyncState.SyncStates[indexSource].Size = currentSyncState.SyncStates[index].Size;
+              currentSyncState.SyncStates[indexDestination].Name = currentSyncState.LastSyncName = destinationInformation.Name;
+              currentSyncState.SyncStates[indexDestination].Size = currentSyncState.SyncStates[indexSource].Size;
             }
             #endregion
 
@@ -631,9 +630,9 @@ namespace Symeza.Sync
             #endregion
 
             #region save the syncronisation for the changes
-            // Changes are submitted to both providers only once every pending change on the target
+            // Changes are submitted to both providers only once every pending change on the source
             // side is cleared; a partial result leaves them unsubmitted.
-            if (currentSyncState.SyncStates[index].FileState == ChangeType.None)
+            if (currentSyncState.SyncStates[indexSource].FileState == ChangeType.None)
             {
               fsd.SourceProvider.SubmitChanges(fsd.SourceId);
               fsd.DestinationProvider.SubmitChanges(fsd.DestinationId);
@@ -741,8 +740,8 @@ namespace Symeza.Sync
     /// </summary>
     private void CheckForDeletedProjectRoomsLocal(ISynchronizerDataService synchronizerDataService)
     {
-      var res = synchronizerDataService.GetDeletedRootIds(_syncSettings.AccessInfoId);
-      if (res.Count > 0)
+      var deletedRootIds = synchronizerDataService.GetDeletedRootIds(_syncSettings.AccessInfoId);
+      if (deletedRootIds.Count > 0)
       {
         var sortedItems = new Dictionary<string, List<string>>();
         synchronizerDataService.GetDeletedSyncInformations(_syncSettings.AccessInfoId).ToList().ForEach(x =>
@@ -760,7 +759,7 @@ namespace Symeza.Sync
         // Pushed first so it is deleted last, after every collected id.
         hierachieFromFathertoChilds.Push("ROOTID");
         var nextIds = new List<string>();
-        nextIds.AddRange(res);
+        nextIds.AddRange(deletedRootIds);
         while (nextIds.Count > 0)
         {
           var act = nextIds[0];
@@ -1129,14 +1128,14 @@ namespace Symeza.Sync
         resID = msgId;
       }
 
-      var rm = MessageResources.ResourceManager.GetString(resID, MessageResources.Culture);
+      var format = MessageResources.ResourceManager.GetString(resID, MessageResources.Culture);
 
       // A missing resource returns a visible marker naming the key instead of an empty string;
       // string.Format then fills it with the file name and parameters.
-      if (string.IsNullOrEmpty(rm))
-        rm = "CHECK resource for ID'" + resID + "'";
+      if (string.IsNullOrEmpty(format))
+        format = "CHECK resource for ID'" + resID + "'";
 
-      return string.Format(rm, fileName, para1, para2, para3, para4, para5);
+      return string.Format(format, fileName, para1, para2, para3, para4, para5);
     }
 
     #region Control
@@ -1146,9 +1145,9 @@ namespace Symeza.Sync
     /// </summary>
     public bool Start()
     {
-      var b = ClearStopFlag();
+      var stopWasPending = ClearStopFlag();
       _CurrentState = SynchronizerState.CanRun;
-      return b;
+      return stopWasPending;
     }
 
     public bool IsActive()
