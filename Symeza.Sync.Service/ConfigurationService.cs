@@ -456,19 +456,19 @@ namespace Symeza.Sync.Service
       {
         var hasErrorMessages = false;
         var hasOkMessages = false;
-        Func<int, bool, string, string, string, string, string> addMsg = (cnt, state, msgOk1, msgOkN, msgError1, msgErrorN) =>
+        Func<int, bool, string, string, string, string, string> addMsg = (cnt, state, msgOkN, msgOk1, msgErrorN, msgError1) =>
         {
           if (state)
           {
             hasOkMessages = true;
-            return cnt > 1 ? msgOk1 : msgOkN;
+            return cnt > 1 ? msgOkN : msgOk1;
           }
           else
           {
             hasErrorMessages = true;
             if (stateToShown == SynchronizeState.StartFinish)
               stateToShown = SynchronizeState.Warning;
-            return cnt > 1 ? msgError1 : msgErrorN;
+            return cnt > 1 ? msgErrorN : msgError1;
           }
         };
 
