@@ -14,11 +14,11 @@ namespace Symeza.Sync.Service.WCF
         /// <summary>
         /// Открыть хост для запросов к серверу (ед.число)
         /// </summary>
-        public static ServiceHost OpenConfigurationHost(IConfigurationService o)
+        public static ServiceHost OpenConfigurationHost(IConfigurationService service)
         {
             using (PTracer.MethodTracer methodTracer = log.GetMethodTracer())
             {
-                ServiceHost host = new ServiceHost(o);
+                ServiceHost host = new ServiceHost(service);
 
                 // Configuration messages may be large, so the size limit is raised to the maximum;
                 // the query binding keeps the default. A 10-day receive timeout keeps idle
@@ -38,11 +38,11 @@ namespace Symeza.Sync.Service.WCF
         /// <summary>
         /// Создание и открытие хоста для методов запросов к серверу (мн.число)
         /// </summary>
-        public static ServiceHost OpenQueryHost(IQueryService o)
+        public static ServiceHost OpenQueryHost(IQueryService service)
         {
             using (PTracer.MethodTracer methodTracer = log.GetMethodTracer())
             {
-                ServiceHost host = new ServiceHost(o);
+                ServiceHost host = new ServiceHost(service);
 
                 var binding = ServiceEndpoints.CreateBinding(false);
 
