@@ -5,14 +5,14 @@ using System.ServiceModel;
 namespace Symeza.Sync.Service.WCF
 {
     /// <summary>
-    /// Создание серверной задачи
+    /// Creates the service's WCF hosts.
     /// </summary>
     public class Host
     {
         private static readonly PTracer log = PTrace.getTracer(Const.NameSpaceForTrace, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Открыть хост для запросов к серверу (ед.число)
+        /// Opens the host for the configurator's calls (one client at a time).
         /// </summary>
         public static ServiceHost OpenConfigurationHost(IConfigurationService service)
         {
@@ -36,7 +36,7 @@ namespace Symeza.Sync.Service.WCF
         }
 
         /// <summary>
-        /// Создание и открытие хоста для методов запросов к серверу (мн.число)
+        /// Creates and opens the host for the query calls (any number of clients).
         /// </summary>
         public static ServiceHost OpenQueryHost(IQueryService service)
         {
