@@ -101,8 +101,8 @@ namespace Symeza.Sync.Service
                     return;
                 }
 
-                DirectoryInfo userStartupFolder2 = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
-                foreach (FileInfo InstalledFile in userStartupFolder2.GetFiles())
+                DirectoryInfo commonStartupFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
+                foreach (FileInfo InstalledFile in commonStartupFolder.GetFiles())
                 {
                     // Any common startup entry whose upper-cased name contains PROOM counts as
                     // present, which avoids a second logon start per user.
