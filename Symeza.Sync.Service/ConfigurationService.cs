@@ -742,7 +742,7 @@ namespace Symeza.Sync.Service
     private void StartRefreshCycle()
     {
       _Timer.Enabled = false;
-      Thread t = new Thread(() =>
+      Thread thread = new Thread(() =>
       {
         lock (_InTimerLock)
         {
@@ -750,7 +750,7 @@ namespace Symeza.Sync.Service
             return;
           _InTimer = true;
         }
-        using (var t1 = log.GetMethodTracer())
+        using (var t = log.GetMethodTracer())
         {
           try
           {
@@ -759,10 +759,10 @@ namespace Symeza.Sync.Service
               if (!_currentState.IsStoppedState())
               {
                 _proomSyncDataService = DataAccessFactory.GetProomSyncDataService();
-                var settings = SyncSettings.Load(_proomSyncDataService, t1, DataAccessFactory.GetRegistryHandler());
+                var settings = SyncSettings.Load(_proomSyncDataService, t, DataAccessFactory.GetRegistryHandler());
                 if (!settings.Any())
                 {
-                  t1.Trace("Configuration is not found");
+                  t.Trace("Configuration is not found");
                   return;
                 }
                 foreach (var sync in settings)
@@ -774,7 +774,7 @@ namespace Symeza.Sync.Service
                   catch (Exception ex)
                   {
                     CallbackWrapper.ShowException(CallbackHandler, ex);
-                    t1.TraceException(ex);
+                    t.TraceException(ex);
                   }
 
                 }
@@ -783,7 +783,7 @@ namespace Symeza.Sync.Service
             catch (Exception ex)
             {
               CallbackWrapper.ShowException(CallbackHandler, ex);
-              t1.TraceException(ex);
+              t.TraceException(ex);
             }
           }
           finally
@@ -805,7 +805,7 @@ namespace Symeza.Sync.Service
         }
       });
       ConfigurationServiceActive = true;
-      t.Start();
+      thread.Start();
     }
   }
 
