@@ -279,7 +279,7 @@ namespace Symeza.Sync.Service
     {
       System.Timers.Timer initialTimer = new System.Timers.Timer();
       initialTimer.AutoReset = false;
-      initialTimer.Interval = 2000; /*2 seconds*/;
+      initialTimer.Interval = 2000; /*2 seconds*/
       initialTimer.Elapsed += delegate(object sender, System.Timers.ElapsedEventArgs args)
       {
         initialTimer.Dispose();
