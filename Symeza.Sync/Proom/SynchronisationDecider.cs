@@ -16,48 +16,48 @@ namespace Symeza.Sync.Proom
 		/// in ChangeItems; a rights-only or size-only difference is reported without being
 		/// collected.
 		/// </summary>
-		internal bool Decide(FileSyncInformation lokalItem, FileSyncInformation dbItem)
+		internal bool Decide(FileSyncInformation serverItem, FileSyncInformation dbItem)
 		{
-			if (lokalItem == null)
+			if (serverItem == null)
 			{
-				throw new ArgumentNullException("lokalItem");
+				throw new ArgumentNullException("serverItem");
 			}
 			if (dbItem == null)
 			{
-				lokalItem.SetState(ChangeType.Create);
-				_ChangedItems.Add(lokalItem);
+				serverItem.SetState(ChangeType.Create);
+				_ChangedItems.Add(serverItem);
 				return true;
 			}
 			// Captures the state before the checks so line 46 can tell whether any of them changed
 			// it.
-			ChangeType changeType = lokalItem.ChangeType;
-			lokalItem.ExistsInDatabase = true;
-			lokalItem.Version = dbItem.Version;
-			if (dbItem.FileVersionId != lokalItem.FileVersionId &&
+			ChangeType changeType = serverItem.ChangeType;
+			serverItem.ExistsInDatabase = true;
+			serverItem.Version = dbItem.Version;
+			if (dbItem.FileVersionId != serverItem.FileVersionId &&
 				!dbItem.IsFolder)
 			{
-				lokalItem.SetState(ChangeType.Content);
+				serverItem.SetState(ChangeType.Content);
 			}
 			// A new parent or a new name both count as a move; it adds to a content change.
-			if (dbItem.ParentId != lokalItem.ParentId)
+			if (dbItem.ParentId != serverItem.ParentId)
 			{
-				lokalItem.SetState(ChangeType.Rename);
+				serverItem.SetState(ChangeType.Rename);
 			}
-			if (dbItem.Name != lokalItem.Name)
+			if (dbItem.Name != serverItem.Name)
 			{
-				lokalItem.SetState(ChangeType.Rename);
+				serverItem.SetState(ChangeType.Rename);
 			}
-			if (changeType != lokalItem.ChangeType)
+			if (changeType != serverItem.ChangeType)
 			{
-				_ChangedItems.Add(lokalItem);
+				_ChangedItems.Add(serverItem);
 				return true;
 			}
-			if (lokalItem.CanCreateFile != dbItem.CanCreateFile ||
-				lokalItem.CanCreateSubFolder != dbItem.CanCreateSubFolder ||
-				lokalItem.CanDelete != dbItem.CanDelete ||
-				lokalItem.CanMove != dbItem.CanMove ||
-				lokalItem.CanRename != dbItem.CanRename ||
-				lokalItem.Bytes != dbItem.Bytes)
+			if (serverItem.CanCreateFile != dbItem.CanCreateFile ||
+				serverItem.CanCreateSubFolder != dbItem.CanCreateSubFolder ||
+				serverItem.CanDelete != dbItem.CanDelete ||
+				serverItem.CanMove != dbItem.CanMove ||
+				serverItem.CanRename != dbItem.CanRename ||
+				serverItem.Bytes != dbItem.Bytes)
 			{
 				return true;
 			}
