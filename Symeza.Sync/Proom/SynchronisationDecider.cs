@@ -28,8 +28,8 @@ namespace Symeza.Sync.Proom
 				_ChangedItems.Add(serverItem);
 				return true;
 			}
-			// Captures the state before the checks so line 46 can tell whether any of them changed
-			// it.
+			// Captures the state before the checks so the comparison after them can tell whether any
+			// of them changed it.
 			ChangeType changeType = serverItem.ChangeType;
 			serverItem.ExistsInDatabase = true;
 			serverItem.Version = dbItem.Version;
