@@ -118,8 +118,8 @@ namespace Symeza.Sync.Proom
 				else if (_ProjectSpace.Length.Value >= 1024)
 				{
 					// Integer division truncates, so 1,535 bytes shows as "1 KB".
-					long leb = _ProjectSpace.Length.Value / 1024;
-					ret = string.Format("{0:##} KB", leb);
+					long kb = _ProjectSpace.Length.Value / 1024;
+					ret = string.Format("{0:##} KB", kb);
 				}
 				else if (_ProjectSpace.Length.Value > 0)
 				{
