@@ -10,9 +10,9 @@ namespace Symeza.Sync.Proom
 	{
 		ProjectSpaceData _ProjectSpace;
 
-		public ProjectSpaceViewModel(ProjectSpaceData pjs)
+		public ProjectSpaceViewModel(ProjectSpaceData data)
 		{
-			_ProjectSpace = pjs;
+			_ProjectSpace = data;
 		}
 
 		internal ProjectSpaceData GetData()
