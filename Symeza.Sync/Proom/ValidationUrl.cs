@@ -13,7 +13,7 @@ namespace Symeza.Sync.Proom
             {
                 // Only an absolute address parses; a relative or malformed one gives the localized
                 // message.
-                var uriObj = new Uri((string)value);
+                new Uri((string)value);
             }
             catch (UriFormatException)
             {
