@@ -24,8 +24,7 @@ namespace Symeza.Proteam.Shared
         }
         public static string CryptPassword(Guid memberId, string password)
         {
-            string cryptText = CryptoHandler.EncryptText(string.Format("{0}{1}{2}", PRIVATEKEY, memberId, password));
-            return cryptText;
+            return CryptoHandler.EncryptText(string.Format("{0}{1}{2}", PRIVATEKEY, memberId, password));
         }
 
         /// <summary>

@@ -58,17 +58,15 @@ namespace Symeza.Proteam.Web.Model
 
         public static string CreatePublicKey()
         {
-            string publicKey =
+            return
                 "<BitStrength>1024</BitStrength><RSAKeyValue>" +
                 "<Modulus>6kHc45u0JMP9r0zmZf+hUBdluMPRrGcz8NBCuUoAf+YB2wK92JGv4q5cFCMxNOA7zUA5VrLUUfkD54xPInW0K6/0M+ZGL78WvnNCd3ltJb/Q+vvB67fd0Fd0rnEUGFrGgeesXzTw7lddPwmC0yoQU3HLh6baCKUGK/rVhZgZ3I8=</Modulus>" +
                 "<Exponent>AQAB</Exponent></RSAKeyValue>";
-
-            return publicKey;
         }
 
         public static string CreatePrivateKey()
         {
-            string privateKey =
+            return
                 "<BitStrength>1024</BitStrength><RSAKeyValue>" +
                 "<Modulus>6kHc45u0JMP9r0zmZf+hUBdluMPRrGcz8NBCuUoAf+YB2wK92JGv4q5cFCMxNOA7zUA5VrLUUfkD54xPInW0K6/0M+ZGL78WvnNCd3ltJb/Q+vvB67fd0Fd0rnEUGFrGgeesXzTw7lddPwmC0yoQU3HLh6baCKUGK/rVhZgZ3I8=</Modulus>" +
                 "<Exponent>AQAB</Exponent>" +
@@ -78,8 +76,6 @@ namespace Symeza.Proteam.Web.Model
                 "<DQ>V884z+HgDfNj+ySKeI4KYWuk+rk7TgdUKb6f70y5bCWoXzy6/vkvoatp9tkG8zUj6bIcMq9Kxi32Z5IAMBjKKw==</DQ>" +
                 "<InverseQ>grRESmk9jcTT0GMFjh022mYNPSBre098bwV7U8MwSXbBKSxfpgNBzBaN9PR69NcwdGggBR2pERzEugXdxJrMqg==</InverseQ>" +
                 "<D>5DEEWzNxZ98DX6ApT3KUUNB55mHZ/XcKwaodVSEhG3WSmSUyiaRhEQ+H4pXlePx1RJsrP6kz6iYIB6ZF7+t4dLib550LW7fDXoGkj6N28qTuDjuWxxkQJdxjy/bgHJVZdigT+OCu/2tFr8e4J3tWlAcNbD/uLczmou/OLKBOOgE=</D></RSAKeyValue>";
-
-            return privateKey;
         }
     }
 }
