@@ -169,9 +169,9 @@ namespace Symeza.Proteam.Web.Services.REST
         private bool CheckSpecialChars(string name)
         {
             if (IsFolder)
-                return name.IndexOfAny(Path.GetInvalidPathChars()) == -1 ? false : true;
+                return name.IndexOfAny(Path.GetInvalidPathChars()) != -1;
             else
-                return name.IndexOfAny(Path.GetInvalidFileNameChars()) == -1 ? false : true;
+                return name.IndexOfAny(Path.GetInvalidFileNameChars()) != -1;
         }
     }
 }
