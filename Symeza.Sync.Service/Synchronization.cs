@@ -102,11 +102,11 @@ namespace Symeza.Sync.Service
                 }
 
                 DirectoryInfo commonStartupFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
-                foreach (FileInfo InstalledFile in commonStartupFolder.GetFiles())
+                foreach (FileInfo installedFile in commonStartupFolder.GetFiles())
                 {
                     // Any common startup entry whose upper-cased name contains PROOM counts as
                     // present, which avoids a second logon start per user.
-                    if (InstalledFile.Name.ToUpper().Contains("PROOM"))
+                    if (installedFile.Name.ToUpper().Contains("PROOM"))
                     {
                         return;
                     }
