@@ -101,12 +101,12 @@ namespace Symeza.Sync.Service
                     return;
                 }
 
-                DirectoryInfo userStartupFolder2 = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
-                foreach (FileInfo InstalledFile in userStartupFolder2.GetFiles())
+                DirectoryInfo commonStartupFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
+                foreach (FileInfo installedFile in commonStartupFolder.GetFiles())
                 {
                     // Any common startup entry whose upper-cased name contains PROOM counts as
                     // present, which avoids a second logon start per user.
-                    if (InstalledFile.Name.ToUpper().Contains("PROOM"))
+                    if (installedFile.Name.ToUpper().Contains("PROOM"))
                     {
                         return;
                     }

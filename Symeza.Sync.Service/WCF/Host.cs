@@ -5,20 +5,20 @@ using System.ServiceModel;
 namespace Symeza.Sync.Service.WCF
 {
     /// <summary>
-    /// Создание серверной задачи
+    /// Creates the service's WCF hosts.
     /// </summary>
     public class Host
     {
         private static readonly PTracer log = PTrace.getTracer(Const.NameSpaceForTrace, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Открыть хост для запросов к серверу (ед.число)
+        /// Opens the host for the configurator's calls (one client at a time).
         /// </summary>
-        public static ServiceHost OpenConfigurationHost(IConfigurationService o)
+        public static ServiceHost OpenConfigurationHost(IConfigurationService service)
         {
             using (PTracer.MethodTracer methodTracer = log.GetMethodTracer())
             {
-                ServiceHost host = new ServiceHost(o);
+                ServiceHost host = new ServiceHost(service);
 
                 // Configuration messages may be large, so the size limit is raised to the maximum;
                 // the query binding keeps the default. A 10-day receive timeout keeps idle
@@ -36,13 +36,13 @@ namespace Symeza.Sync.Service.WCF
         }
 
         /// <summary>
-        /// Создание и открытие хоста для методов запросов к серверу (мн.число)
+        /// Creates and opens the host for the query calls (any number of clients).
         /// </summary>
-        public static ServiceHost OpenQueryHost(IQueryService o)
+        public static ServiceHost OpenQueryHost(IQueryService service)
         {
             using (PTracer.MethodTracer methodTracer = log.GetMethodTracer())
             {
-                ServiceHost host = new ServiceHost(o);
+                ServiceHost host = new ServiceHost(service);
 
                 var binding = ServiceEndpoints.CreateBinding(false);
 
