@@ -5,14 +5,14 @@ using System.ServiceModel;
 namespace Symeza.Sync.Service.WCF
 {
     /// <summary>
-    /// Creates the service's WCF hosts.
+    /// Создание серверной задачи
     /// </summary>
     public class Host
     {
         private static readonly PTracer log = PTrace.getTracer(Const.NameSpaceForTrace, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Opens the host for the configurator's calls (one client at a time).
+        /// Открыть хост для запросов к серверу (ед.число)
         /// </summary>
         public static ServiceHost OpenConfigurationHost(IConfigurationService service)
         {
@@ -36,7 +36,7 @@ namespace Symeza.Sync.Service.WCF
         }
 
         /// <summary>
-        /// Creates and opens the host for the query calls (any number of clients).
+        /// Создание и открытие хоста для методов запросов к серверу (мн.число)
         /// </summary>
         public static ServiceHost OpenQueryHost(IQueryService service)
         {
